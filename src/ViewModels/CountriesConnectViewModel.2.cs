@@ -1,0 +1,437 @@
+using Caliburn.Micro;
+using PelvaTec.App.Extension;
+using PelvaTec.App.Extensions;
+using PelvaTec.App.Models;
+using PelvaTec.App.Properties;
+using PelvaTec.App.UserInterface;
+using PelvaTec.App.ViewModels.Popups;
+using PelvaTec.Core;
+using PelvaTec.Core.Interfaces;
+using PelvaTec.Descifrar;
+using PelvaTec.Entity;
+using PelvaTec.Entity.Enums;
+using PelvaTec.Entity.Models;
+using PelvaTec.Service;
+using Sentry;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Net.NetworkInformation;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using System.CodeDom;
+using MahApps.Metro.Controls;
+using System.Runtime.ConstrainedExecution;
+using System.Windows;
+using System.Windows.Interop;
+
+namespace PelvaTec.App.ViewModels
+{
+    public partial class CountriesConnectViewModel : ConnectionStatus,
+      IHandle<OnUpdateDedicatedIP>,
+      IHandle<OnClearPreference>, IHandle<ShowP2PLocations>
+    {
+        /// <summary>
+        /// Called When View Loads Completely.
+        /// </summary>
+        public async Task ViewLoaded()
+        {
+            try
+            {
+                // With no login reply, the screen is treated as freemium.
+                IsFreemium = Common.loginReply?.body?.IsFreemium ?? true;
+                logger.Info("CountriesConnect ViewLoaded - Start Time: " + System.DateTime.Now);
+                // OnFav is true for the whole load. The search bar at the next line is only
+                // enabled while OnFav is false.
+                OnFav = new ProgressRing().IsActive = true;
+                txtLocationSearchBar = !OnFav;
+                var _tempCities = new List<CityModel>();
+                var _tempCountries = new List<CountryModel>();
+
+                // Locations are fetched again when none are cached, when the count of cached
+                // countries matching Filter differs from the number shown, when a reload was
+                // requested, or when they were never loaded. Otherwise only the steps after this
+                // block run.
+                if ((AtomModel.Countries == null || AtomModel.Countries.Count == 0
+                        || AtomModel.Countries.Count(x => x.Name.ToLower().Contains(Filter.ToLower())) != Countries.Count || Common.ReloadLocations || !Common.HasCountriesLoaded))
+                {
+                    logger.Info("CountriesConnect ViewLoaded - Start Time: " + System.DateTime.Now);
+                    // For a requested reload, every bound list is emptied before the channels are
+                    // loaded again. The flag is then cleared so the next ViewLoaded does not
+                    // repeat this.
+                    if (Common.ReloadLocations)
+                    {
+                        logger.Info("CountriesConnect ViewLoaded - Inside Common Reload Locations - Start Time: " + System.DateTime.Now);
+                        ResetBindableCollection();
+                        NotifyOfPropertyChange(() => ShowFastestServer);
+                        FastestModel = new BindableCollection<CityModel>(new List<CityModel>());
+                        NotifyOfPropertyChange(() => ShowDedicatedIP);
+                        DedicatedModel = new BindableCollection<DedicatedIPModel>(new List<DedicatedIPModel>());
+                        FavoriteLocationRecent = new BindableCollection<LocationModel>(new List<LocationModel>());
+                        LocationsRecent = new BindableCollection<LocationModel>(new List<LocationModel>());
+                        Countries = new BindableCollection<CountryModel>(_tempCountries);
+                        Cities = new BindableCollection<CityModel>(_tempCities);
+                        await LoadChannels();
+                        Common.ReloadLocations = false;
+                    }
+                    // This is a name-sorted snapshot of the cached countries. The continuation
+                    // below replaces it with the list for the selected protocol.
+                    _tempCountries = AtomModel.Countries.OrderBy(x => x.Name).ToList();
+                    // The protocol is chosen once and kept in AtomModel. It is the name from the
+                    // user settings unless automatic protocol is on, in which case it is
+                    // "automatic".
+                    if (AtomModel.protoselection == null)
+                    {
+                        logger.Info("CountriesConnect ViewLoaded - Inside protoselection == null - Start Time: " + System.DateTime.Now);
+                        if (Common.UserSettings.IsAutomaticProtocol == false)
+                        {
+                            AtomModel.protoselection = Common.UserSettings.SelectedProtocol.Name;
+                        }
+                        else
+                        {
+                            AtomModel.protoselection = "automatic";
+                        }
+                    }
+                    logger.Info("CountriesConnect ViewLoaded - Before GetCitiesByProtocol - Start Time: " + System.DateTime.Now);
+                    // Cities are fetched before the countries, so AtomModel.Cities is already set
+                    // when the continuation reads it.
+                    AtomModel.Cities = await _atomService.GetCitiesByProtocol(AtomModel.protoselection);
+                    logger.Info("CountriesConnect ViewLoaded - After GetCitiesByProtocol - Start Time: " + System.DateTime.Now);
+                    // The continuation reads result.Result. If the fetch faults, this throws
+                    // inside the continuation, the awaited task faults, and the outer catch ends
+                    // ViewLoaded without running the steps after this block.
+                    await _atomService.GetCountriesWithPingByProtocol(AtomModel.protoselection).ContinueWith(result =>
+                    {
+
+                        logger.Info("CountriesConnect ViewLoaded - Inside GetCountriesWithPingByProtocol with result - " + result.Result.ToString() + " - Start Time: " + System.DateTime.Now);
+                        AtomModel.Countries = result.Result;
+                        _tempCountries = AtomModel.Countries.OrderBy(x => x.Name).ToList();
+
+                        var _tempLocationsRecent = new List<LocationModel>();
+
+
+
+                        var _tempFavoriteLocation = new LocationModel();
+                        var lstTempCountries = new List<CountryModel>();
+                        var lstTempCities = new List<CityModel>();
+                        if (_tempCountries != null)
+                        {
+                            // This pass covers recent entries that are countries or channels.
+                            // Countries are matched by slug against the list for the current
+                            // protocol.
+                            foreach (LocationModel country in AtomModel.LocationsRecent)
+                            {
+                                if (country.IsCity == false && country.IsChannel == false)
+                                {
+                                    _tempFavoriteLocation = new LocationModel();
+                                    var favcountry = _tempCountries.FirstOrDefault(x => x.CountrySlug == country.CountrySlug);
+                                    var fav = Common.lstFavoriteLocation.Where(x => x.Name == favcountry?.Name).FirstOrDefault();
+                                    // A country that still exists gets its favourite icon
+                                    // refreshed and its filter flags carried over from the recent
+                                    // entry.
+                                    if (favcountry != null)
+                                    {
+                                        if (fav != null)
+                                        {
+                                            favcountry.FavImgSource = Resources.FavoriteIconSelected;
+                                            favcountry.IsFavorite = true;
+                                        }
+                                        else
+                                        {
+                                            favcountry.FavImgSource = Resources.FavoriteIconUnSelected;
+                                            favcountry.IsFavorite = false;
+                                        }
+                                        favcountry.AddedWithVirtualFilter = country.AddedWithVirtualFilter;
+                                        favcountry.AddedWithTorFilter = country.AddedWithTorFilter;
+                                        favcountry.AddedWithQRFilter = country.AddedWithQRFilter;
+                                        favcountry.AddedWithP2pFilter = country.AddedWithP2pFilter;
+                                        favcountry.AddedWithObfFilter = country.AddedWithObfFilter;
+                                        favcountry.CopyProperties(_tempFavoriteLocation);
+                                        // Date, rank, votes, NAS identifier and filter flags come
+                                        // from the recent entry, not from the fetched country.
+                                        // DateCreated decides which entries survive the top-three
+                                        // cut below.
+                                        _tempFavoriteLocation.DateCreated = country.DateCreated;
+                                        _tempFavoriteLocation.IsCity = false;
+                                        _tempFavoriteLocation.Rank = country.Rank;
+                                        _tempFavoriteLocation.IsP2P = country.IsP2P;
+                                        _tempFavoriteLocation.NasIdentifier = country.NasIdentifier;
+                                        _tempFavoriteLocation.GotThumbsDown = country.GotThumbsDown;
+                                        _tempFavoriteLocation.GotThumbsUp = country.GotThumbsUp;
+                                        _tempFavoriteLocation.AddedWithObfFilter = country.AddedWithObfFilter;
+                                        _tempFavoriteLocation.AddedWithP2pFilter = country.AddedWithP2pFilter;
+                                        _tempFavoriteLocation.AddedWithQRFilter = country.AddedWithQRFilter;
+                                        _tempFavoriteLocation.AddedWithTorFilter = country.AddedWithTorFilter;
+                                        _tempFavoriteLocation.AddedWithVirtualFilter = country.AddedWithVirtualFilter;
+                                        lstTempCountries.Add(favcountry);
+                                    }
+                                    else if (favcountry == null && AtomModel.LocationsRecentCache != null && AtomModel.LocationsRecentCache.Count > 0 && AtomModel.LocationsRecentCache.Any(x => x.CountrySlug.ToLower() == country.CountrySlug.ToLower()))
+                                    {
+                                        _tempFavoriteLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.CountrySlug == country.CountrySlug);
+                                    }
+                                    else if (favcountry == null && AtomModel.LocationsRecent != null && AtomModel.LocationsRecent.Count > 0 && AtomModel.LocationsRecent.Any(x => x.CountrySlug.ToLower() == country.CountrySlug.ToLower()))
+                                    {
+                                        _tempFavoriteLocation = AtomModel.LocationsRecent.FirstOrDefault(x => x.CountrySlug == country.CountrySlug);
+                                    }
+                                    if (_tempLocationsRecent == null)
+                                    {
+                                        _tempLocationsRecent = new List<LocationModel>();
+                                    }
+                                    _tempLocationsRecent.Add(_tempFavoriteLocation);
+                                }
+                                else if (country.IsChannel == true)
+                                {
+                                    // Channels are copied by name from the current recent list
+                                    // without any lookup against fetched data.
+                                    _tempFavoriteLocation = AtomModel.LocationsRecent.FirstOrDefault(x => x.Name == country.Name);
+                                    if (_tempLocationsRecent == null)
+                                    {
+                                        _tempLocationsRecent = new List<LocationModel>();
+                                    }
+                                    _tempLocationsRecent.Add(_tempFavoriteLocation);
+                                }
+                            }
+                        }
+                        if (AtomModel.Cities != null)
+                        {
+                            _tempCities = AtomModel.Cities;
+                            // Recent cities are added after all countries and channels. Sorting by
+                            // DateCreated below restores the order by time.
+                            if (AtomModel.LocationsRecent.Any(x => x.IsCity == true))
+                            {
+                                foreach (LocationModel cities in AtomModel.LocationsRecent)
+                                {
+                                    if (cities.IsCity == true)
+                                    {
+                                        _tempFavoriteLocation = new LocationModel();
+                                        // Cities are matched by exact name, unlike countries,
+                                        // which are matched by slug.
+                                        var _favCity = _tempCities.FirstOrDefault(x => x.Name == cities.Name);
+                                        var fav = Common.lstFavoriteLocation.Where(x => x.Name == _favCity?.Name).FirstOrDefault();
+                                        if (_favCity != null)
+                                        {
+                                            if (fav != null)
+                                            {
+                                                _favCity.FavImgSource = Resources.FavoriteIconSelected;
+                                                _favCity.IsFavorite = true;
+                                            }
+                                            else
+                                            {
+                                                _favCity.FavImgSource = Resources.FavoriteIconUnSelected;
+                                                _favCity.IsFavorite = false;
+                                            }
+                                            _favCity.AddedWithVirtualFilter = cities.AddedWithVirtualFilter;
+                                            _favCity.AddedWithTorFilter = cities.AddedWithTorFilter;
+                                            _favCity.AddedWithQRFilter = cities.AddedWithQRFilter;
+                                            _favCity.AddedWithP2pFilter = cities.AddedWithP2pFilter;
+                                            _favCity.AddedWithObfFilter = cities.AddedWithObfFilter;
+                                            _favCity.CopyProperties(_tempFavoriteLocation);
+                                            _tempFavoriteLocation.DateCreated = cities.DateCreated;
+                                            _tempFavoriteLocation.IsCity = true;
+                                            _tempFavoriteLocation.NasIdentifier = cities.NasIdentifier;
+                                            _tempFavoriteLocation.GotThumbsUp = cities.GotThumbsUp;
+                                            _tempFavoriteLocation.GotThumbsDown = cities.GotThumbsDown;
+                                            lstTempCities.Add(_favCity);
+                                        }
+                                        else if (_favCity == null && AtomModel.LocationsRecentCache != null && AtomModel.LocationsRecentCache.Count > 0 && AtomModel.LocationsRecentCache.Any(x => x.Name.ToLower() == cities.Name.ToLower()))
+                                        {
+                                            _tempFavoriteLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.Name == cities.Name);
+                                        }
+                                        else if (_favCity == null && AtomModel.LocationsRecent != null && AtomModel.LocationsRecent.Count > 0 && AtomModel.LocationsRecent.Any(x => x.Name.ToLower() == cities.Name.ToLower()))
+                                        {
+                                            _tempFavoriteLocation = AtomModel.LocationsRecent.FirstOrDefault(x => x.Name == cities.Name);
+                                        }
+                                        if (_tempLocationsRecent == null)
+                                        {
+                                            _tempLocationsRecent = new List<LocationModel>();
+                                        }
+                                        _tempLocationsRecent.Add(_tempFavoriteLocation);
+                                    }
+                                }
+                            }
+                        }
+
+                        // Both properties now refer to the same full list. When LocationsRecent is
+                        // later replaced by the top-three list, the cache keeps every rebuilt
+                        // entry.
+                        AtomModel.LocationsRecent = _tempLocationsRecent;
+                        AtomModel.LocationsRecentCache = AtomModel.LocationsRecent;
+
+                        // ProtocolSupported marks each favourite as usable with the current
+                        // protocol. Names are compared case-insensitively against the protocol's
+                        // countries or cities.
+                        if (Common.lstFavoriteLocation != null && Common.lstFavoriteLocation.Count > 0)
+                        {
+                            for (int i = 0; i <= Common.lstFavoriteLocation.Count - 1; i++)
+                            {
+                                // Channel favourites skip the country and city checks.
+                                if (Common.lstFavoriteLocation[i].IsChannel)
+                                {
+                                    if (Common.lstFavoriteLocation.Where(x => x.Name.ToLower() == Common.lstFavoriteLocation[i].Name.ToLower())?.ToList()?.FirstOrDefault() == null)
+                                    {
+                                        Common.lstFavoriteLocation[i].ProtocolSupported = false;
+                                    }
+                                    else
+                                    {
+                                        Common.lstFavoriteLocation[i].ProtocolSupported = true;
+                                    }
+                                    continue;
+                                }
+                                if (!Common.lstFavoriteLocation[i].IsCity)
+                                {
+                                    if (AtomModel.Countries.Where(x => x.Name.ToLower() == Common.lstFavoriteLocation[i].Name.ToLower())?.ToList()?.FirstOrDefault() == null)
+                                    {
+                                        Common.lstFavoriteLocation[i].ProtocolSupported = false;
+                                    }
+                                    else
+                                    {
+                                        Common.lstFavoriteLocation[i].ProtocolSupported = true;
+                                    }
+                                }
+                                else
+                                {
+                                    if (AtomModel.Cities.Where(x => x.Name.ToLower() == Common.lstFavoriteLocation[i].Name.ToLower())?.ToList()?.FirstOrDefault() == null)
+                                    {
+                                        Common.lstFavoriteLocation[i].ProtocolSupported = false;
+                                    }
+                                    else
+                                    {
+                                        Common.lstFavoriteLocation[i].ProtocolSupported = true;
+                                    }
+                                }
+                            }
+                        }
+                        // The star on every country is reset from the favourites list by exact
+                        // name, so removed favourites lose their star too.
+                        for (int i = 0; i <= _tempCountries.Count - 1; i++)
+                        {
+                            var country = Common.lstFavoriteLocation.Where(x => x.Name == _tempCountries[i].Name).FirstOrDefault();
+                            if (country != null)
+                            {
+                                _tempCountries[i].FavImgSource = Resources.FavoriteIconSelected;
+                                _tempCountries[i].IsFavorite = true;
+                            }
+                            else
+                            {
+                                _tempCountries[i].FavImgSource = Resources.FavoriteIconUnSelected;
+                                _tempCountries[i].IsFavorite = false;
+                            }
+                        }
+                        // Recent entries get the same support flag. Channels are matched by Id in
+                        // AtomModel.Channels, countries and cities by case-insensitive name.
+                        if (AtomModel.LocationsRecent != null && AtomModel.LocationsRecent.Count > 0)
+                        {
+                            for (var i = 0; i <= AtomModel.LocationsRecent.Count - 1; i++)
+                            {
+
+                                if (AtomModel.LocationsRecent[i].IsChannel)
+                                {
+                                    var cc = AtomModel.Channels.Where(x => x.Id == AtomModel.LocationsRecent[i].Id)?.ToList()
+                                        ?.FirstOrDefault();
+                                    if (cc == null)
+                                    {
+                                        AtomModel.LocationsRecent[i].ProtocolSupported = false;
+                                    }
+                                    else
+                                    {
+                                        AtomModel.LocationsRecent[i].ProtocolSupported = true;
+                                    }
+                                    continue;
+                                }
+                                if (!AtomModel.LocationsRecent[i].IsCity)
+                                {
+                                    var cc = AtomModel.Countries
+                                        .Where(x => x.Name.ToLower() == AtomModel.LocationsRecent[i]?.Name?.ToLower())?.ToList()
+                                        ?.FirstOrDefault();
+                                    if (cc == null)
+                                    {
+                                        AtomModel.LocationsRecent[i].ProtocolSupported = false;
+                                    }
+                                    else
+                                    {
+                                        AtomModel.LocationsRecent[i].ProtocolSupported = true;
+                                    }
+                                }
+                                else
+                                {
+                                    var cc = AtomModel.Cities.Where(x => x.Name.ToLower() == AtomModel.LocationsRecent[i].Name.ToLower())?.ToList()
+                                        ?.FirstOrDefault();
+                                    if (cc == null)
+                                    {
+                                        AtomModel.LocationsRecent[i].ProtocolSupported = false;
+                                    }
+                                    else
+                                    {
+                                        AtomModel.LocationsRecent[i].ProtocolSupported = true;
+                                    }
+                                }
+                            }
+                        }
+                        // Only the three newest entries by DateCreated are kept. For example, five
+                        // entries become the newest three, and two entries stay two.
+                        var lstTop3LocationsRecent = AtomModel.LocationsRecent?.OrderByDescending(x => x.DateCreated)
+                                                                                                                .Take(3)
+                                                                                                                .ToList();
+                        AtomModel.LocationsRecent = lstTop3LocationsRecent;
+
+                        LocationsRecent = new BindableCollection<LocationModel>(AtomModel.LocationsRecent);
+
+                        if (Common.lstFavoriteLocation != null)
+                        {
+                            FavoriteLocationRecent = new BindableCollection<LocationModel>(Common.lstFavoriteLocation);
+                            // ToList forces the lazy Select to run. Without it, ShowPing would
+                            // never be set on the favourites.
+                            FavoriteLocationRecent.Select(c =>
+                            {
+                                c.ShowPing = IsShowPingValues;
+                                return c;
+                            }).ToList();
+                        }
+
+                        // AtomModel keeps the countries in name order, while the bound Countries
+                        // collection is ordered by Rank.
+                        AtomModel.Countries = _tempCountries;
+                        AtomModel.Cities = _tempCities;
+
+                        Countries = new BindableCollection<CountryModel>(_tempCountries.OrderBy(y => y.Rank));
+                        Cities = new BindableCollection<CityModel>(_tempCities);
+                        // Marking the locations as loaded lets a later ViewLoaded skip the fetch
+                        // when the filtered count still matches.
+                        Common.HasCountriesLoaded = true;
+                        // The user's last sort order is applied after Countries is rebuilt,
+                        // because rebuilding drops any sorting.
+                        RestoredLastSortingOrder();
+                    });
+                }
+
+                // These steps run whether or not locations were fetched, so the dedicated, fastest
+                // and filtered views always reflect the current data.
+                BindDedicatedIp();
+                ProcessFastestLocation();
+
+                OnFav = new ProgressRing().IsActive = false;
+                txtLocationSearchBar = !OnFav;
+                SelectLocationWithPingValues();
+                BackToCountry();
+                RebindLocation();
+                // The time uses the month name, a two-digit day, the four-digit year and a 12-hour
+                // clock with AM/PM, in the current culture.
+                LastPingTime = Resources.LastPingPrefix + " " + DateTime.Now.ToString("MMMM dd, yyyy hh:mm tt");
+                // With no saved filters all servers are shown. Otherwise the saved filters are
+                // applied again via ResetFilters(false).
+                if (AtomModel.locationFilters == null)
+                    AtomModel.locationFilters = new List<LocationFilter>();
+                if (AtomModel.locationFilters.Count <= 0)
+                    AllServers();
+                else ResetFilters(false);
+            }
+            catch (Exception)
+            {
+            }
+            // This also runs after a swallowed exception, so the progress state never stays on
+            // after a failed load.
+            OnFav = new ProgressRing().IsActive = false;
+        }
+    }
+}
