@@ -1855,7 +1855,7 @@ namespace PelvaTec.App.Models
             LocationModel model = new LocationModel();
             // Matching properties are copied from the country first. Country and City are then set
             // explicitly so the copy cannot leave them unset.
-            Extension.Extension.CopyProperties(recommendedCountry, model);
+            Extension.CopyProperties(recommendedCountry, model);
             model.Country = recommendedCountry;
             model.City = recommendedCity;
             return model;

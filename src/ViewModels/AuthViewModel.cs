@@ -35,7 +35,7 @@ namespace PelvaTec.App.ViewModels
 
         public void CreateAccountButton()
         {
-            FusionAuthLogin(isSignup: true);
+            FusionAuthLogin(signup: true);
             // The flag is set only after FusionAuthLogin returns, so code running inside that call
             // still sees the old value.
             Common.IsFromSignUp = true;

@@ -576,7 +576,7 @@ namespace PelvaTec.App.ViewModels
                     settings.WindowStyle = WindowStyle.None;
                     var switchAccount = IoC.Get<SwitchAccountViewModel>();
 
-                    System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke((System.Action)(() =>
                     {
                         windowManager.ShowDialog(switchAccount, null, settings);
                     }));
@@ -826,9 +826,9 @@ namespace PelvaTec.App.ViewModels
                                                         internalError,
                                                         code,
                                                         _migrationMethod,
-                                                        fetch_user_details_source: this._fetchUserDetailsSource,
-                                                        fetch_user_details_action: this._fetchUserDetailsAction,
-                                                        grant_code: this._grantCode);
+                                                        source: this._fetchUserDetailsSource,
+                                                        action: this._fetchUserDetailsAction,
+                                                        grantCode: this._grantCode);
 
             string message = Resources.LoginFailureErrorMessage;
 

@@ -157,7 +157,7 @@ namespace PelvaTec.App.ViewModels
             MessageBoxResponse messageBoxResponse = MessageBoxResponse.Primary;
             if (Common.IsElteNia)
             {
-                messageBoxResponse = ShowElteNiaAccountExpiredMessage(message);
+                messageBoxResponse = ShowGigaNewsAccountExpiredMessage(message);
             }
             else
             {

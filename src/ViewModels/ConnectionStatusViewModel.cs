@@ -103,7 +103,7 @@ namespace PelvaTec.App.ViewModels
                     try
                     {
                         StatusModel status = new StatusModel();
-                        status.CurrentStatus = CurrentStatus.Disconnected;
+                        status.CurrentStatus = Entity.Enums.CurrentStatus.Disconnected;
                         status.Country = string.Empty;
                         status.Ip = string.Empty;
                         status.Flag = string.Empty;
@@ -229,7 +229,7 @@ namespace PelvaTec.App.ViewModels
 
                 // Disconnected resets the counters, timer and tray menu before any error or kill
                 // switch dialog is shown.
-                if (currentStatus.CurrentStatus == CurrentStatus.Disconnected)
+                if (currentStatus.CurrentStatus == Entity.Enums.CurrentStatus.Disconnected)
                 {
                     if (AtomModel.IsEnableNetworkAnalysis && SpeedMeasurementModel.IsConnectionSpeedTestProcessStarted)
                     {
@@ -355,7 +355,7 @@ namespace PelvaTec.App.ViewModels
                         });
                     }
                 }
-                else if (currentStatus.CurrentStatus == CurrentStatus.Connected)
+                else if (currentStatus.CurrentStatus == Entity.Enums.CurrentStatus.Connected)
                 {
                     // The session count is persisted by the SaveSettings call a few lines below.
                     Common.UserSettings.NumberOfSessions++;
@@ -580,7 +580,7 @@ namespace PelvaTec.App.ViewModels
             }
 
             // Dedicated Ip flow 
-            if (currentStatus.CurrentStatus != CurrentStatus.Connected)
+            if (currentStatus.CurrentStatus != Entity.Enums.CurrentStatus.Connected)
             {
                 // Any status other than Connected re-arms the dedicated IP check, so the check
                 // below runs once per established connection.
@@ -588,7 +588,7 @@ namespace PelvaTec.App.ViewModels
             }
             // Runs for IP updates as well as state changes. It is skipped while the reported IP is
             // still null, so the flag stays armed until an IP arrives.
-            if (AtomModel.connectingFrom == ConnectingFrom.Dedicated && currentStatus.CurrentStatus == CurrentStatus.Connected && currentStatus.Ip != null && Common.IsRunDedicatedIpFlow)
+            if (AtomModel.connectingFrom == ConnectingFrom.Dedicated && currentStatus.CurrentStatus == Entity.Enums.CurrentStatus.Connected && currentStatus.Ip != null && Common.IsRunDedicatedIpFlow)
             {
                 Common.IsRunDedicatedIpFlow = false;
                 // The tunnel came up on an IP other than the assigned dedicated one, which is
@@ -677,7 +677,7 @@ namespace PelvaTec.App.ViewModels
                             if (_countriesConnectViewModel.FastestLocation != null)
                             {
                                 AtomModel.ConnectedTo = ConnectedTo.FastestCity;
-                                SetCountryCityFlag(new StatusModel { Country = _countriesConnectViewModel.FastestLocation.CountrySlug, City = _countriesConnectViewModel.FastestLocation.City.Name, CurrentStatus = CurrentStatus.Disconnected });
+                                SetCountryCityFlag(new StatusModel { Country = _countriesConnectViewModel.FastestLocation.CountrySlug, City = _countriesConnectViewModel.FastestLocation.City.Name, CurrentStatus = Entity.Enums.CurrentStatus.Disconnected });
                                 var protocol = string.Empty;
                                 // Automatic protocol is passed by the literal name "Automatic".
                                 // Otherwise the selected protocol's display name is sent.

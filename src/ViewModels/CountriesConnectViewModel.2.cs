@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using PelvaTec.App.Extension;
-using PelvaTec.App.Extensions;
 using PelvaTec.App.Models;
 using PelvaTec.App.Properties;
 using PelvaTec.App.UserInterface;

@@ -97,7 +97,7 @@ namespace PelvaTec.App.ViewModels
                     // call). A manually chosen protocol other than ikev2 therefore gets a warning,
                     // with the slug put in place of "$$". Cancel aborts before any state is
                     // changed.
-                    if (!Common.UserSettings.IsAutomaticProtocol && Common.UserSettings.SelectedProtocol.ProtocolSlug.ToLower() != "ikev2" && MessageBoxExtended.Show(Resources.DedicatedIpWarningMessage.Replace("$$", Common.UserSettings.SelectedProtocol.ProtocolSlug), Resources.Warning, System.Windows.MessageBoxButton.YesNo, Resources.Warning, buttonOkText: Resources.Proceed, buttonCancelText: Resources.Cancel) == System.Windows.MessageBoxResult.Cancel)
+                    if (!Common.UserSettings.IsAutomaticProtocol && Common.UserSettings.SelectedProtocol.ProtocolSlug.ToLower() != "ikev2" && MessageBoxExtended.Show(Resources.DedicatedIpWarningMessage.Replace("$$", Common.UserSettings.SelectedProtocol.ProtocolSlug), Resources.Warning, System.Windows.MessageBoxButton.YesNo, Resources.Warning, buttonOkayText: Resources.Proceed, buttonCancelText: Resources.Cancel) == System.Windows.MessageBoxResult.Cancel)
                     {
                         return;
                     }
@@ -164,7 +164,7 @@ namespace PelvaTec.App.ViewModels
                     else if (Common.IsDisabledUser)
                     {
                         // Choosing Chat Now opens the support page and logs the live-chat event.
-                        if (MessageBoxExtended.Show(Resources.AccountDisabledMessage, Resources.AccountDisabled, System.Windows.MessageBoxButton.YesNo, Resources.PelvaTecAlert, buttonOkText: Resources.ChatNow, buttonCancelText: Resources.NotNow) == System.Windows.MessageBoxResult.OK)
+                        if (MessageBoxExtended.Show(Resources.AccountDisabledMessage, Resources.AccountDisabled, System.Windows.MessageBoxButton.YesNo, Resources.PelvaTecAlert, buttonOkayText: Resources.ChatNow, buttonCancelText: Resources.NotNow) == System.Windows.MessageBoxResult.OK)
                         {
                             Helper.BrowserHelper.OpenBrowser(string.Empty, "https://www.vendor.example/support/");
                             _mixpanelService.FireEvent("app_route_live_chat", AtomModel.HostingID);
@@ -426,7 +426,7 @@ namespace PelvaTec.App.ViewModels
                     }
                     else if (Common.IsDisabledUser)
                     {
-                        if (MessageBoxExtended.Show(Resources.AccountDisabledMessage, Resources.AccountDisabled, System.Windows.MessageBoxButton.YesNo, Resources.PelvaTecAlert, buttonOkText: Resources.ChatNow, buttonCancelText: Resources.NotNow) == System.Windows.MessageBoxResult.OK)
+                        if (MessageBoxExtended.Show(Resources.AccountDisabledMessage, Resources.AccountDisabled, System.Windows.MessageBoxButton.YesNo, Resources.PelvaTecAlert, buttonOkayText: Resources.ChatNow, buttonCancelText: Resources.NotNow) == System.Windows.MessageBoxResult.OK)
                         {
                             Helper.BrowserHelper.OpenBrowser(string.Empty, "https://www.vendor.example/support/");
                             _mixpanelService.FireEvent("app_route_live_chat", AtomModel.HostingID);

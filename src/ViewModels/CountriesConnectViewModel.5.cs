@@ -7,7 +7,6 @@ namespace PelvaTec.App.ViewModels
     using System.Windows.Controls;
     using System.Windows.Threading;
     using Caliburn.Micro;
-    using PelvaTec.App.Core;
     using PelvaTec.App.Extension;
     using PelvaTec.App.Infrastructure;
     using PelvaTec.App.Models;
@@ -449,7 +448,7 @@ namespace PelvaTec.App.ViewModels
             {
                 StatusModel locModel = new StatusModel();
                 locModel.Country = this.FastestCountry.Name;
-                locModel.CurrentStatus = CurrentStatus.Disconnect;
+                locModel.CurrentStatus = Entity.Enums.CurrentStatus.Disconnect;
                 locModel.IsFavorite = this.FastestCountry.IsFavorite;
                 if (this.FastestCountry != null)
                 {
@@ -528,7 +527,7 @@ namespace PelvaTec.App.ViewModels
                 // Country comes from the fastest location's own name and City from its city.
                 locModel.Country = this.FastestLocation.Name;
                 locModel.City = this.FastestLocation.City.Name;
-                locModel.CurrentStatus = CurrentStatus.Disconnect;
+                locModel.CurrentStatus = Entity.Enums.CurrentStatus.Disconnect;
                 locModel.IsFavorite = this.FastestLocation.IsFavorite;
                 if (this.FastestLocation != null)
                 {

@@ -81,7 +81,7 @@ namespace PelvaTec.App.ViewModels
                     {
                         _atomService.Disconnect(true);
                         Dictionary<string, object> MixPanelPropertiesDictionary = new Dictionary<string, object>();
-                        MixPanelPropertiesDictionary.Add("selected_interface", AtomModel.LastConnectedTo.GetEnumDescription());
+                        MixPanelPropertiesDictionary.Add("selected_interface", Extensions.GetEnumDescription(AtomModel.LastConnectedTo));
                         MixPanelPropertiesDictionary.Add("iks_enabled", AtomModel.IsIksEnable);
                         MixPanelPropertiesDictionary.Add("is_obfuscated_server_requested", AtomModel.isObfSupported);
                         MixPanelPropertiesDictionary.Add("is_quantum_resistant_server_requested", AtomModel.isQrSupported);
@@ -320,7 +320,7 @@ namespace PelvaTec.App.ViewModels
         {
             MessageBoxResponse dlgRsp = MessageBoxResponse.Primary;
             if (Common.IsElteNia)
-                dlgRsp = ShowElteNiaAccountExpiredMessage(message);
+                dlgRsp = ShowGigaNewsAccountExpiredMessage(message);
             else
                 dlgRsp = ShowAccountExpiredMessage(message);
             Dictionary<string, object> MixPanelPropertiesDictionary = new MixpanelProperties().MixPanelPropertiesDictionary;

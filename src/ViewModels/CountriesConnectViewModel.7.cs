@@ -25,6 +25,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using static PelvaTec.App.Common;
+using Resources = PelvaTec.App.Properties.Resources;
 
 namespace PelvaTec.App.ViewModels
 {

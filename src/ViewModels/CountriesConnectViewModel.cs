@@ -1,4 +1,3 @@
-using PelvaTec.App.Common;
 using PelvaTec.App.Models;
 using PelvaTec.App.Views;
 using Caliburn.Micro;

@@ -240,7 +240,7 @@ namespace PelvaTec.App.ViewModels
                 MessageBoxResponse response = MessageBoxResponse.Primary;
                 if (Common.IsElteNia)
                 {
-                    response = QuickConnectViewModel.ShowElteNiaAccountExpiredMessage(Common.AccountExpiredMessage);
+                    response = QuickConnectViewModel.ShowGigaNewsAccountExpiredMessage(Common.AccountExpiredMessage);
                 }
                 else
                 {
@@ -1032,13 +1032,13 @@ namespace PelvaTec.App.ViewModels
                 if (!AtomModel.IsConnected)
                 {
                     _settingsViewModel.IsAutomaticProtocol = false;
-                    _countriesConnectViewModel.ConnectCountry(_countryProvidedByUser, isSpecificCountry: false, isDeeplink: true, isBadProtocol: true, forceDisconnected: false);
+                    _countriesConnectViewModel.ConnectCountry(_countryProvidedByUser, IsFromAutoConnectOnLaunch: false, ShouldIgnoreQRFilter: false, IsFromDeepLinks: true, IsProtcolChange: true);
                 }
                 _commonProperties.IsHidePopupsForDeepLinkActions = false;
             }
             else
             {
-                _countriesConnectViewModel.ConnectCountry(_countryProvidedByUser, isSpecificCountry: false, isDeeplink: true, isBadProtocol: true, forceDisconnected: false);
+                _countriesConnectViewModel.ConnectCountry(_countryProvidedByUser, IsFromAutoConnectOnLaunch: false, ShouldIgnoreQRFilter: false, IsFromDeepLinks: true, IsProtcolChange: true);
             }
         }
 

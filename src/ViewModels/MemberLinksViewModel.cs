@@ -1,5 +1,6 @@
 namespace PelvaTec.App.ViewModels
 {
+    using Caliburn.Micro;
     using Entity.Enums;
     using Entity.Models;
     using Microsoft.Toolkit.Uwp.Notifications;

@@ -26,6 +26,7 @@ using PelvaTec.App.Extension;
 
 namespace PelvaTec.App.ViewModels
 {
+    using App = global::PelvaTec.App;
     /// <summary>
     /// Preferences screen. It receives location, split-app and tray-notification messages through
     /// the event aggregator.

@@ -466,7 +466,7 @@ namespace PelvaTec.App.ViewModels
             {
                 LocationModel tempLocation = new LocationModel();
 
-                Extension.CopyProperties(country, tempLocation);
+                Extension.Extension.CopyProperties(country, tempLocation);
                 Common.UserSettings.AutoConnectSelectedLocation = new LocationModel();
                 Common.UserSettings.AutoConnectSelectedLocation = tempLocation;
 
@@ -491,7 +491,7 @@ namespace PelvaTec.App.ViewModels
             if (city != null)
             {
                 LocationModel tempLocation = new LocationModel();
-                Extension.CopyProperties(city, tempLocation);
+                Extension.Extension.CopyProperties(city, tempLocation);
 
                 Common.UserSettings.AutoConnectSelectedLocation = new LocationModel();
                 Common.UserSettings.AutoConnectSelectedLocation = tempLocation;

@@ -1,0 +1,9 @@
+using PelvaTec.Core.Interfaces;
+
+namespace PelvaTec.Core.Factory
+{
+    public class AunthenticationManagerFactory : IFactory
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.Core.Interfaces
+{
+    public interface IFactory
+    {
+
+    }
+}

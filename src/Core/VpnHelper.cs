@@ -1,0 +1,7 @@
+namespace PelvaTec.Core
+{
+    public class VpnHelper
+    {
+
+    }
+}

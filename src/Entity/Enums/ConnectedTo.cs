@@ -1,0 +1,30 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum ConnectedTo
+    {
+        _CountryConnectTo3,
+        _CountryConnectTo5,
+        _LocationConnectTo,
+        _None,
+        _QRConnectTo,
+        _RecommendationConnectTo,
+        AutomaticLaunch,
+        Channel,
+        CONNECTMAIN,
+        CONNECTTAB,
+        DedicatedIp,
+        Fastest,
+        FastestCity,
+        Favorites,
+        Location,
+        LocationsScreen,
+        None,
+        Null,
+        Quick,
+        QuickConnect,
+        Recent,
+        Recents,
+        SplashActivity,
+        TrayIcon
+    }
+}

@@ -1,0 +1,14 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum ConnectionInitiatedBy
+    {
+        Countries,
+        LocationsScreen,
+        None,
+        System,
+        SystemStart,
+        Tray,
+        User,
+        Vpn
+    }
+}

@@ -1,0 +1,11 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum CurrentStatus
+    {
+        Connected,
+        Connecting,
+        ConnectionDrop,
+        Disconnect,
+        Disconnected
+    }
+}

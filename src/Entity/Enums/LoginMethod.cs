@@ -1,0 +1,11 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum LoginMethod
+    {
+        Email,
+        Fusion,
+        Id,
+        Password,
+        Secret
+    }
+}

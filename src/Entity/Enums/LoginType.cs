@@ -1,0 +1,11 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum LoginType
+    {
+        FusionAuth,
+        Guest,
+        SecretKey,
+        Trial,
+        User
+    }
+}

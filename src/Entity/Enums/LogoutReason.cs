@@ -1,0 +1,8 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum LogoutReason
+    {
+        migration_consent_popup,
+        profile
+    }
+}

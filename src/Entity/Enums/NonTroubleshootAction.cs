@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum NonTroubleshootAction
+    {
+        VpnLink
+    }
+}

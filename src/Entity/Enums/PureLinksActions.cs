@@ -1,0 +1,8 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum PureLinksActions
+    {
+        Connect,
+        connect
+    }
+}

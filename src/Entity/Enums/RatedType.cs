@@ -1,0 +1,9 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum RatedType
+    {
+        None,
+        ThumbsDown,
+        ThumbsUp
+    }
+}

@@ -1,0 +1,13 @@
+namespace PelvaTec.Entity.Enums
+{
+    public enum UserStatusCode
+    {
+        country_igeolock,
+        DISABLED,
+        DisabledUser,
+        EXPIRED,
+        ExpiredUser,
+        INACTIVE,
+        TryTimedOut
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace PelvaTec.Entity.Exceptions
+{
+    public class ForceLogoutException : System.Exception
+    {
+
+    }
+}

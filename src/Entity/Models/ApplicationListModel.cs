@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models
+{
+    public class ApplicationListModel
+    {
+
+    }
+}

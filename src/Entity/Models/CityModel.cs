@@ -1,0 +1,39 @@
+namespace PelvaTec.Entity.Models
+{
+    public class CityModel
+    {
+        public bool? AddedWithObfFilter { get; set; }
+
+        public bool? AddedWithP2pFilter { get; set; }
+
+        public bool? AddedWithQRFilter { get; set; }
+
+        public object AddedWithTorFilter { get; set; }
+
+        public object AddedWithVirtualFilter { get; set; }
+
+        public string CountrySlug { get; set; }
+
+        public string FavImgSource { get; set; }
+
+        public bool FromTrayIcon { get; set; }
+
+        public object GotThumbsDown { get; set; }
+
+        public object GotThumbsUp { get; set; }
+
+        public bool IsFavorite { get; set; }
+
+        public bool IsFromDashboardRecentBox { get; set; }
+
+        public bool IsLocked { get; set; }
+
+        public int Latency { get; set; }
+
+        public string Name { get; set; }
+
+        public object NasIdentifier { get; set; }
+
+        public bool ShowPing { get; set; }
+    }
+}

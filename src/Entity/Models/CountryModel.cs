@@ -1,0 +1,51 @@
+namespace PelvaTec.Entity.Models
+{
+    public class CountryModel
+    {
+        public bool? AddedWithObfFilter { get; set; }
+
+        public bool? AddedWithP2pFilter { get; set; }
+
+        public bool? AddedWithQRFilter { get; set; }
+
+        public bool? AddedWithTorFilter { get; set; }
+
+        public bool? AddedWithVirtualFilter { get; set; }
+
+        public string CountrySlug { get; set; }
+
+        public string FavImgSource { get; set; }
+
+        public string Flag { get; set; }
+
+        public bool FromTrayIcon { get; set; }
+
+        public object GotThumbsDown { get; set; }
+
+        public object GotThumbsUp { get; set; }
+
+        public bool IsFavorite { get; set; }
+
+        public bool IsFromDashboardRecentBox { get; set; }
+
+        public bool IsLocked { get; set; }
+
+        public object ISOCode { get; set; }
+
+        public bool? IsP2P { get; set; }
+
+        public bool IsRecommendedCountry { get; set; }
+
+        public bool IsRecommendedForFreemium { get; set; }
+
+        public int Latency { get; set; }
+
+        public string Name { get; set; }
+
+        public object NasIdentifier { get; set; }
+
+        public object Rank { get; set; }
+
+        public bool ShowPing { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class AppSurveyBody
+    {
+        public InAppSurvey in_app_survey { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class AppSurveyReply
+    {
+        public AppSurveyBody body { get; set; }
+    }
+}

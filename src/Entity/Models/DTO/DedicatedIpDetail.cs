@@ -1,0 +1,11 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class DedicatedIpDetail
+    {
+        public object country_iso { get; set; }
+
+        public string host { get; set; }
+
+        public string ip { get; set; }
+    }
+}

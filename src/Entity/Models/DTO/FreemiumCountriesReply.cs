@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class FreemiumCountriesReply
+    {
+        public FreemiumCountriesBody body { get; set; }
+    }
+}

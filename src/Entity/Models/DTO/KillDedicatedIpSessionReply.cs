@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class KillDedicatedIpSessionReply
+    {
+        public ReplyHeader header { get; set; }
+    }
+}

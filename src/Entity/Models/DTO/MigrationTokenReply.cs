@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class MigrationTokenReply
+    {
+        public MigrationTokenBody body { get; set; }
+    }
+}

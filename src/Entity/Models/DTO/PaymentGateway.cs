@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class PaymentGateway
+    {
+        public string Name { get; set; }
+    }
+}

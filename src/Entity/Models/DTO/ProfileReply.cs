@@ -1,0 +1,9 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class ProfileReply
+    {
+        public ProfileReply_body body { get; set; }
+
+        public ReplyHeader header { get; set; }
+    }
+}

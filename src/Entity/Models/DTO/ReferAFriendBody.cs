@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class ReferAFriendBody
+    {
+        public string ReferalLink { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class ReferAFriendReply
+    {
+        public ReferAFriendBody body { get; set; }
+    }
+}

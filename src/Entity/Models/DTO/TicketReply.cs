@@ -1,0 +1,9 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class TicketReply
+    {
+        public TicketBody body { get; set; }
+
+        public ReplyHeader header { get; set; }
+    }
+}

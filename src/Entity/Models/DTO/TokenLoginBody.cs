@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class TokenLoginBody
+    {
+        public string code { get; set; }
+    }
+}

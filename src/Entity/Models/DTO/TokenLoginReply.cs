@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models.DTO
+{
+    public class TokenLoginReply
+    {
+        public TokenLoginBody body { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.Entity.Models
+{
+    public class InitializingStatusModel
+    {
+        public bool IsInitializingSuccess { get; set; }
+    }
+}

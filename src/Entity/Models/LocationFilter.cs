@@ -1,0 +1,35 @@
+namespace PelvaTec.Entity.Models
+{
+    public enum LocationFilter
+    {
+        _None,
+        _ObfuscatedServer,
+        _P2PServer,
+        _QRServer,
+        _TORServer,
+        _VirtualServer,
+        AllLocations,
+        Favourites,
+        None,
+        Obf,
+        OBFUSCATED,
+        ObfuscatedServers,
+        ObfuscationFilter,
+        P2P,
+        P2p,
+        P2PFilter,
+        P2PServers,
+        Qr,
+        QRFilter,
+        QUANTUM,
+        QuantumServers,
+        TOR,
+        Tor,
+        TorFilter,
+        TorServers,
+        VIRTUAL,
+        Virtual,
+        VirtualFilter,
+        VirutalServers
+    }
+}

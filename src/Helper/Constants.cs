@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Helper
+{
+    public static class Constants
+    {
+        public static string UrlMemberAreaAddons { get; set; }
+    }
+}

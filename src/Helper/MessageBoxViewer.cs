@@ -1,0 +1,9 @@
+using PelvaTec.App.Interface;
+
+namespace PelvaTec.App.Helper
+{
+    public class MessageBoxViewer : IMessageBoxViewer
+    {
+
+    }
+}

@@ -1,0 +1,9 @@
+using PelvaTec.Core.Interfaces;
+
+namespace PelvaTec.Infrastructure
+{
+    public class InAppBrowserLauncher : IBrowserLauncher
+    {
+
+    }
+}

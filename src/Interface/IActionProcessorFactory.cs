@@ -1,0 +1,10 @@
+using PelvaTec.App.Handlers;
+using PelvaTec.Entity.Enums;
+
+namespace PelvaTec.App.Interface
+{
+    public interface IActionProcessorFactory
+    {
+        IActionHandler GetActionProcessor(PureLinksActions Action);
+    }
+}

@@ -1,0 +1,9 @@
+using PelvaTec.Entity.Models.DTO;
+
+namespace PelvaTec.App.Interface
+{
+    public interface IAddonPurchaseEngine
+    {
+        void Purchase(AddonType p0);
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Interface
+{
+    public interface IPureLinkEngine
+    {
+        void Process(string p0);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Microsoft.Shell
+{
+    public enum WM
+    {
+
+    }
+}

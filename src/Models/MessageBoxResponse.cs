@@ -1,0 +1,9 @@
+namespace PelvaTec.App.Models
+{
+    public enum MessageBoxResponse
+    {
+        Primary,
+        Secondary,
+        Tertiary
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Models
+{
+    public class OnChangeShowMinimizeToTrayNotificationSetting
+    {
+        public bool Value { get; set; }
+    }
+}

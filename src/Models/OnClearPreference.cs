@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Models
+{
+    public class OnClearPreference
+    {
+        public bool ClearCountryViewModelProps { get; set; }
+    }
+}

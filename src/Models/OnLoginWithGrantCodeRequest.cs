@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Models
+{
+    public class OnLoginWithGrantCodeRequest
+    {
+        public string GrantCode { get; set; }
+    }
+}

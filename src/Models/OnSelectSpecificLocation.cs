@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Models
+{
+    public class OnSelectSpecificLocation
+    {
+        public string SelectedLocation { get; set; }
+    }
+}

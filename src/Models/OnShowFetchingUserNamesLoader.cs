@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Models
+{
+    public class OnShowFetchingUserNamesLoader
+    {
+        public bool ShowFetchingUserNamesLoader { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Models
+{
+    public class OnShowSubscribePremium
+    {
+        public bool ShowSubscribePremiumScreen { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Models
+{
+    public class OnShowSwitchAccountLoader
+    {
+        public bool ShowSwitchAccountLoader { get; set; }
+    }
+}

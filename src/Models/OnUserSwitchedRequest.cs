@@ -1,0 +1,7 @@
+namespace PelvaTec.App.Models
+{
+    public class OnUserSwitchedRequest
+    {
+        public bool IsReinitialize { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace PelvaTec.App.Models
+{
+    public enum UpdateType
+    {
+        AutoUpateApp,
+        None,
+        NoUpdate,
+        UnAvailable
+    }
+}

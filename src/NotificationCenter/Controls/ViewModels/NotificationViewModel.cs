@@ -1,0 +1,7 @@
+namespace NotificationCenter.Controls.ViewModels
+{
+    public class NotificationViewModel
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace NotificationCenter.Infrastructure.Handlers
+{
+    public interface INotificationUIHandler
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace NotificationCenter.Infrastructure.Models
+{
+    public class LocalizedText
+    {
+        public object En { get; set; }
+    }
+}

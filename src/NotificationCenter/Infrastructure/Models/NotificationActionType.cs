@@ -1,0 +1,8 @@
+namespace NotificationCenter.Infrastructure.Models
+{
+    public enum NotificationActionType
+    {
+        Click,
+        Dismiss
+    }
+}

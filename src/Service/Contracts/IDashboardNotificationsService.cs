@@ -1,0 +1,7 @@
+namespace PelvaTec.Service.Contracts
+{
+    public interface IDashboardNotificationsService
+    {
+
+    }
+}

@@ -1,0 +1,11 @@
+using PelvaTec.Entity.Enums;
+
+namespace PelvaTec.Service.Contracts
+{
+    public interface INotificationsService
+    {
+        void Deinitialize();
+        void Initialize();
+        event System.Action<int> NotificationsUnreadCountChanged;
+    }
+}

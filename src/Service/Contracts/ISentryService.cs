@@ -1,0 +1,9 @@
+using System;
+
+namespace PelvaTec.Service.Contracts
+{
+    public interface ISentryService
+    {
+        void LoggingException(System.Exception p0);
+    }
+}

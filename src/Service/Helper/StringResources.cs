@@ -1,0 +1,9 @@
+using System;
+
+namespace PelvaTec.Service.Helper
+{
+    public class StringResources
+    {
+        public System.Func<string, string> GetString { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelvaTec.Service
+{
+    public class MixpanelService
+    {
+        public static string Token { get; set; }
+    }
+}

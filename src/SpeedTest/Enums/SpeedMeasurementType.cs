@@ -1,0 +1,12 @@
+namespace PelvaTec.SpeedTest.Enums
+{
+    public enum SpeedMeasurementType
+    {
+        anonymousPingAndJitter,
+        anonymousPingAndJitterDuringConnection,
+        DuringConnection,
+        FastestServerDuringConnection,
+        PreConnection,
+        wholeSpeedTest
+    }
+}

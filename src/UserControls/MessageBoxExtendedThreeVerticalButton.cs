@@ -1,0 +1,7 @@
+namespace PelvaTec.App.UserControls
+{
+    public class MessageBoxExtendedThreeVerticalButton
+    {
+        public static Caliburn.Micro.IEventAggregator EventAggregator { get; set; }
+    }
+}

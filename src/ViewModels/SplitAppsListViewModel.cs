@@ -1,0 +1,7 @@
+namespace PelvaTec.App.ViewModels
+{
+    public class SplitAppsListViewModel
+    {
+
+    }
+}
