@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using PelvaTec.Core;
+using PelvaTec.Core.Interfaces;
+using PelvaTec.Service;
+using PelvaTec.Service.Contracts;
 using Unity;
 using Unity.Lifetime;
 
@@ -17,6 +22,11 @@ namespace PelvaTec.Infrastructure
         public static void RegisterContainer()
         {
             container = new UnityContainer();
+            var directory = SettingsLocation.Directory;
+            container.RegisterInstance<ILogger>(new Logger(Path.Combine(directory, "logs", "QuateVik.log")));
+            container.RegisterInstance<IMixpanelService>(new MixpanelService());
+            container.RegisterInstance<ISentryService>(new SentryService(App.Properties.Settings.Default.SentryDsn));
+            container.RegisterInstance<ICachingService>(new CachingService(Path.Combine(directory, "cache")));
         }
 
         public static void RegisterInstance<TService>(TService instance)

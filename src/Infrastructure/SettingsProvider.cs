@@ -18,7 +18,7 @@ namespace PelvaTec.Infrastructure
         public SettingsProvider(ISymmetricManager symmetricManager)
         {
             this.symmetricManager = symmetricManager;
-            FilePath = Path.Combine(App.App.SettingsDirectory, "user.settings");
+            FilePath = Path.Combine(SettingsLocation.Directory, "user.settings");
             if (File.Exists(FilePath))
             {
                 var saved = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(FilePath));

@@ -73,6 +73,18 @@ namespace PelvaTec.App.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SentryDsn {
+            get {
+                return ((string)(this["SentryDsn"]));
+            }
+            set {
+                this["SentryDsn"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("production")]
         public string Environment {
             get {

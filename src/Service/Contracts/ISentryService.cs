@@ -4,6 +4,6 @@ namespace PelvaTec.Service.Contracts
 {
     public interface ISentryService
     {
-        void LoggingException(System.Exception p0);
+        void LoggingException(Exception exception);
     }
 }

@@ -1,0 +1,34 @@
+using System;
+using PelvaTec.Service.Contracts;
+using Sentry;
+
+namespace PelvaTec.Service
+{
+    /// <summary>
+    /// Reports handled exceptions to Sentry when a DSN is set; with none it reports nothing.
+    /// </summary>
+    public class SentryService : ISentryService
+    {
+        private readonly string dsn;
+        private IDisposable sdk;
+
+        public SentryService(string dsn)
+        {
+            this.dsn = dsn;
+        }
+
+        public void LoggingException(Exception exception)
+        {
+            if (string.IsNullOrWhiteSpace(dsn) || exception == null)
+                return;
+            if (sdk == null)
+                sdk = SentrySdk.Init(options =>
+                {
+                    options.Dsn = dsn;
+                    options.Environment = App.Common.Environment;
+                    options.Release = App.Common.ProductVersion;
+                });
+            SentrySdk.CaptureException(exception);
+        }
+    }
+}
