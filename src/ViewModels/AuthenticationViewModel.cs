@@ -441,7 +441,7 @@ namespace PelvaTec.App.ViewModels
         /// </summary>
         public async Task<bool> ProcessLoginReply()
         {
-            if (Common.SelectedVpnUsername?.status == UserStatusCode.ExpiredUser.ToString())
+            if (Common.SelectedVpnUsername?.status == UserStatusCode.EXPIRED.ToString())
             {
                 Common.IsExpiredUser = false;
 
@@ -469,14 +469,14 @@ namespace PelvaTec.App.ViewModels
 
                 await ShowMessageBox(MessageBoxFor.ExpiredUser);
             }
-            else if (Common.SelectedVpnUsername?.status == UserStatusCode.DisabledUser.ToString())
+            else if (Common.SelectedVpnUsername?.status == UserStatusCode.DISABLED.ToString())
             {
                 Common.IsDisabledUser = true;
 
                 IsLoading = false;
                 await ShowMessageBox(MessageBoxFor.IsDisabledUser);
             }
-            else if (Common.SelectedVpnUsername?.status == Resources.InActive.ToString())
+            else if (Common.SelectedVpnUsername?.status == UserStatusCode.INACTIVE.ToString())
             {
                 Common.IsInActiveUser = true;
 
@@ -731,7 +731,7 @@ namespace PelvaTec.App.ViewModels
                                 ConnectionStatus.DoAchieved = Common.UserSettings.IsDoAchieved;
 
 
-                                if (AtomModel.Profile?.body.Status == UserStatusCode.ExpiredUser.ToString())
+                                if (AtomModel.Profile?.body.Status == UserStatusCode.EXPIRED.ToString())
                                 {
                                     Common.IsExpiredUser = false;
                                 }
@@ -741,7 +741,7 @@ namespace PelvaTec.App.ViewModels
                                 }
 
 
-                                if (AtomModel.Profile?.body.Status == UserStatusCode.DisabledUser.ToString())
+                                if (AtomModel.Profile?.body.Status == UserStatusCode.DISABLED.ToString())
                                 {
                                     Common.IsDisabledUser = true;
                                 }
@@ -750,7 +750,7 @@ namespace PelvaTec.App.ViewModels
                                     Common.IsDisabledUser = false;
                                 }
 
-                                if (AtomModel.Profile?.body.Status == Resources.InActive.ToString())
+                                if (AtomModel.Profile?.body.Status == UserStatusCode.INACTIVE.ToString())
                                 {
                                     Common.IsInActiveUser = true;
                                 }
@@ -1012,7 +1012,8 @@ namespace PelvaTec.App.ViewModels
 
         /// <summary>
         /// Guest login takes its grant code from TokenLogin and passes it directly to
-        /// GenerateToken. It does not use the request gate.
+        /// GenerateToken, then loads the account through ProcessLoginRequest. It does not use the
+        /// request gate.
         /// </summary>
         public async void FreemiumAccountLogin()
         {
@@ -1047,7 +1048,10 @@ namespace PelvaTec.App.ViewModels
                 this._fetchUserDetailsSource = FetchUserDetailsSource.code;
 
                 if (!string.IsNullOrEmpty(tokenLoginResult?.body?.code))
+                {
                     GenerateToken(tokenLoginResult.body.code);
+                    await ProcessLoginRequest();
+                }
                 else
                     await ShowMessageBox(MessageBoxFor.GenericMessageBox);
             }

@@ -62,6 +62,7 @@ namespace PelvaTec.App.ViewModels
         /// </summary>
         private static DashboardViewModel _lastDashboardViewModelInstance;
         private ICommonProperties _commonProperties;
+        private bool _hasAutoConnected;
         #endregion
 
         #region constructor
@@ -109,6 +110,13 @@ namespace PelvaTec.App.ViewModels
             MainItems.Add(IoC.Get<SettingsViewModel>()); // 6
 
             MainItems.Add(IoC.Get<AboutSettingsViewModel>()); // 7
+
+            MainItems.Add(IoC.Get<CitiesConnectViewModel>()); // 8
+
+            NotificationsService = IoC.Get<INotificationsService>();
+            NotificationsViewModel = IoC.Get<NotificationsViewModel>();
+            OptionItems = new BindableCollection<object> { NotificationsViewModel, IoC.Get<ReferAFriendViewModel>(), IoC.Get<MemberLinksViewModel>() };
+            FlyoutConnectionDetails = IoC.Get<FlyoutConnectionDetailsViewModel>();
 
         }
 
@@ -652,6 +660,7 @@ namespace PelvaTec.App.ViewModels
                     Common.NotificationLifecycleHandler = new NotificationLifecycleHandler(_events, IoC.Get<IMixpanelService>(), new NotificationDelegates(IoC.Get<IEventAggregator>()));
                     Common.NotificationUIHandler = NotificationsViewModel.NotificationUIHandler;
                 }
+                SetupRealtimeData();
                 await _eventAggregator.PublishOnUIThreadAsync(new OnLoginAttemptMessage { IsCenter = true });
                 var instance = IoC.Get<ConnectionStatusViewModel>();
 
@@ -661,6 +670,11 @@ namespace PelvaTec.App.ViewModels
                 if (!Common.IsShowInitializingSdkLoader)
                 {
                     HandleAtomSDKInitialization();
+                }
+                // The SDK may have finished initializing before this dashboard subscribed.
+                if (AtomModel.ISSDKInitialized && !_hasAutoConnected)
+                {
+                    await AutoConnectAfterLaunch();
                 }
                 // A missing profile or body is treated as not being in the grace period.
                 if (AtomModel.Profile?.body?.GracePeriod ?? false)
@@ -914,7 +928,7 @@ namespace PelvaTec.App.ViewModels
 
         /// <summary>
         /// Option items are searched first. A hit there returns without touching the main index.
-        /// Matching is on the exact runtime type, so a subclass does not match, and a negative
+        /// A screen matches when it is of the requested type or derives from it, and a negative
         /// index means not found. The settings tab is copied only when the match is a
         /// SettingsViewModel.
         /// </summary>
@@ -925,7 +939,7 @@ namespace PelvaTec.App.ViewModels
 
                 if (navigationRequest != null && navigationRequest.ViewModelType != null)
                 {
-                    Func<object, bool> FindItemWithType = (x) => x != null && x.GetType() == navigationRequest.ViewModelType;
+                    Func<object, bool> FindItemWithType = (x) => x != null && navigationRequest.ViewModelType.IsInstanceOfType(x);
                     int itemIndex = OptionItems.Index(FindItemWithType);
                     if (itemIndex >= 0)
                     {
@@ -1652,6 +1666,7 @@ namespace PelvaTec.App.ViewModels
         public ISettingsProvider Settings { get; }
         public INotificationsService NotificationsService { get; }
         public NotificationsViewModel NotificationsViewModel { get; }
+        public FlyoutConnectionDetailsViewModel FlyoutConnectionDetails { get; }
         #endregion
 
         /// <summary>
@@ -1714,14 +1729,14 @@ namespace PelvaTec.App.ViewModels
                             // username is no longer present, SelectedVpnUsername becomes null and
                             // the later status checks all evaluate false.
                             Common.SelectedVpnUsername = Common.VpnUsernames?.Where(x => x.username == Common.SelectedVpnUsername.username).FirstOrDefault();
-                            if (Common.SelectedVpnUsername?.status == UserStatusCode.ExpiredUser.ToString())
+                            if (Common.SelectedVpnUsername?.status == UserStatusCode.EXPIRED.ToString())
                             {
                                 IsExpired = true;
                                 SuggestedSolution = "expired";
                                 IsLoading = false;
                                 return;
                             }
-                            if (Common.SelectedVpnUsername?.status == UserStatusCode.DisabledUser.ToString())
+                            if (Common.SelectedVpnUsername?.status == UserStatusCode.DISABLED.ToString())
                             {
                                 IsDisabled = true;
                                 SuggestedSolution = "disabled";
@@ -2267,6 +2282,7 @@ namespace PelvaTec.App.ViewModels
         /// </summary>
         private async Task AutoConnectAfterLaunch()
         {
+            _hasAutoConnected = true;
             await Task.Run(async () =>
             {
                 AtomModel.Protocols = await _atomService.GetProtocols();
@@ -2366,7 +2382,7 @@ namespace PelvaTec.App.ViewModels
         public void Upgrade()
         {
             MessageBoxExtended.Show($"You will now be redirected to the payment website. Please login again after completing the payment process.", "Attention");
-            BrowserHelper.OpenBrowser(string.Empty, " https://www.vpnapp.example/buyvpn/?useremail=_user_email_".Replace("_user_email_", Common.UserEmail));
+            BrowserHelper.OpenBrowser(string.Empty, "https://www.vpnapp.example/buyvpn/?useremail=_user_email_".Replace("_user_email_", Common.UserEmail));
         }
         public void ContinueFree()
         {

@@ -31,6 +31,7 @@ namespace PelvaTec.App.ViewModels
         public FlyoutConnectionDetailsViewModel(IEventAggregator eventAggregator, IWindowManager windowManager, GetDedicatedAddOnViewModel dedicatedAddOnViewModel, IMixpanelService mixpanelService)
         {
             _eventAggregator = eventAggregator;
+            EventAggregator = eventAggregator;
             // Subscribed in the constructor, so speed results arrive even while the flyout is
             // closed and are ready when it opens.
             _eventAggregator.Subscribe(this);
@@ -65,7 +66,7 @@ namespace PelvaTec.App.ViewModels
                     IsDisplaySpeedMeasurmentLoader = true;
                     SetDefaultValueOfDownloadAndUploadSpeed();
 
-                    if (!string.IsNullOrEmpty(DownloadSpeedInMBs) && !string.IsNullOrEmpty(uploadSpeed))
+                    if (!string.IsNullOrEmpty(downloadSpeed) && !string.IsNullOrEmpty(uploadSpeed))
                     {
                         DownloadSpeedInMBs = downloadSpeed;
                         UploadSpeedInMBs = uploadSpeed;

@@ -552,7 +552,7 @@ namespace PelvaTec.App.ViewModels
                     ShowLoader(false);
                     ShowMessageBox(MessageBoxFor.AccountDisabled);
                 }
-                else if (Common.SelectedVpnUsername?.status == Resources.InActive.ToString())
+                else if (Common.SelectedVpnUsername?.status == UserStatusCode.INACTIVE.ToString())
                 {
                     Common.IsInActiveUser = true;
                     ShowLoader(false);
@@ -965,7 +965,7 @@ namespace PelvaTec.App.ViewModels
             {
                 Common.IsDisabledUser = false;
             }
-            if (AtomModel.Profile?.body?.Status == Resources.InActive.ToString())
+            if (AtomModel.Profile?.body?.Status == UserStatusCode.INACTIVE.ToString())
             {
                 Common.IsInActiveUser = true;
             }

@@ -28,7 +28,7 @@ using NotificationCenter.Infrastructure;
 
 namespace PelvaTec.App.ViewModels
 {
-    public class ShellViewModel : Conductor<Screen>.Collection.OneActive, IHandle<OnLoginAttemptMessage>, IHandle<OnViewAuthenticationCodeScreenRequest>, IHandle<OnViewActivateLoginScreenOnCancelRequest>, IHandle<OnShowOverlay>, IHandle<OnLogoutAttemptMessage>, IHandle<OnAppExitRequest>, IHandle<DeepLinksOnAutoLaunch>, IHandle<OnForcedLogoutRequest>
+    public class ShellViewModel : Conductor<Screen>.Collection.OneActive, IHandle<OnLoginAttemptMessage>, IHandle<OnViewAuthenticationCodeScreenRequest>, IHandle<OnViewActivateLoginScreenOnCancelRequest>, IHandle<OnShowOverlay>, IHandle<OnLogoutAttemptMessage>, IHandle<OnAppExitRequest>, IHandle<DeepLinksOnAutoLaunch>, IHandle<OnForcedLogoutRequest>, IHandle<OnNavigateToUrl>
     {
         private IEventAggregator _eventAggregator;
         private IAtomService _atomService;
