@@ -12,14 +12,12 @@ namespace Caliburn.Micro
 
         public static void InitializeWithDispatcher() => dispatcher = Dispatcher.CurrentDispatcher;
 
-        public static bool InDesignMode => false;
-
         public static void OnUIThread(this System.Action action)
         {
             if (dispatcher == null || dispatcher.CheckAccess())
                 action();
             else
-                dispatcher.Invoke(action);
+                dispatcher.Invoke(DispatcherPriority.Normal, action);
         }
 
         public static void BeginOnUIThread(this System.Action action)
@@ -27,17 +25,29 @@ namespace Caliburn.Micro
             if (dispatcher == null)
                 action();
             else
-                dispatcher.BeginInvoke(action);
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
         }
 
         public static Task OnUIThreadAsync(this System.Action action)
         {
-            if (dispatcher == null || dispatcher.CheckAccess())
+            var completion = new TaskCompletionSource<bool>();
+            System.Action run = () =>
             {
-                action();
-                return Task.FromResult(true);
-            }
-            return dispatcher.InvokeAsync(action).Task;
+                try
+                {
+                    action();
+                    completion.SetResult(true);
+                }
+                catch (Exception exception)
+                {
+                    completion.SetException(exception);
+                }
+            };
+            if (dispatcher == null || dispatcher.CheckAccess())
+                run();
+            else
+                dispatcher.BeginInvoke(DispatcherPriority.Normal, run);
+            return completion.Task;
         }
     }
 }
