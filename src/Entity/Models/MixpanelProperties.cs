@@ -4,6 +4,6 @@ namespace PelvaTec.Entity.Models
 {
     public class MixpanelProperties
     {
-        public Dictionary<string, object> MixPanelPropertiesDictionary { get; set; }
+        public Dictionary<string, object> MixPanelPropertiesDictionary { get; set; } = new Dictionary<string, object>();
     }
 }
