@@ -821,6 +821,25 @@ namespace PelvaTec.App.ViewModels
             {
             }
         }
+        /// <summary>
+        /// The session rating box: a thumbs up is recorded at once; a thumbs down opens the rating
+        /// dialog and counts only when the dialog is submitted. AddRecent stores the rating.
+        /// </summary>
+        public void ThumbsUp()
+        {
+            Common.LocationRatedType = RatedType.ThumbsUp;
+            ConnectionStatus.IsSessionRate = true;
+        }
+
+        public void ThumbsDown()
+        {
+            if (IoC.Get<IWindowManager>().ShowDialog(IoC.Get<RateSessionViewModel>()) == true)
+            {
+                Common.LocationRatedType = RatedType.ThumbsDown;
+                ConnectionStatus.IsSessionRate = true;
+            }
+        }
+
         public void ResetConnectedTime()
         {
             ConnectionStatus.ConnectedSeconds = 0;
