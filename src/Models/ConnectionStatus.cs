@@ -1790,21 +1790,18 @@ namespace PelvaTec.App.Models
         {
             Logger.Info("ConnectionStatus - ShowAccountExpiredMessage - message:" + message);
             // An empty or null message falls back to the default expired text. The result is
-            // always Primary, whatever the user clicks.
-            UserControls.MessageBoxExtended.Show(string.IsNullOrEmpty(message) == false ? message : Resources.AccountExpiredMessage, Resources.AccountExpired, MessageBoxButton.OK, Resources.PelvaTecAlert, false, Resources.OK, "", true);
-            return MessageBoxResponse.Primary;
+            // the button pressed: Renew now, Switch account or Not now.
+            return MessageBoxViewer.ShowAccountExpiredMessage(string.IsNullOrEmpty(message) == false ? message : Resources.AccountExpiredMessage);
         }
 
 
         /// <summary>
-        /// This behaves the same as ShowAccountExpiredMessage, with a different default text and
-        /// the same fixed Primary result.
+        /// This behaves the same as ShowAccountExpiredMessage, with a different default text.
         /// </summary>
         public MessageBoxResponse ShowGigaNewsAccountExpiredMessage(string message)
         {
             Logger.Info("ConnectionStatus - ShowGigaNewsAccountExpiredMessage - message:" + message);
-            UserControls.MessageBoxExtended.Show(string.IsNullOrEmpty(message) == false ? message : Resources.GigaAccountExpiredMessage, Resources.AccountExpired, MessageBoxButton.OK, Resources.PelvaTecAlert, false, Resources.OK, "", true);
-            return MessageBoxResponse.Primary;
+            return MessageBoxViewer.ShowAccountExpiredMessage(string.IsNullOrEmpty(message) == false ? message : Resources.GigaAccountExpiredMessage);
         }
 
         /// <summary>

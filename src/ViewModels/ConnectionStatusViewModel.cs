@@ -941,7 +941,7 @@ namespace PelvaTec.App.ViewModels
             Common.KillMessageBoxIsBusy = true;
             var _properties = new MixpanelProperties().MixPanelPropertiesDictionary;
             _mixpanelService.FireEvent(MixpanelEvents.app_view_kill_dedicatedip_session_popup, AtomModel.HostingID, _properties);
-            if (MessageBoxExtended.Show(Resources.KillSessionMessage, Resources.KillSessionMessageTitle, System.Windows.MessageBoxButton.YesNo, Resources.KillSessionMessageTitle, false, Resources.Yes, Resources.No) == MessageBoxResult.Yes)
+            if (MessageBoxExtended.Show(Resources.KillSessionMessage, Resources.KillSessionMessageTitle, System.Windows.MessageBoxButton.YesNo, Resources.KillSessionMessageTitle, false, Resources.Yes, Resources.No) == MessageBoxResult.OK)
             {
                 ShowLoader(true);
                 Common.KillMessageBoxIsBusy = false;

@@ -1359,7 +1359,7 @@ namespace PelvaTec.App.ViewModels
             if (value != null)
             {
                 if (App.Properties.Settings.Default.AppLanguage != value.CultureCode
-                    && MessageBoxExtended.Show(App.Properties.Resources.ChangeLanguageDialog, App.Properties.Resources.ChangeLanguage, MessageBoxButton.YesNo, App.Properties.Resources.PelvaTecAlert, false, App.Properties.Resources.Yes, "", true,false,false,false,false, false,false) == MessageBoxResult.Yes)
+                    && MessageBoxExtended.Show(App.Properties.Resources.ChangeLanguageDialog, App.Properties.Resources.ChangeLanguage, MessageBoxButton.YesNo, App.Properties.Resources.PelvaTecAlert, false, App.Properties.Resources.Yes, "", true,false,false,false,false, false,false) == MessageBoxResult.OK)
                 {
                     // The previous name must be read before the stored culture is overwritten
                     // below.

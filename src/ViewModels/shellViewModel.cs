@@ -401,7 +401,7 @@ namespace PelvaTec.App.ViewModels
                         return;
                     }
 
-                    if (exitResult == MessageBoxResult.Yes)
+                    if (exitResult == MessageBoxResult.OK)
                     {
                         QuitAndDisconnect();
                     }

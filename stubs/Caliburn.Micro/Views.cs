@@ -69,8 +69,8 @@ namespace Caliburn.Micro
             foreach (var part in ((string)e.NewValue ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 var sides = part.Split('=');
-                var eventName = sides[0].Trim().Trim('[', ']').Replace("Event", "").Trim();
-                var action = sides[1].Trim().Trim('[', ']').Replace("Action", "").Trim();
+                var eventName = WithoutKeyword(sides[0], "Event");
+                var action = WithoutKeyword(sides[1], "Action");
                 var methodName = action.Split('(')[0].Trim();
                 var parameters = action.Contains("(") ? action.Split('(')[1].TrimEnd(')').Split(',').Select(p => p.Trim()).Where(p => p.Length > 0).ToArray() : new string[0];
                 var eventInfo = d.GetType().GetEvent(eventName);
@@ -81,25 +81,65 @@ namespace Caliburn.Micro
             }
         }
 
+        // "[Action PrimaryAction($dataContext)]" → "PrimaryAction($dataContext)": only the leading keyword goes.
+        private static string WithoutKeyword(string side, string keyword)
+        {
+            var text = side.Trim().Trim('[', ']').Trim();
+            return text.StartsWith(keyword + " ") ? text.Substring(keyword.Length).Trim() : text;
+        }
+
         private class MessageTarget
         {
             public FrameworkElement Element;
             public string Method;
             public string[] Parameters;
 
+            // As in Caliburn, the action goes to the nearest data context up the tree that has the
+            // method, so a button inside a list item calls the view model of the list's view.
             public void Handle(object sender, EventArgs args)
             {
-                var target = Element.DataContext;
-                var method = target?.GetType().GetMethod(Method);
-                if (method == null)
-                    return;
-                var context = new ActionExecutionContext { Source = Element, Target = target, EventArgs = args };
+                var context = new ActionExecutionContext { Source = Element, EventArgs = args };
                 var values = Parameters.Select(p =>
                     p == "$executionContext" ? context :
                     p == "$eventArgs" ? args :
                     p == "$source" ? Element :
-                    p == "$dataContext" ? Element.DataContext : (object)p).ToArray();
-                method.Invoke(target, values);
+                    p == "$dataContext" ? Element.DataContext : (object)p.Trim('\'', '"')).ToArray();
+                for (DependencyObject node = Element; node != null; node = Parent(node))
+                {
+                    var target = (node as FrameworkElement)?.DataContext;
+                    var method = target?.GetType().GetMethods().FirstOrDefault(m => m.Name == Method
+                        && m.GetParameters().Length >= values.Length
+                        && m.GetParameters().Count(p => !p.IsOptional) <= values.Length);
+                    if (method == null)
+                        continue;
+                    context.Target = target;
+                    context.View = node;
+                    method.Invoke(target, method.GetParameters().Select((p, i) =>
+                        i >= values.Length ? DefaultOf(p) : Convert(values[i], p.ParameterType)).ToArray());
+                    return;
+                }
+            }
+
+            private static DependencyObject Parent(DependencyObject node) =>
+                node is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(node) ?? LogicalTreeHelper.GetParent(node)
+                    : LogicalTreeHelper.GetParent(node);
+
+            // Parameters left out take their declared defaults (an enum default may come as its number).
+            private static object DefaultOf(ParameterInfo parameter)
+            {
+                var value = parameter.DefaultValue;
+                var type = parameter.ParameterType;
+                if (value == null || value is DBNull || value == Type.Missing)
+                    return type.IsValueType ? Activator.CreateInstance(type) : null;
+                return type.IsEnum && !type.IsInstanceOfType(value) ? Enum.ToObject(type, value) : value;
+            }
+
+            // Literal parameters arrive as text: 'key', True, 3, or an enum member name.
+            private static object Convert(object value, Type type)
+            {
+                if (!(value is string text) || type.IsAssignableFrom(typeof(string)))
+                    return value;
+                return type.IsEnum ? Enum.Parse(type, text) : System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
     }
@@ -131,7 +171,9 @@ namespace Caliburn.Micro
                     if (method != null)
                         button.Click += (s, e) => method.Invoke(viewModel, null);
                 }
-                if (!(child is ContentControl content && content.Content is Screen))
+                // A host of another view model (cal:View.Model) holds a view bound to that model.
+                if (!(child is ContentControl content && content.Content is Screen)
+                    && child.ReadLocalValue(View.ModelProperty) == DependencyProperty.UnsetValue)
                     BindButtons(child, viewModel);
             }
         }
