@@ -1,21 +1,26 @@
 namespace PelvaTec.App.Models
 {
+    /// <summary>
+    /// AtomModel.ActiveTab. Aliases are one screen.
+    /// </summary>
     public enum TabScreen
     {
-        CONNECT,
+        // The quick-connect screen (the dashboard's first screen).
         Connect,
-        ConnectScreen,
-        ConnectSideBarItem,
-        Devices,
-        HAMBURGERMENU_PROFILE_SCREEN,
+        ConnectScreen = Connect,
+        ConnectSideBarItem = Connect,
+        // The locations screen.
         Location,
-        LoggedInUser,
-        Profile,
-        Refer_Friend,
+        CONNECT = Location,
+        Devices,
+        Setup_Devices = Devices,
         ReferAFriend,
+        Refer_Friend = ReferAFriend,
+        Support,
+        SUPPORT = Support,
+        Profile,
+        HAMBURGERMENU_PROFILE_SCREEN = Profile,
         Settings,
-        Setup_Devices,
-        SUPPORT,
-        Support
+        LoggedInUser
     }
 }

@@ -2,9 +2,10 @@ namespace PelvaTec.App.Models
 {
     public enum UpdateType
     {
-        AutoUpateApp,
         None,
+        AutoUpateApp,
+        // A check found no update (Settings reads NoUpdate, member links UnAvailable).
         NoUpdate,
-        UnAvailable
+        UnAvailable = NoUpdate
     }
 }

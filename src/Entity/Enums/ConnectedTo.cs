@@ -1,30 +1,40 @@
+using System.ComponentModel;
+
 namespace PelvaTec.Entity.Enums
 {
+    /// <summary>
+    /// Where a connection was started (AtomModel.ConnectedTo, reported as selected_interface) and
+    /// which screen shows it (ConnectionStatus.ConnectedTo). Aliases are one value.
+    /// </summary>
     public enum ConnectedTo
     {
-        _CountryConnectTo3,
-        _CountryConnectTo5,
-        _LocationConnectTo,
-        _None,
-        _QRConnectTo,
-        _RecommendationConnectTo,
-        AutomaticLaunch,
-        Channel,
-        CONNECTMAIN,
-        CONNECTTAB,
-        DedicatedIp,
-        Fastest,
-        FastestCity,
-        Favorites,
-        Location,
-        LocationsScreen,
-        None,
-        Null,
-        Quick,
-        QuickConnect,
-        Recent,
-        Recents,
-        SplashActivity,
-        TrayIcon
+        // Nothing: not set, disconnected or cancelled (the cancels write 0 or SplashActivity).
+        [Description("none")] None,
+        [Description("none")] Null = None,
+        [Description("none")] _None = None,
+        [Description("none")] SplashActivity = None,
+        // The quick-connect screen and its fastest-server connect.
+        [Description("quick_connect")] Quick,
+        [Description("quick_connect")] QuickConnect = Quick,
+        [Description("quick_connect")] Fastest = Quick,
+        // The locations screen (countries and cities, the CONNECT tab).
+        [Description("locations")] Location,
+        [Description("locations")] LocationsScreen = Location,
+        [Description("locations")] _LocationConnectTo = Location,
+        [Description("locations")] CONNECTTAB = Location,
+        [Description("recent")] Recent,
+        [Description("recent")] Recents = Recent,
+        // The tray icon's recent-locations menu.
+        [Description("tray_icon")] TrayIcon,
+        [Description("tray_icon")] _CountryConnectTo5 = TrayIcon,
+        [Description("filtered_locations")] _CountryConnectTo3,
+        [Description("quantum_resistant")] _QRConnectTo,
+        [Description("recommended")] _RecommendationConnectTo,
+        [Description("favorites")] Favorites,
+        [Description("automatic_launch")] AutomaticLaunch,
+        [Description("channel")] Channel,
+        [Description("dedicated_ip")] DedicatedIp,
+        [Description("fastest_city")] FastestCity,
+        [Description("connect_main")] CONNECTMAIN
     }
 }

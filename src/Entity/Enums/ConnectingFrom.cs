@@ -1,21 +1,28 @@
 namespace PelvaTec.Entity.Enums
 {
+    /// <summary>
+    /// The kind of connection (AtomModel.connectingFrom, LastConnectionType, the disconnect's
+    /// AfterConnectionModel.ConnectionType). Aliases are one value.
+    /// </summary>
     public enum ConnectingFrom
     {
-        Channel,
-        ChannelDialer,
-        City,
-        CountriesConnect,
+        // ConnectCountry sets SelectedLocation; recents read Country.
         Country,
-        Custom,
+        SelectedLocation = Country,
+        // ActiveStateLocationMethod sets CountriesConnect; recents read City, favourites Location.
+        City,
+        CountriesConnect = City,
+        Location = City,
+        // ConnectChannel sets Custom; recents and the channel URL read ChannelDialer, status Channel.
+        Channel,
+        ChannelDialer = Channel,
+        Custom = Channel,
         Dedicated,
-        DedicatedIP,
-        Favorite,
-        Location,
-        OtherLocation,
+        DedicatedIP = Dedicated,
         Quick,
         Recent,
-        SelectedLocation,
+        Favorite,
+        OtherLocation,
         Whitelist
     }
 }

@@ -2,13 +2,15 @@ namespace PelvaTec.Entity.Enums
 {
     public enum ConnectionInitiatedBy
     {
-        Countries,
-        LocationsScreen,
         None,
-        System,
-        SystemStart,
-        Tray,
+        // A connect the user started on a screen (country, city, channel).
         User,
+        LocationsScreen = User,
+        Countries = User,
+        // An auto-connect at launch (country sets System, city SystemStart).
+        System,
+        SystemStart = System,
+        Tray,
         Vpn
     }
 }

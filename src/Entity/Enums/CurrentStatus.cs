@@ -2,10 +2,10 @@ namespace PelvaTec.Entity.Enums
 {
     public enum CurrentStatus
     {
-        Connected,
+        Disconnected,
+        Disconnect = Disconnected,
         Connecting,
-        ConnectionDrop,
-        Disconnect,
-        Disconnected
+        Connected,
+        ConnectionDrop
     }
 }

@@ -1,23 +1,28 @@
 namespace PelvaTec.Entity.Enums
 {
+    /// <summary>
+    /// Which dialog a ShowMessageBox shows. Aliases are the same dialog under the spelling each
+    /// screen's switch uses.
+    /// </summary>
     public enum MessageBoxFor
     {
-        AccountDisabled,
         AccountExpired,
+        ExpiredUser = AccountExpired,
+        AccountDisabled,
+        IsDisabledUser = AccountDisabled,
         AccountInActive,
-        AccountNotAvailableOrTokenFetchingFailure,
-        AccountNotMigrated,
-        ExpiredUser,
-        GenericMessageBox,
-        IsDisabledUser,
-        IsInActiveUser,
-        LoginAttemptFailed,
-        MultipleUserNameFound,
+        IsInActiveUser = AccountInActive,
         MultipleUsernamesFound,
-        MutiVPNUsername,
-        NoServiceFound,
+        MultipleUserNameFound = MultipleUsernamesFound,
+        MutiVPNUsername = MultipleUsernamesFound,
+        // "Account not available" with the response code and a contact-support button.
+        AccountNotAvailableOrTokenFetchingFailure,
+        AccountNotMigrated = AccountNotAvailableOrTokenFetchingFailure,
+        SomeThingWentWrongNotMigrated = AccountNotAvailableOrTokenFetchingFailure,
+        GenericMessageBox,
+        LoginAttemptFailed,
         NotMigrated,
-        SomeThingWentWrongNotMigrated,
+        NoServiceFound,
         Unknown
     }
 }

@@ -2,7 +2,8 @@ namespace PelvaTec.Entity.Enums
 {
     public enum PureLinksActions
     {
+        // The link's first segment, in either spelling.
         Connect,
-        connect
+        connect = Connect
     }
 }
