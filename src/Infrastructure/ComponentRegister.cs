@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using PelvaTec.Core.Interfaces;
+using PelvaTec.Service.Contracts;
+using PelvaTec.Service.Implementations;
 using Unity;
 using Unity.Lifetime;
 
@@ -17,6 +20,16 @@ namespace PelvaTec.Infrastructure
         public static void RegisterContainer()
         {
             container = new UnityContainer();
+
+            // Back end and sign-in
+            container.RegisterType<IDialerToServerService, DialerToServerService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IOAuth2BaseURLProvider, OAuth2BaseURLProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IMigrationService, MigrationService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IDislikeReasonsService, DislikeReasonsService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<ITroubleshootErrorService, TroubleshootErrorService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<INotificationsService, NotificationsService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IDashboardNotificationsService, DashboardNotificationsService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IPortForwardingDetailsService, PortForwardingDetailsService>(new ContainerControlledLifetimeManager());
         }
 
         public static void RegisterInstance<TService>(TService instance)

@@ -2,8 +2,18 @@ using System;
 
 namespace PelvaTec.Entity.Exceptions
 {
+    /// <summary>
+    /// The back end refused the session (its token is missing, expired beyond refresh or
+    /// revoked): the user must sign in again.
+    /// </summary>
     public class ForceLogoutException : System.Exception
     {
+        public ForceLogoutException()
+        {
+        }
 
+        public ForceLogoutException(string message) : base(message)
+        {
+        }
     }
 }

@@ -137,7 +137,7 @@ namespace PelvaTec.Entity.Models
 
         public static string UserToken { get; set; }
 
-        public static object UUID { get; set; }
+        public static string UUID { get; set; }
 
         public static bool WireguardConsentFlag { get; set; }
     }

@@ -30,7 +30,7 @@ namespace PelvaTec.Entity.Models
 
         public bool IsLocked { get; set; }
 
-        public object ISOCode { get; set; }
+        public string ISOCode { get; set; }
 
         public bool? IsP2P { get; set; }
 

@@ -4,6 +4,6 @@ namespace PelvaTec.Entity.Models
     {
         public bool is_recommended { get; set; }
 
-        public object iso2 { get; set; }
+        public string iso2 { get; set; }
     }
 }

@@ -2,7 +2,7 @@ namespace PelvaTec.Entity.Models.DTO
 {
     public class DedicatedIpDetail
     {
-        public object country_iso { get; set; }
+        public string country_iso { get; set; }
 
         public string host { get; set; }
 

@@ -2,7 +2,7 @@ namespace PelvaTec.Entity.Models.DTO
 {
     public class MigrationTokenBody
     {
-        public object refreshToken { get; set; }
+        public string refreshToken { get; set; }
 
         public string token { get; set; }
     }

@@ -10,7 +10,7 @@ namespace PelvaTec.Entity.Models.DTO
 
         public string BillingPlan { get; set; }
 
-        public object ClientId { get; set; }
+        public string ClientId { get; set; }
 
         public string ClientType { get; set; }
 
@@ -42,7 +42,7 @@ namespace PelvaTec.Entity.Models.DTO
 
         public string Status { get; set; }
 
-        public object UserId { get; set; }
+        public string UserId { get; set; }
 
         public string Username { get; set; }
 

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using Caliburn.Micro;
+using NotificationCenter.Controls.ViewModels;
+using NotificationCenter.Infrastructure.Models;
+using PelvaTec.Entity.Exceptions;
+using PelvaTec.Service.Contracts;
+
+namespace PelvaTec.Service.Implementations
+{
+    /// <summary>
+    /// Keeps the signed-in user's notifications from the back end: fetched when started and
+    /// then every minute. New ones go to the notification lifecycle handler, the list goes to
+    /// the notification centre, and a change of the unread count is announced.
+    /// </summary>
+    public class NotificationsService : INotificationsService
+    {
+        private static readonly TimeSpan PollInterval = TimeSpan.FromMinutes(1);
+
+        private readonly BackendClient client;
+        private readonly object sync = new object();
+        private readonly HashSet<string> seenIds = new HashSet<string>();
+        private Timer timer;
+        private int generation;
+        private int polling;
+        private int? unreadCount;
+
+        public NotificationsService(IEventAggregator events)
+        {
+            this.client = new BackendClient(events);
+        }
+
+        public event Action<int> NotificationsUnreadCountChanged;
+
+        /// <summary>
+        /// The notifications of the last fetch, newest first.
+        /// </summary>
+        public IReadOnlyList<NotificationDTO> Notifications { get; private set; } = new List<NotificationDTO>();
+
+        /// <summary>
+        /// Starts fetching; a second call while running does nothing.
+        /// </summary>
+        public void Initialize()
+        {
+            lock (sync)
+            {
+                if (timer != null)
+                    return;
+                var current = ++generation;
+                timer = new Timer(_ => Poll(current), null, TimeSpan.Zero, PollInterval);
+            }
+        }
+
+        /// <summary>
+        /// Stops fetching and forgets the user's notifications; a known unread count drops to 0.
+        /// </summary>
+        public void Deinitialize()
+        {
+            bool hadUnread;
+            lock (sync)
+            {
+                timer?.Dispose();
+                timer = null;
+                generation++;
+                seenIds.Clear();
+                hadUnread = unreadCount > 0;
+                unreadCount = null;
+                Notifications = new List<NotificationDTO>();
+            }
+            ShowInNotificationCentre(new List<NotificationDTO>());
+            if (hadUnread)
+                NotificationsUnreadCountChanged?.Invoke(0);
+        }
+
+        private async void Poll(int pollGeneration)
+        {
+            // A slow reply must not overlap the next tick.
+            if (Interlocked.Exchange(ref polling, 1) == 1)
+                return;
+            try
+            {
+                var reply = await client.Get<NotificationsReply>("api/notifications").ConfigureAwait(false);
+                var list = reply?.body?.notifications ?? new List<NotificationEntry>();
+
+                List<NotificationEntry> received;
+                bool countChanged;
+                int count;
+                lock (sync)
+                {
+                    // Deinitialize (user switch, logout) ran while this fetch was under way.
+                    if (pollGeneration != generation)
+                        return;
+                    received = list.Where(x => x.Id != null && seenIds.Add(x.Id)).ToList();
+                    count = list.Count(x => !x.IsRead);
+                    countChanged = unreadCount != count;
+                    unreadCount = count;
+                    Notifications = list.Cast<NotificationDTO>().ToList();
+                }
+
+                ShowInNotificationCentre(Notifications);
+                foreach (var notification in received)
+                    App.Common.NotificationLifecycleHandler?.OnNotificationReceived(notification);
+                if (countChanged)
+                    NotificationsUnreadCountChanged?.Invoke(count);
+            }
+            catch (ForceLogoutException)
+            {
+                // The session is over and a logout is already requested.
+                Deinitialize();
+            }
+            catch (Exception)
+            {
+                // The back end could not be reached; the next tick tries again.
+            }
+            finally
+            {
+                Interlocked.Exchange(ref polling, 0);
+            }
+        }
+
+        private static void ShowInNotificationCentre(IEnumerable<NotificationDTO> notifications)
+        {
+            if (App.Common.NotificationUIHandler is DummyViewModel notificationCentre)
+                notificationCentre.Notifications = notifications.Select(x => new NotificationItemViewModel { Notification = x }).ToList();
+        }
+
+        private class NotificationsReply
+        {
+            public NotificationsBody body { get; set; }
+        }
+
+        private class NotificationsBody
+        {
+            public List<NotificationEntry> notifications { get; set; }
+        }
+
+        /// <summary>
+        /// A notification as the back end lists it, with its read state.
+        /// </summary>
+        private class NotificationEntry : NotificationDTO
+        {
+            public bool IsRead { get; set; }
+        }
+    }
+}
