@@ -42,7 +42,7 @@ namespace PelvaTec.Service.Implementations
         /// </summary>
         public Task<ProfileReply> CreateGuestAccount()
         {
-            return client.Post<ProfileReply>("api/guest-accounts", null);
+            return client.Post<ProfileReply>("api/guest-accounts", new { });
         }
 
         public Task<ProfileReply> GetUserProfile()
