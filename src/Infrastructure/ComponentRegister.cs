@@ -5,6 +5,7 @@ using PelvaTec.Core;
 using PelvaTec.Core.Interfaces;
 using PelvaTec.Service;
 using PelvaTec.Service.Contracts;
+using PelvaTec.Service.Implementations;
 using Unity;
 using Unity.Lifetime;
 
@@ -27,6 +28,16 @@ namespace PelvaTec.Infrastructure
             container.RegisterInstance<IMixpanelService>(new MixpanelService());
             container.RegisterInstance<ISentryService>(new SentryService(App.Properties.Settings.Default.SentryDsn));
             container.RegisterInstance<ICachingService>(new CachingService(Path.Combine(directory, "cache")));
+
+            // Back end and sign-in
+            container.RegisterType<IDialerToServerService, DialerToServerService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IOAuth2BaseURLProvider, OAuth2BaseURLProvider>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IMigrationService, MigrationService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IDislikeReasonsService, DislikeReasonsService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<ITroubleshootErrorService, TroubleshootErrorService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<INotificationsService, NotificationsService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IDashboardNotificationsService, DashboardNotificationsService>(new ContainerControlledLifetimeManager());
+            container.RegisterType<IPortForwardingDetailsService, PortForwardingDetailsService>(new ContainerControlledLifetimeManager());
         }
 
         public static void RegisterInstance<TService>(TService instance)
