@@ -536,7 +536,7 @@ namespace Stubs.Backend
                 request.Json(403, Header(403, "guest accounts cannot refer friends"));
                 return;
             }
-            request.Json(200, new { header = Ok(), body = new { ReferalLink = BaseUrl + "refer/" + account.ReferralCode } });
+            request.Json(200, new { header = Ok(), body = new { ReferralLink = BaseUrl + "refer/" + account.ReferralCode } });
         }
 
         private void CreateTicket(Request request, Account account)

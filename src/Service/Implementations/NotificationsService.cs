@@ -21,7 +21,6 @@ namespace PelvaTec.Service.Implementations
 
         private readonly BackendClient client;
         private readonly object sync = new object();
-        private readonly HashSet<string> seenIds = new HashSet<string>();
         private Timer timer;
         private int generation;
         private int polling;
@@ -64,7 +63,6 @@ namespace PelvaTec.Service.Implementations
                 timer?.Dispose();
                 timer = null;
                 generation++;
-                seenIds.Clear();
                 hadUnread = unreadCount > 0;
                 unreadCount = null;
                 Notifications = new List<NotificationDTO>();
@@ -84,7 +82,6 @@ namespace PelvaTec.Service.Implementations
                 var reply = await client.Get<NotificationsReply>("api/notifications").ConfigureAwait(false);
                 var list = reply?.body?.notifications ?? new List<NotificationEntry>();
 
-                List<NotificationEntry> received;
                 bool countChanged;
                 int count;
                 lock (sync)
@@ -92,7 +89,6 @@ namespace PelvaTec.Service.Implementations
                     // Deinitialize (user switch, logout) ran while this fetch was under way.
                     if (pollGeneration != generation)
                         return;
-                    received = list.Where(x => x.Id != null && seenIds.Add(x.Id)).ToList();
                     count = list.Count(x => !x.IsRead);
                     countChanged = unreadCount != count;
                     unreadCount = count;
@@ -100,8 +96,6 @@ namespace PelvaTec.Service.Implementations
                 }
 
                 ShowInNotificationCentre(Notifications);
-                foreach (var notification in received)
-                    App.Common.NotificationLifecycleHandler?.OnNotificationReceived(notification);
                 if (countChanged)
                     NotificationsUnreadCountChanged?.Invoke(count);
             }
@@ -120,10 +114,12 @@ namespace PelvaTec.Service.Implementations
             }
         }
 
+        /// <summary>
+        /// The notification centre lists them and reports the new ones to the lifecycle handler.
+        /// </summary>
         private static void ShowInNotificationCentre(IEnumerable<NotificationDTO> notifications)
         {
-            if (App.Common.NotificationUIHandler is DummyViewModel notificationCentre)
-                notificationCentre.Notifications = notifications.Select(x => new NotificationItemViewModel { Notification = x }).ToList();
+            App.Common.NotificationUIHandler?.SetNotifications(notifications);
         }
 
         private class NotificationsReply
