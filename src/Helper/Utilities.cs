@@ -1,22 +1,84 @@
 using System;
+using System.IO;
+using Microsoft.Win32;
 
 namespace PelvaTec.App.Helper
 {
+    /// <summary>
+    /// The program's registration with Windows: the quatevik:// URI scheme (sign-in callback and
+    /// app links) under HKCU\Software\Classes, with the version that registered it.
+    /// </summary>
     public static class Utilities
     {
-        public static string GetLastAppVersion(string p0)
+        private const string UriScheme = "quatevik";
+        private const string SchemeKeyPath = @"Software\Classes\" + UriScheme;
+        private const string ExeNameValue = "ExeName";
+        private const string VersionValue = "Version";
+
+        /// <summary>
+        /// The version that last registered this program; null when it is not registered (or the
+        /// scheme belongs to another program).
+        /// </summary>
+        public static string GetLastAppVersion(string exeName)
         {
-            throw new NotImplementedException(); // GEN
+            using (var key = Registry.CurrentUser.OpenSubKey(SchemeKeyPath))
+            {
+                if (key == null || !IsRegisteredBy(key, exeName))
+                {
+                    return null;
+                }
+                return key.GetValue(VersionValue) as string;
+            }
         }
 
-        public static void RegisterProgram(string p0, string p1)
+        /// <summary>
+        /// Registers quatevik:// to start this program with the link as its argument, and records
+        /// the version.
+        /// </summary>
+        public static void RegisterProgram(string exeName, string version)
         {
-            throw new NotImplementedException(); // GEN
+            if (string.IsNullOrWhiteSpace(exeName))
+            {
+                throw new ArgumentException("The program name is required.", nameof(exeName));
+            }
+            string exePath = Path.Combine(Common.ApplicationRootPath ?? AppDomain.CurrentDomain.BaseDirectory, exeName + ".exe");
+            using (var key = Registry.CurrentUser.CreateSubKey(SchemeKeyPath))
+            {
+                key.SetValue(string.Empty, "URL:" + exeName + " Protocol");
+                key.SetValue("URL Protocol", string.Empty);
+                key.SetValue(ExeNameValue, exeName);
+                key.SetValue(VersionValue, version ?? string.Empty);
+                using (var icon = key.CreateSubKey("DefaultIcon"))
+                {
+                    icon.SetValue(string.Empty, "\"" + exePath + "\",0");
+                }
+                using (var command = key.CreateSubKey(@"shell\open\command"))
+                {
+                    command.SetValue(string.Empty, "\"" + exePath + "\" \"%1\"");
+                }
+            }
         }
 
-        public static void RemoveProgram(string p0)
+        /// <summary>
+        /// Removes this program's quatevik:// registration (another program's is left alone).
+        /// </summary>
+        public static void RemoveProgram(string exeName)
         {
-            throw new NotImplementedException(); // GEN
+            bool isOurs;
+            using (var key = Registry.CurrentUser.OpenSubKey(SchemeKeyPath))
+            {
+                isOurs = key != null && IsRegisteredBy(key, exeName);
+            }
+            if (isOurs)
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(SchemeKeyPath, false);
+            }
+        }
+
+        private static bool IsRegisteredBy(RegistryKey key, string exeName)
+        {
+            string registered = key.GetValue(ExeNameValue) as string;
+            return string.IsNullOrEmpty(exeName) || string.Equals(registered, exeName, StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -630,6 +630,15 @@ namespace PelvaTec.App.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The VPN connection could not be made. Error code:.
+        /// </summary>
+        public static string GeneralConnectionErrorMessage {
+            get {
+                return ResourceManager.GetString("GeneralConnectionErrorMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Your QuateVik subscription purchased through Giganews has expired. Please renew it from your Giga....
         /// </summary>
         public static string GigaAccountExpiredMessage {
@@ -1130,6 +1139,24 @@ namespace PelvaTec.App.Properties {
         public static string ProceedtoPureKeep {
             get {
                 return ResourceManager.GetString("ProceedtoPureKeep", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to A link asks QuateVik to connect the VPN. Do you want to connect now?.
+        /// </summary>
+        public static string PureLinkActionConfirmMessage {
+            get {
+                return ResourceManager.GetString("PureLinkActionConfirmMessage", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to This link is not valid or is not supported by this version of QuateVik..
+        /// </summary>
+        public static string PureLinkActionInvalidMessage {
+            get {
+                return ResourceManager.GetString("PureLinkActionInvalidMessage", resourceCulture);
             }
         }
         

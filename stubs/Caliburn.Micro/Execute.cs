@@ -19,7 +19,7 @@ namespace Caliburn.Micro
             if (dispatcher == null || dispatcher.CheckAccess())
                 action();
             else
-                dispatcher.Invoke(action);
+                dispatcher.Invoke((Delegate)action);
         }
 
         public static void BeginOnUIThread(this System.Action action)

@@ -14,7 +14,7 @@ namespace PelvaTec.Core.Models
 
         public object TokenType { get; set; }
 
-        public object UserId { get; set; }
+        public string UserId { get; set; }
 
         public bool IsTokenExpired { get; set; }
     }

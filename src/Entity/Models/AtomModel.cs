@@ -11,9 +11,9 @@ namespace PelvaTec.Entity.Models
 
         public static string AfterConnectionLocation { get; set; }
 
-        public static object AuthorizeClientId { get; set; }
+        public static string AuthorizeClientId { get; set; }
 
-        public static object AuthorizeClientSecret { get; set; }
+        public static string AuthorizeClientSecret { get; set; }
 
         public static string BeforeConnectionLocation { get; set; }
 
@@ -45,7 +45,7 @@ namespace PelvaTec.Entity.Models
 
         public static List<CountryModel> FreemiumCountries { get; set; }
 
-        public static object HostingID { get; set; }
+        public static string HostingID { get; set; }
 
         public static bool IsBannerManuallyClosed { get; set; }
 
@@ -67,11 +67,11 @@ namespace PelvaTec.Entity.Models
 
         public static bool IsLoggedIn { get; set; }
 
-        public static object isObfSupported { get; set; }
+        public static bool isObfSupported { get; set; }
 
         public static bool IsObfuscatedServer { get; set; }
 
-        public static object isQrSupported { get; set; }
+        public static bool isQrSupported { get; set; }
 
         public static bool IsQuantumResistantServer { get; set; }
 
@@ -137,7 +137,7 @@ namespace PelvaTec.Entity.Models
 
         public static string UserToken { get; set; }
 
-        public static object UUID { get; set; }
+        public static string UUID { get; set; }
 
         public static bool WireguardConsentFlag { get; set; }
     }

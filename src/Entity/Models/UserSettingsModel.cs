@@ -4,9 +4,15 @@ using PelvaTec.Entity.Models.DTO;
 
 namespace PelvaTec.Entity.Models
 {
+    /// <summary>
+    /// The user's settings and stored login, kept as JSON by Common.SaveSettings and read back by
+    /// Common.LoadUserSettings / ReadUserLoginDetail. The initial values are the defaults a new
+    /// installation starts with and the ones Common.ClearPreference goes back to; properties
+    /// missing from an older file keep them.
+    /// </summary>
     public class UserSettingsModel
     {
-        public bool AllServers { get; set; }
+        public bool AllServers { get; set; } = true;
 
         public bool AutoConnect { get; set; }
 
@@ -14,9 +20,9 @@ namespace PelvaTec.Entity.Models
 
         public string ConnectingFrom { get; set; }
 
-        public bool IsAutomaticProtocol { get; set; }
+        public bool IsAutomaticProtocol { get; set; } = true;
 
-        public bool IsConnectToFallback { get; set; }
+        public bool IsConnectToFallback { get; set; } = true;
 
         public int IsDoAchieved { get; set; }
 
@@ -36,19 +42,28 @@ namespace PelvaTec.Entity.Models
 
         public bool IsSameExperienceCheckEnable { get; set; }
 
-        public bool IsShowMinimizeToTrayNotification { get; set; }
+        public bool IsShowMinimizeToTrayNotification { get; set; } = true;
 
-        public bool IsShowPingValues { get; set; }
+        public bool IsShowPingValues { get; set; } = true;
 
         public bool IsSplitEnable { get; set; }
 
-        public bool KeepAtomServiceRunning { get; set; }
+        public bool KeepAtomServiceRunning { get; set; } = true;
 
         public string LastConnectedCustomShortcutName { get; set; }
 
         public string LastSortedOption { get; set; }
 
+        /// <summary>
+        /// The stored login reply. Its body.Secret is the VPN password of
+        /// <see cref="LoginReplyUsername"/> only.
+        /// </summary>
         public ProfileReply loginReply { get; set; }
+
+        /// <summary>
+        /// The VPN username that was selected when <see cref="loginReply"/> was stored.
+        /// </summary>
+        public string LoginReplyUsername { get; set; }
 
         public LoginType LoginType { get; set; }
 
@@ -68,17 +83,28 @@ namespace PelvaTec.Entity.Models
 
         public int RandomBit { get; set; }
 
-        public List<ApplicationListModel> SelectedApps { get; set; }
+        public List<ApplicationListModel> SelectedApps { get; set; } = new List<ApplicationListModel>();
 
-        public AutoConnectOptionModel SelectedAutoConnectOption { get; set; }
+        public AutoConnectOptionModel SelectedAutoConnectOption { get; set; } = new AutoConnectOptionModel
+        {
+            Id = 1,
+            DisplayName = AutoConnectOptionModel.RecommendedLocationLocalizedDisplayName,
+            Name = AutoConnectOption.RecommendedLocation.ToString(),
+            OptionSlug = AutoConnectOption.RecommendedLocation.ToString(),
+            IsActive = true
+        };
 
-        public ProtocolModel SelectedProtocol { get; set; }
+        /// <summary>
+        /// The manual protocol. Automatic protocol is the default, and IKEv2 is what the settings
+        /// screen shows for it.
+        /// </summary>
+        public ProtocolModel SelectedProtocol { get; set; } = new ProtocolModel { Name = "IKEv2", ProtocolSlug = "ikev2" };
 
-        public bool ShowAlerts { get; set; }
+        public bool ShowAlerts { get; set; } = true;
 
         public bool TorServer { get; set; }
 
-        public List<ServerPreference> UserPreferenceServers { get; set; }
+        public List<ServerPreference> UserPreferenceServers { get; set; } = new List<ServerPreference>();
 
         public bool VirtualServer { get; set; }
     }

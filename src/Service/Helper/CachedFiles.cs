@@ -2,13 +2,28 @@ using System;
 
 namespace PelvaTec.Service.Helper
 {
+    /// <summary>
+    /// Names of the files the caching service keeps (remote configuration, add-on pages).
+    /// </summary>
     public class CachedFiles
     {
-        public string GetLocalizedFilename(string p0, object p1)
+        /// <summary>
+        /// The cached file of a page in a language: "dedicated-ip-addon-details" in "en" is
+        /// "dedicated-ip-addon-details_en.html"; without a language, "dedicated-ip-addon-details.html".
+        /// </summary>
+        public string GetLocalizedFilename(string name, string locale)
         {
-            throw new NotImplementedException(); // GEN
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                throw new ArgumentException("A file name is required.", nameof(name));
+            }
+            string language = locale?.Trim().ToLowerInvariant();
+            return string.IsNullOrEmpty(language) ? name + ".html" : name + "_" + language + ".html";
         }
 
+        /// <summary>
+        /// The name of the cached remote configuration.
+        /// </summary>
         public string RemoteConfig { get; set; }
     }
 }

@@ -42,7 +42,7 @@ namespace PelvaTec.Entity.Models.DTO
 
         public string Status { get; set; }
 
-        public object UserId { get; set; }
+        public string UserId { get; set; }
 
         public string Username { get; set; }
 
