@@ -52,41 +52,9 @@ namespace PelvaTec.App
             Formatting = Formatting.Indented
         };
 
-        private static string _settingsDirectory;
-
-        /// <summary>
-        /// App.SettingsDirectory. App derives from the WPF Application class; where WPF is missing
-        /// (Mono) the same folder is built here: LocalApplicationData plus the product name.
-        /// </summary>
-        private static string SettingsDirectory
-        {
-            get
-            {
-                if (_settingsDirectory == null)
-                {
-                    try
-                    {
-                        _settingsDirectory = ReadAppSettingsDirectory();
-                    }
-                    catch (Exception)
-                    {
-                        string product = typeof(Common).Assembly.GetCustomAttribute<AssemblyProductAttribute>()?.Product ?? ExeName;
-                        _settingsDirectory = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), product);
-                    }
-                }
-                return _settingsDirectory;
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string ReadAppSettingsDirectory()
-        {
-            return App.SettingsDirectory;
-        }
-
         private static string SettingsFile(string fileName)
         {
-            return Path.Combine(SettingsDirectory, fileName);
+            return Path.Combine(PelvaTec.Infrastructure.SettingsLocation.Directory, fileName);
         }
 
         /// <summary>
@@ -469,8 +437,8 @@ namespace PelvaTec.App
             HasSubscription = vpnUsername != null && !string.IsNullOrEmpty(vpnUsername.username);
 
             string status = vpnUsername?.status ?? string.Empty;
-            IsExpiredUser = IsStatus(status, UserStatusCode.ExpiredUser) || IsStatus(status, UserStatusCode.EXPIRED);
-            IsDisabledUser = IsStatus(status, UserStatusCode.DisabledUser) || IsStatus(status, UserStatusCode.DISABLED);
+            IsExpiredUser = IsStatus(status, UserStatusCode.EXPIRED);
+            IsDisabledUser = IsStatus(status, UserStatusCode.DISABLED);
             IsInActiveUser = IsStatus(status, UserStatusCode.INACTIVE);
             AccountExpiredMessage = IsExpiredUser
                 ? (!string.IsNullOrEmpty(vpnUsername?.expiry_reason) ? vpnUsername.expiry_reason : Properties.Resources.AccountExpiredMessage)

@@ -16,7 +16,7 @@ namespace PelvaTec.App.Helper
                 return;
             }
             IBrowserLauncher launcher = Common.BrowserLauncher ?? new InAppBrowserLauncher();
-            launcher.Open(title, url.Trim(), inApp);
+            launcher.Open(title, url, inApp);
         }
     }
 }

@@ -465,7 +465,7 @@ namespace Stubs.Backend
                     return new
                     {
                         billing_cycle = account.BillingCycle,
-                        expiry_reason = status == "ExpiredUser" ? x.ExpiryReason : null,
+                        expiry_reason = status == "EXPIRED" ? x.ExpiryReason : null,
                         is_selected = x.IsSelected,
                         payment_gateway = account.PaymentGateway,
                         status,

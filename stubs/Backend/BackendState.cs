@@ -20,16 +20,16 @@ namespace Stubs.Backend
         public bool IsSelected { get; set; }
 
         /// <summary>
-        /// "DisabledUser", "inactive", "ExpiredUser" (expiry passed) or "active".
+        /// "DISABLED", "INACTIVE", "EXPIRED" (expiry passed) or "active".
         /// </summary>
         public string Status(DateTime now)
         {
             if (Disabled)
-                return "DisabledUser";
+                return "DISABLED";
             if (Inactive)
-                return "inactive";
+                return "INACTIVE";
             if (Expiry.HasValue && Expiry.Value <= now)
-                return "ExpiredUser";
+                return "EXPIRED";
             return "active";
         }
     }
@@ -93,15 +93,15 @@ namespace Stubs.Backend
         public bool IsExpired(DateTime now) => SubscriptionExpiry.HasValue && SubscriptionExpiry.Value <= now;
 
         /// <summary>
-        /// "disabled", "inactive", "expired" or "active".
+        /// "DISABLED", "INACTIVE", "EXPIRED" or "active".
         /// </summary>
         public string Status(DateTime now)
         {
             if (Disabled)
-                return "disabled";
+                return "DISABLED";
             if (Inactive)
-                return "inactive";
-            return IsExpired(now) ? "expired" : "active";
+                return "INACTIVE";
+            return IsExpired(now) ? "EXPIRED" : "active";
         }
 
         public bool HasActiveAddon(string slug, DateTime now) => Addons.Any(x => x.Slug == slug && x.Expiry > now);

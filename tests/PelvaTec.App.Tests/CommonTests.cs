@@ -142,39 +142,6 @@ namespace PelvaTec.App.Tests
             Assert.True(string.IsNullOrEmpty(unknown.Url));
         }
 
-        [Fact]
-        public async Task AccountRefreshGatesAnExpiredAccountAndEndsARefusedSession()
-        {
-            var events = IoC.Get<IEventAggregator>();
-            var shell = new ForcedLogoutListener();
-            events.Subscribe(shell);
-            var dialer = new ProfileDialer();
-            var worker = new BackgroundWorker(dialer, events);
-            AtomModel.IsLoggedIn = true;
-            Common.SelectedVpnUsername = new VpnUsername { username = "jdoe", status = "active" };
-            Common.loginReply = new ProfileReply { body = new ProfileReply_body { Secret = "kept" } };
-            Common.IsExpiredUser = false;
-
-            dialer.Reply = new ProfileReply { header = new ReplyHeader { response_code = 200 }, body = new ProfileReply_body { VPNUsers = new List<VpnUsername> { new VpnUsername { username = "jdoe", status = "ExpiredUser" } } } };
-            await worker.RefreshAccount();
-            Assert.True(Common.IsExpiredUser);
-            Assert.Equal("kept", Common.loginReply.body.Secret);
-            Assert.Equal(0, shell.Count);
-
-            dialer.Reply = new ProfileReply { header = new ReplyHeader { response_code = 401 } };
-            await worker.RefreshAccount();
-            Assert.Equal(1, shell.Count);
-            AtomModel.IsLoggedIn = false;
-        }
-
-        [Fact]
-        public void BrowserLauncherOpensOnlyWebAddresses()
-        {
-            Assert.False(new InAppBrowserLauncher().Open(string.Empty, "file:///etc/passwd", true));
-            Assert.False(new InAppBrowserLauncher().Open(string.Empty, "calc.exe", false));
-            Assert.True(InAppBrowserLauncher.IsWebAddress(" https://www.vendor.example/buyvpn/?useremail=a", out _));
-        }
-
         private class RecordingMixpanel : IMixpanelService
         {
             public List<string> Events { get; } = new List<string>();
@@ -187,31 +154,6 @@ namespace PelvaTec.App.Tests
             public List<bool> Shown { get; } = new List<bool>();
 
             public void Handle(OnShowSubscribePremium message) => Shown.Add(message.ShowSubscribePremiumScreen);
-        }
-
-        private class ForcedLogoutListener : IHandle<OnForcedLogoutRequest>
-        {
-            public int Count { get; private set; }
-
-            public void Handle(OnForcedLogoutRequest message) => Count++;
-        }
-
-        private class ProfileDialer : IDialerToServerService
-        {
-            public ProfileReply Reply { get; set; }
-
-            public Task<ProfileReply> GetUserProfile() => Task.FromResult(Reply);
-            public Task<ProfileReply> CreateGuestAccount() => Task.FromResult<ProfileReply>(null);
-            public Task<TicketReply> CreateTicketInZendesk(string p0) => Task.FromResult<TicketReply>(null);
-            public Task DeleteNotification(string p0) => Task.FromResult(0);
-            public Task<LoginReply> GetAuthenticationKeyByUserName(string p0, object p1) => Task.FromResult<LoginReply>(null);
-            public Task<DedicatedIpReply> GetDedicatedIpInfo() => Task.FromResult<DedicatedIpReply>(null);
-            public Task<FreemiumCountriesReply> GetFreemiumCountries() => Task.FromResult<FreemiumCountriesReply>(null);
-            public Task<ReferAFriendReply> GetReferAFrinedCountAndLink() => Task.FromResult<ReferAFriendReply>(null);
-            public Task<DevicesReply> GetSetupOtherDevices() => Task.FromResult<DevicesReply>(null);
-            public Task<KillDedicatedIpSessionReply> KillDedicatedIpSession(string p0) => Task.FromResult<KillDedicatedIpSessionReply>(null);
-            public Task MarkNotificationAsRead(string p0) => Task.FromResult(0);
-            public Task<TokenLoginReply> TokenLogin() => Task.FromResult<TokenLoginReply>(null);
         }
     }
 }

@@ -6,10 +6,9 @@ namespace PelvaTec.Core.Interfaces
     public interface IBrowserLauncher
     {
         /// <summary>
-        /// Opens a web address (http, https or mailto). The title names the page for a launcher
-        /// that shows pages in its own window; inApp asks for such a window where there is one.
-        /// Returns false when the address was refused or could not be opened.
+        /// Opens the address. The title names the page for a launcher that shows pages in its own
+        /// window; inApp asks for such a window where there is one.
         /// </summary>
-        bool Open(string title, string url, bool inApp);
+        void Open(string title, string url, bool inApp);
     }
 }
