@@ -26,5 +26,4 @@ namespace PelvaTec.Entity.Models.SQLite { }
 namespace PelvaTec.Service.Models { }
 namespace PelvaTec.Service.Services { }
 namespace PelvaTec.App.Views { }
-namespace PelvaTec.Service.Implementations { }
 namespace PelvaTec.SpeedTest.Services { }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PelvaTec.Service.Contracts;
 using Unity;
 using Unity.Lifetime;
 
@@ -17,6 +18,7 @@ namespace PelvaTec.Infrastructure
         public static void RegisterContainer()
         {
             container = new UnityContainer();
+            container.RegisterType<IAtomService, PelvaTec.Service.Implementations.AtomService>(new ContainerControlledLifetimeManager());
         }
 
         public static void RegisterInstance<TService>(TService instance)

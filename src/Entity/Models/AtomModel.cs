@@ -55,7 +55,10 @@ namespace PelvaTec.Entity.Models
 
         public static bool IsConnecting { get; set; }
 
-        public static bool IsDisconnected { get; set; }
+        /// <summary>
+        /// Neither connected nor connecting.
+        /// </summary>
+        public static bool IsDisconnected => !IsConnected && !IsConnecting;
 
         public static bool IsEnableNetworkAnalysis { get; set; }
 

@@ -8,9 +8,9 @@ namespace PelvaTec.Entity.Models
 
         public bool? AddedWithQRFilter { get; set; }
 
-        public object AddedWithTorFilter { get; set; }
+        public bool? AddedWithTorFilter { get; set; }
 
-        public object AddedWithVirtualFilter { get; set; }
+        public bool? AddedWithVirtualFilter { get; set; }
 
         public string CountrySlug { get; set; }
 
@@ -27,6 +27,16 @@ namespace PelvaTec.Entity.Models
         public bool IsFromDashboardRecentBox { get; set; }
 
         public bool IsLocked { get; set; }
+
+        public bool IsObfuscatedServer { get; set; }
+
+        public bool IsP2P { get; set; }
+
+        public bool IsQrServer { get; set; }
+
+        public bool IsTorServer { get; set; }
+
+        public bool IsVirtual { get; set; }
 
         public int Latency { get; set; }
 

@@ -30,13 +30,21 @@ namespace PelvaTec.Entity.Models
 
         public bool IsLocked { get; set; }
 
+        public bool IsObfuscatedServer { get; set; }
+
         public object ISOCode { get; set; }
 
         public bool? IsP2P { get; set; }
 
         public bool IsRecommendedCountry { get; set; }
 
+        public bool IsQrServer { get; set; }
+
         public bool IsRecommendedForFreemium { get; set; }
+
+        public bool IsTorServer { get; set; }
+
+        public bool IsVirtual { get; set; }
 
         public int Latency { get; set; }
 

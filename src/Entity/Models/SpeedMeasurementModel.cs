@@ -1,15 +1,59 @@
+using System;
+using System.Globalization;
+
 namespace PelvaTec.Entity.Models
 {
+    /// <summary>
+    /// State of the speed measurements, shared by the VPN service and the screens.
+    /// </summary>
     public class SpeedMeasurementModel
     {
-        public static bool IsCacheTimeExpired { get; set; }
+        /// <summary>
+        /// How long a pre-connection base speed stays valid.
+        /// </summary>
+        public static readonly TimeSpan PreConnectionSpeedCacheLifetime = TimeSpan.FromDays(1);
 
+        /// <summary>
+        /// True when no pre-connection measurement time is known or it is older than
+        /// <see cref="PreConnectionSpeedCacheLifetime"/>. The time is kept in UTC; read back from
+        /// the settings it may arrive as a DateTime or as its text.
+        /// </summary>
+        public static bool IsCacheTimeExpired
+        {
+            get
+            {
+                DateTime measuredAt;
+                if (PreConnectionSpeedMeasurementTime is DateTime time)
+                {
+                    measuredAt = time;
+                }
+                else if (!(PreConnectionSpeedMeasurementTime is string text)
+                         || !DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out measuredAt))
+                {
+                    return true;
+                }
+                return DateTime.UtcNow - measuredAt.ToUniversalTime() > PreConnectionSpeedCacheLifetime;
+            }
+        }
+
+        /// <summary>
+        /// A pre-connection measurement is running.
+        /// </summary>
         public static bool IsConnectionSpeedTestProcessStarted { get; set; }
 
+        /// <summary>
+        /// A measurement through the tunnel is running.
+        /// </summary>
         public static bool IsDuringConnectionSpeedTestProcessStarted { get; set; }
 
+        /// <summary>
+        /// The user's download speed without the VPN, in Mbit/s.
+        /// </summary>
         public static double PreConnectionBaseSpeedOfUser { get; set; }
 
+        /// <summary>
+        /// When the base speed was measured (UTC).
+        /// </summary>
         public static object PreConnectionSpeedMeasurementTime { get; set; }
     }
 }

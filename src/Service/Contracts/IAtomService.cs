@@ -7,39 +7,48 @@ using PelvaTec.SpeedTest.Enums;
 
 namespace PelvaTec.Service.Contracts
 {
+    /// <summary>
+    /// The VPN connection: the SDK's catalogue as the program's models, dialing, the connection
+    /// states as events, the kill switch and the speed measurements.
+    /// </summary>
     public interface IAtomService
     {
-        void Cancel();
-        Task ConnectChannel(string p0, string p1, bool p2, ConnectingFrom p3);
-        Task ConnectCity(string p0, string p1, bool p2);
-        Task ConnectCity(string p0, string p1, bool p2, object p3, object p4, object p5, bool p6, bool? p7, object p8, bool? p9, bool? p10, object p11);
-        Task ConnectCountry(string p0, string p1, bool p2, ConnectingFrom p3, object p4, object p5, object p6, bool p7, bool? p8, bool? p9, bool? p10, bool? p11, bool? p12);
-        Task ConnectDedicatedIP(string p0, string p1);
-        void DisableIKS();
-        void Disconnect(bool p0);
-        event System.Action<AfterConnectionModel> DisconnectedOccured;
-        List<CountryModel> GetAtomCountriesByProtocolSync(string p0);
-        Task<List<ChannelModel>> GetChannelsByProtocol(string protocolSlug);
-        Task<List<ChannelModel>> GetChannelsByProtocol();
-        List<ChannelModel> GetChannelsByProtocolSync(string p0);
-        Task<List<CityModel>> GetCities();
-        Task<List<CityModel>> GetCitiesByProtocol(string p0);
-        List<CityModel> GetCitiesByProtocolSync(string p0);
-        Task<List<CountryModel>> GetCountriesWithPingByProtocol(string protocolSlug);
-        Task<LocationModel> GetFastestLocationByProtocol(string p0);
-        object GetPingForDedicatedIP();
-        Task<List<ProtocolModel>> GetProtocols();
-        Task Initialize(string p0, string p1);
-        void InitializePreConnectionUserBaseSpeedMeasurementProcess();
-        event System.Action<InitializingStatusModel> InitializingStatusChanged;
-        event System.Action<StatusModel> PacketTransmitOccured;
-        void QuickConnect(string p0, bool p1);
-        void ReconnectAfterUTB();
-        void RedialFromIKS();
-        void RegisterEvents();
-        void SetCredentials();
-        event System.Action<string,SpeedMeasurementType> SpeedMeasurementError;
-        event System.Action<SpeedMeasurement,SpeedMeasurementType> SpeedMeasurmentData;
         event System.Action<StatusModel> StatusChanged;
+        event System.Action<InitializingStatusModel> InitializingStatusChanged;
+        event System.Action<AfterConnectionModel> DisconnectedOccured;
+        event System.Action<StatusModel> PacketTransmitOccured;
+        event System.Action<SpeedMeasurement, SpeedMeasurementType> SpeedMeasurmentData;
+        event System.Action<string, SpeedMeasurementType> SpeedMeasurementError;
+
+        Task Initialize(string secretKey, string vpnNamespace);
+        void SetCredentials();
+        void RegisterEvents();
+
+        Task<List<ProtocolModel>> GetProtocols();
+        Task<List<CountryModel>> GetCountriesWithPingByProtocol(string protocolSlug);
+        List<CountryModel> GetAtomCountriesByProtocolSync(string protocol);
+        Task<List<CityModel>> GetCities();
+        Task<List<CityModel>> GetCitiesByProtocol(string protocol);
+        List<CityModel> GetCitiesByProtocolSync(string protocol);
+        Task<List<ChannelModel>> GetChannelsByProtocol();
+        Task<List<ChannelModel>> GetChannelsByProtocol(string protocolSlug);
+        List<ChannelModel> GetChannelsByProtocolSync(string protocol);
+        Task<LocationModel> GetFastestLocationByProtocol(string protocolSlug);
+        int GetPingForDedicatedIP();
+
+        Task ConnectCountry(string countrySlug, string protocol, bool useFallback, ConnectingFrom connectingFrom, object nasIdentifier, object gotThumbsUp, object gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer);
+        Task ConnectCity(string cityName, string protocol, bool useFallback);
+        Task ConnectCity(string cityName, string protocol, bool useFallback, object nasIdentifier, object gotThumbsUp, object gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer);
+        Task ConnectChannel(string channelName, string protocol, bool useFallback, ConnectingFrom connectingFrom);
+        Task ConnectDedicatedIP(string host, string protocol);
+        void QuickConnect(string protocol, bool useFallback);
+        void Cancel();
+        void Disconnect(bool isUserInitiated);
+
+        void DisableIKS();
+        void RedialFromIKS();
+        void ReconnectAfterUTB();
+
+        void InitializePreConnectionUserBaseSpeedMeasurementProcess();
     }
 }
