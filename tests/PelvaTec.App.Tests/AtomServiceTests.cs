@@ -62,6 +62,42 @@ namespace PelvaTec.App.Tests
         }
 
         [Fact]
+        public async Task QuickConnectTakesTheFastestServer()
+        {
+            var service = await StartAsync("vpnuser", "vpnpass");
+            var connected = new TaskCompletionSource<StatusModel>();
+            service.StatusChanged += status =>
+            {
+                if (status.CurrentStatus != CurrentStatus.Connecting)
+                    connected.TrySetResult(status);
+            };
+            var sessions = new List<AfterConnectionModel>();
+            service.DisconnectedOccured += sessions.Add;
+
+            service.QuickConnect("Automatic", false);
+
+            Assert.Same(connected.Task, await Task.WhenAny(connected.Task, Task.Delay(5000)));
+            Assert.Equal(CurrentStatus.Connected, connected.Task.Result.CurrentStatus);
+            // Amsterdam has the lowest ping of the catalogue.
+            Assert.Equal("Netherlands", connected.Task.Result.Country);
+            service.Disconnect(true);
+            Assert.Equal(ConnectingFrom.Quick, Assert.Single(sessions).ConnectionType);
+        }
+
+        [Fact]
+        public async Task LocationsFollowTheProtocol()
+        {
+            var service = await StartAsync("vpnuser", "vpnpass");
+
+            var all = await service.GetCountriesWithPingByProtocol(string.Empty);
+            var wireGuard = await service.GetCountriesWithPingByProtocol("wireguard");
+
+            Assert.Contains(all, c => c.CountrySlug == "sg");
+            Assert.DoesNotContain(wireGuard, c => c.CountrySlug == "sg");
+            Assert.Equal("Amsterdam", (await service.GetFastestLocationByProtocol("wireguard")).City.Name);
+        }
+
+        [Fact]
         public async Task UnknownLocationEndsInError()
         {
             var service = await StartAsync("vpnuser", "vpnpass");
