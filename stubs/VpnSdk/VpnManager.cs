@@ -95,13 +95,6 @@ namespace VpnSdk
         public string ErrorMessage { get; set; }
 
         /// <summary>
-        /// The dial was cancelled before the tunnel came up.
-        /// </summary>
-        public bool Cancelled { get; set; }
-
-        public bool UserInitiated { get; set; }
-
-        /// <summary>
         /// The kill switch holds the internet blocked after this change.
         /// </summary>
         public bool InternetBlocked { get; set; }
@@ -119,8 +112,6 @@ namespace VpnSdk
         public double DownloadMbps { get; set; }
 
         public double UploadMbps { get; set; }
-
-        public int PingMs { get; set; }
     }
 
     public sealed class VpnManager : IDisposable
@@ -152,7 +143,6 @@ namespace VpnSdk
             if (string.IsNullOrWhiteSpace(vpnNamespace))
                 throw new ArgumentException("A VPN namespace is required.", nameof(vpnNamespace));
             Catalogue = catalogue ?? throw new ArgumentNullException(nameof(catalogue));
-            Namespace = vpnNamespace;
         }
 
         public event Action<VpnStateChange> StateChanged;
@@ -160,8 +150,6 @@ namespace VpnSdk
         public event Action<PacketCounters> PacketsTransmitted;
 
         public Catalogue Catalogue { get; }
-
-        public string Namespace { get; }
 
         public VpnState State
         {
@@ -188,7 +176,7 @@ namespace VpnSdk
             }
         }
 
-        public static bool IsAutomatic(string protocol)
+        private static bool IsAutomatic(string protocol)
         {
             return string.IsNullOrWhiteSpace(protocol) || string.Equals(protocol, AutomaticProtocol, StringComparison.OrdinalIgnoreCase);
         }
@@ -222,7 +210,7 @@ namespace VpnSdk
 
         /// <summary>
         /// Dials a location. States are raised in order: Connecting, then Connected with the
-        /// tunnel's address, or Disconnected with an error or as cancelled. An open tunnel is
+        /// tunnel's address, or Disconnected (with an error when the dial failed). An open tunnel is
         /// closed first. The task ends with the final state of this dial.
         /// </summary>
         public async Task<VpnStateChange> ConnectAsync(DialRequest request)
@@ -255,7 +243,7 @@ namespace VpnSdk
                 if (dialCancellation != cancellation)
                 {
                     // Cancelled or replaced; that path has raised Disconnected already.
-                    return new VpnStateChange { State = VpnState.Disconnected, Request = request, Cancelled = true };
+                    return new VpnStateChange { State = VpnState.Disconnected, Request = request };
                 }
                 dialCancellation = null;
                 if (result.Error != VpnError.None)
@@ -283,7 +271,7 @@ namespace VpnSdk
         }
 
         /// <summary>
-        /// Stops a dial in progress; it ends as Disconnected and cancelled. An open tunnel stays up.
+        /// Stops a dial in progress; it ends as Disconnected. An open tunnel stays up.
         /// </summary>
         public void Cancel()
         {
@@ -316,8 +304,7 @@ namespace VpnSdk
 
         /// <summary>
         /// Times a download and an upload over loopback. Through a tunnel the result is capped by
-        /// the server's capacity and the ping is the server's; outside, the ping is the nearest
-        /// server's.
+        /// the server's capacity.
         /// </summary>
         public SpeedReport MeasureSpeed()
         {
@@ -328,8 +315,7 @@ namespace VpnSdk
             var report = new SpeedReport
             {
                 DownloadMbps = Transfer(SpeedTestBytes, true),
-                UploadMbps = Transfer(SpeedTestBytes, false),
-                PingMs = server != null ? Ping(server) : Catalogue.Cities.Min(c => Ping(c))
+                UploadMbps = Transfer(SpeedTestBytes, false)
             };
             if (server != null && server.CapacityMbps > 0)
             {
@@ -460,7 +446,6 @@ namespace VpnSdk
         /// </summary>
         private void EndSession(bool userInitiated)
         {
-            var wasConnecting = state == VpnState.Connecting;
             if (dialCancellation != null)
             {
                 dialCancellation.Cancel();
@@ -478,8 +463,6 @@ namespace VpnSdk
                 Protocol = currentProtocol,
                 Host = currentHost,
                 Address = currentAddress,
-                Cancelled = wasConnecting,
-                UserInitiated = userInitiated,
                 InternetBlocked = IsInternetBlocked
             };
             current = null;
