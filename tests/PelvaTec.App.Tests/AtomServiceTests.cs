@@ -81,7 +81,7 @@ namespace PelvaTec.App.Tests
             // Amsterdam has the lowest ping of the catalogue.
             Assert.Equal("Netherlands", connected.Task.Result.Country);
             service.Disconnect(true);
-            Assert.Equal(ConnectingFrom.Quick, Assert.Single(sessions).ConnectionType);
+            Assert.Equal("Netherlands", Assert.Single(sessions).CountryName);
         }
 
         [Fact]

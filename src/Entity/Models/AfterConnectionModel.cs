@@ -4,13 +4,13 @@ namespace PelvaTec.Entity.Models
 {
     public class AfterConnectionModel
     {
-        public object Channel { get; set; }
+        public string Channel { get; set; }
 
-        public object City { get; set; }
+        public string City { get; set; }
 
         public ConnectingFrom ConnectionType { get; set; }
 
-        public object CountryName { get; set; }
+        public string CountryName { get; set; }
 
         public bool GotThumbsDown { get; set; }
 

@@ -428,7 +428,7 @@ namespace PelvaTec.Service.Implementations
 
         /// <summary>
         /// Lets the SDK dial its fastest server for the protocol. The location is reported once
-        /// connected.
+        /// connected, and the session is remembered as a connection to that country.
         /// </summary>
         public void QuickConnect(string protocol, bool useFallback)
         {
@@ -436,7 +436,7 @@ namespace PelvaTec.Service.Implementations
             {
                 Request = CreateRequest(protocol, useFallback, null, null, null, null, null),
                 ConnectingFrom = AtomModel.connectingFrom,
-                ConnectionType = ConnectingFrom.Quick
+                ConnectionType = ConnectingFrom.Country
             };
             Forget(DialAsync(context));
         }
@@ -582,7 +582,7 @@ namespace PelvaTec.Service.Implementations
             context.WasConnected = true;
             if (change.Server != null && context.ConnectionType != ConnectingFrom.ChannelDialer)
             {
-                // A quick connect learns its location only now.
+                // A quick connect learns its country only now.
                 context.CountryName = change.Server.Country.Name;
                 context.Flag = FlagAssetPath + change.Server.Country.Flag;
             }
@@ -597,8 +597,10 @@ namespace PelvaTec.Service.Implementations
             AtomModel.IsObfuscatedServer = context.Request.RequireObfuscated && change.Server?.Obfuscated == true;
             AtomModel.IsQuantumResistantServer = change.Server?.QuantumResistant == true;
             AtomModel.AfterConnectionLocation = context.ChannelName ?? context.CountryName;
-            AtomModel.LastConnectedCityName = context.ConnectionType == ConnectingFrom.City ? context.CityName : string.Empty;
-            AtomModel.LastConnectedCountryName = context.ConnectionType == ConnectingFrom.Country ? context.CountryName : string.Empty;
+            // A reconnect (after a protocol change) goes back to the city or country asked for;
+            // with neither, to the fastest server again.
+            AtomModel.LastConnectedCityName = context.Request.CityName != null ? context.CityName : string.Empty;
+            AtomModel.LastConnectedCountryName = context.Request.CountrySlug != null ? context.CountryName : string.Empty;
 
             var status = CreateStatus(context, change, CurrentStatus.Connected, Resources.ConnectionStatusConnected);
             status.Ip = change.Address;
