@@ -120,13 +120,19 @@ namespace PelvaTec.Service.Implementations
         /// </summary>
         public void SetCredentials()
         {
+            var username = AtomModel.Username;
+            var password = AtomModel.Password;
+            VpnManager manager;
             lock (_sync)
             {
-                _username = AtomModel.Username;
-                _password = AtomModel.Password;
+                _username = username;
+                _password = password;
                 _credentialsGiven = true;
-                _vpnManager?.SetCredentials(_username, _password);
+                manager = _vpnManager;
             }
+            // Outside the lock: the SDK raises its events under its own lock, and the handlers
+            // take this one.
+            manager?.SetCredentials(username, password);
         }
 
         /// <summary>
