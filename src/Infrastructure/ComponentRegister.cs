@@ -38,6 +38,9 @@ namespace PelvaTec.Infrastructure
             container.RegisterType<INotificationsService, NotificationsService>(new ContainerControlledLifetimeManager());
             container.RegisterType<IDashboardNotificationsService, DashboardNotificationsService>(new ContainerControlledLifetimeManager());
             container.RegisterType<IPortForwardingDetailsService, PortForwardingDetailsService>(new ContainerControlledLifetimeManager());
+
+            // The VPN
+            container.RegisterType<IAtomService, PelvaTec.Service.Implementations.AtomService>(new ContainerControlledLifetimeManager());
         }
 
         public static void RegisterInstance<TService>(TService instance)
