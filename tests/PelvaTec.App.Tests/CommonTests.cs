@@ -69,7 +69,7 @@ namespace PelvaTec.App.Tests
             Assert.Equal("s1", Common.UserSettings.loginReply.body.Secret);
 
             // Another VPN username never starts with the first one's stored secret.
-            Common.SetDefaultUserValues(new VpnUsername { username = "second", status = "ExpiredUser" });
+            Common.SetDefaultUserValues(new VpnUsername { username = "second", status = "EXPIRED" });
             Assert.Null(Common.UserSettings.loginReply);
             Assert.True(Common.IsExpiredUser && Common.HasSubscription);
 
