@@ -243,7 +243,7 @@ namespace PelvaTec.App
 
         public static BgVpnModel bgVpnModel { get; set; }
 
-        public static object ChannelUrlAfterConnection { get; set; }
+        public static string ChannelUrlAfterConnection { get; set; }
 
         public static DedicatedIPModel DedicatedIp { get; set; }
 
@@ -665,14 +665,13 @@ namespace PelvaTec.App
         /// Puts a connected country (its name) first in the recent locations, with the session's
         /// rating and the filters it was connected with.
         /// </summary>
-        public static void AddRecentCountryToList(object country, object nasIdentifier, bool gotThumbsUp, bool gotThumbsDown)
+        public static void AddRecentCountryToList(string name, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown)
         {
-            string name = LocationName(country);
             if (string.IsNullOrWhiteSpace(name))
             {
                 return;
             }
-            var model = country as CountryModel ?? AtomModel.Countries?.FirstOrDefault(x => string.Equals(x?.Name, name, StringComparison.OrdinalIgnoreCase));
+            var model = AtomModel.Countries?.FirstOrDefault(x => string.Equals(x?.Name, name, StringComparison.OrdinalIgnoreCase));
             var location = new LocationModel();
             model?.CopyProperties(location);
             location.Name = model?.Name ?? name;
@@ -684,16 +683,15 @@ namespace PelvaTec.App
         }
 
         /// <summary>
-        /// Puts a connected city (its name or model) first in the recent locations.
+        /// Puts a connected city first in the recent locations.
         /// </summary>
-        public static void AddRecentCityToList(object city, object nasIdentifier, bool gotThumbsUp, bool gotThumbsDown)
+        public static void AddRecentCityToList(string name, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown)
         {
-            string name = LocationName(city);
             if (string.IsNullOrWhiteSpace(name))
             {
                 return;
             }
-            var model = city as CityModel ?? AtomModel.Cities?.FirstOrDefault(x => string.Equals(x?.Name, name, StringComparison.OrdinalIgnoreCase));
+            var model = AtomModel.Cities?.FirstOrDefault(x => string.Equals(x?.Name, name, StringComparison.OrdinalIgnoreCase));
             var location = new LocationModel();
             model?.CopyProperties(location);
             location.Name = model?.Name ?? name;
@@ -705,16 +703,15 @@ namespace PelvaTec.App
         }
 
         /// <summary>
-        /// Puts a connected streaming channel (its name or model) first in the recent locations.
+        /// Puts a connected streaming channel first in the recent locations.
         /// </summary>
-        public static void AddedRecentChannelToList(object channel)
+        public static void AddedRecentChannelToList(string name)
         {
-            string name = LocationName(channel);
             if (string.IsNullOrWhiteSpace(name))
             {
                 return;
             }
-            var model = channel as ChannelModel ?? AtomModel.Channels?.FirstOrDefault(x => string.Equals(x?.Name, name, StringComparison.OrdinalIgnoreCase));
+            var model = AtomModel.Channels?.FirstOrDefault(x => string.Equals(x?.Name, name, StringComparison.OrdinalIgnoreCase));
             var location = new LocationModel();
             model?.CopyProperties(location);
             location.Name = model?.Name ?? name;
@@ -725,34 +722,13 @@ namespace PelvaTec.App
             AddRecent(location, null, false, false);
         }
 
-        private static string LocationName(object location)
-        {
-            switch (location)
-            {
-                case null:
-                    return null;
-                case string name:
-                    return name.Trim();
-                case CountryModel country:
-                    return country.Name;
-                case CityModel city:
-                    return city.Name;
-                case ChannelModel channel:
-                    return channel.Name;
-                case LocationModel model:
-                    return model.Name;
-                default:
-                    return location.ToString();
-            }
-        }
-
         /// <summary>
         /// The newest entry goes first and replaces an older entry of the same name and kind; the
         /// list keeps the newest three.
         /// </summary>
-        private static void AddRecent(LocationModel location, object nasIdentifier, bool gotThumbsUp, bool gotThumbsDown)
+        private static void AddRecent(LocationModel location, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown)
         {
-            if (nasIdentifier != null && !string.IsNullOrEmpty(nasIdentifier.ToString()))
+            if (!string.IsNullOrEmpty(nasIdentifier))
             {
                 location.NasIdentifier = nasIdentifier;
             }

@@ -16,6 +16,6 @@ namespace PelvaTec.Entity.Models
 
         public bool GotThumbsUp { get; set; }
 
-        public object NasIdentifier { get; set; }
+        public string NasIdentifier { get; set; }
     }
 }

@@ -2,11 +2,11 @@ namespace PelvaTec.Entity.Models
 {
     public class ChannelModel
     {
-        public object ChannelUrl { get; set; }
+        public string ChannelUrl { get; set; }
 
         public string Color { get; set; }
 
-        public object Id { get; set; }
+        public string Id { get; set; }
 
         public bool IsLocked { get; set; }
 

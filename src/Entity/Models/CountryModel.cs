@@ -20,9 +20,9 @@ namespace PelvaTec.Entity.Models
 
         public bool FromTrayIcon { get; set; }
 
-        public object GotThumbsDown { get; set; }
+        public bool GotThumbsDown { get; set; }
 
-        public object GotThumbsUp { get; set; }
+        public bool GotThumbsUp { get; set; }
 
         public bool IsFavorite { get; set; }
 
@@ -50,9 +50,9 @@ namespace PelvaTec.Entity.Models
 
         public string Name { get; set; }
 
-        public object NasIdentifier { get; set; }
+        public string NasIdentifier { get; set; }
 
-        public object Rank { get; set; }
+        public int Rank { get; set; }
 
         public bool ShowPing { get; set; }
     }

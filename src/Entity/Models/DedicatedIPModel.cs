@@ -4,13 +4,13 @@ namespace PelvaTec.Entity.Models
     {
         public string CountryName { get; set; }
 
-        public object CountrySlug { get; set; }
+        public string CountrySlug { get; set; }
 
         public string Host { get; set; }
 
         public string IP { get; set; }
 
-        public object Latency { get; set; }
+        public int Latency { get; set; }
 
         public bool ShowPing { get; set; }
     }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace PelvaTec.Entity.Models
@@ -24,7 +25,7 @@ namespace PelvaTec.Entity.Models
 
         public string CountrySlug { get; set; }
 
-        public object DateCreated { get; set; }
+        public DateTime DateCreated { get; set; }
 
         public string DisplayNameWithSlug { get; set; }
 
@@ -34,11 +35,11 @@ namespace PelvaTec.Entity.Models
 
         public bool FromTrayIcon { get; set; }
 
-        public object GotThumbsDown { get; set; }
+        public bool GotThumbsDown { get; set; }
 
-        public object GotThumbsUp { get; set; }
+        public bool GotThumbsUp { get; set; }
 
-        public object Id { get; set; }
+        public string Id { get; set; }
 
         public bool IsChannel { get; set; }
 
@@ -46,15 +47,15 @@ namespace PelvaTec.Entity.Models
 
         public bool IsFavorite { get; set; }
 
-        public object IsP2P { get; set; }
+        public bool? IsP2P { get; set; }
 
         public string Name { get; set; }
 
-        public object NasIdentifier { get; set; }
+        public string NasIdentifier { get; set; }
 
         public bool ProtocolSupported { get; set; }
 
-        public object Rank { get; set; }
+        public int Rank { get; set; }
 
         public bool ShowPing { get; set; }
     }

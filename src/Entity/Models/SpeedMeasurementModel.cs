@@ -22,17 +22,8 @@ namespace PelvaTec.Entity.Models
         {
             get
             {
-                DateTime measuredAt;
-                if (PreConnectionSpeedMeasurementTime is DateTime time)
-                {
-                    measuredAt = time;
-                }
-                else if (!(PreConnectionSpeedMeasurementTime is string text)
-                         || !DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out measuredAt))
-                {
-                    return true;
-                }
-                return DateTime.UtcNow - measuredAt.ToUniversalTime() > PreConnectionSpeedCacheLifetime;
+                return !PreConnectionSpeedMeasurementTime.HasValue
+                    || DateTime.UtcNow - PreConnectionSpeedMeasurementTime.Value.ToUniversalTime() > PreConnectionSpeedCacheLifetime;
             }
         }
 
@@ -54,6 +45,6 @@ namespace PelvaTec.Entity.Models
         /// <summary>
         /// When the base speed was measured (UTC).
         /// </summary>
-        public static object PreConnectionSpeedMeasurementTime { get; set; }
+        public static DateTime? PreConnectionSpeedMeasurementTime { get; set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using PelvaTec.Entity.Enums;
 using PelvaTec.Entity.Models.DTO;
@@ -75,7 +76,7 @@ namespace PelvaTec.Entity.Models
 
         public double PreConnectionBaseSpeedOfUser { get; set; }
 
-        public object PreConnectionSpeedMeasurementTime { get; set; }
+        public DateTime? PreConnectionSpeedMeasurementTime { get; set; }
 
         public bool QRServer { get; set; }
 

@@ -36,9 +36,9 @@ namespace PelvaTec.Service.Contracts
         Task<LocationModel> GetFastestLocationByProtocol(string protocolSlug);
         int GetPingForDedicatedIP();
 
-        Task ConnectCountry(string countrySlug, string protocol, bool useFallback, ConnectingFrom connectingFrom, object nasIdentifier, object gotThumbsUp, object gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer);
+        Task ConnectCountry(string countrySlug, string protocol, bool useFallback, ConnectingFrom connectingFrom, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer);
         Task ConnectCity(string cityName, string protocol, bool useFallback);
-        Task ConnectCity(string cityName, string protocol, bool useFallback, object nasIdentifier, object gotThumbsUp, object gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer);
+        Task ConnectCity(string cityName, string protocol, bool useFallback, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer);
         Task ConnectChannel(string channelName, string protocol, bool useFallback, ConnectingFrom connectingFrom);
         Task ConnectDedicatedIP(string host, string protocol);
         void QuickConnect(string protocol, bool useFallback);

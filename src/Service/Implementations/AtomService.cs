@@ -304,7 +304,7 @@ namespace PelvaTec.Service.Implementations
             var cities = manager.CitiesFor(protocol).ToList();
             return manager.Catalogue.Channels
                 .Where(channel => manager.Catalogue.CitiesOf(channel).Any(cities.Contains))
-                .Select(channel => new ChannelModel { Id = channel.Id, Name = channel.Name, Title = channel.Title, ChannelUrl = channel.Url })
+                .Select(channel => new ChannelModel { Id = channel.Id.ToString(), Name = channel.Name, Title = channel.Title, ChannelUrl = channel.Url })
                 .ToList();
         }
 
@@ -348,7 +348,7 @@ namespace PelvaTec.Service.Implementations
 
         #region Connection
 
-        public Task ConnectCountry(string countrySlug, string protocol, bool useFallback, ConnectingFrom connectingFrom, object nasIdentifier, object gotThumbsUp, object gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer)
+        public Task ConnectCountry(string countrySlug, string protocol, bool useFallback, ConnectingFrom connectingFrom, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer)
         {
             var country = Manager?.Catalogue.FindCountry(countrySlug);
             var context = new DialContext
@@ -359,8 +359,8 @@ namespace PelvaTec.Service.Implementations
                 CountryName = country?.Name,
                 Flag = country == null ? null : FlagAssetPath + country.Flag,
                 NasIdentifier = nasIdentifier,
-                GotThumbsUp = gotThumbsUp as bool? ?? false,
-                GotThumbsDown = gotThumbsDown as bool? ?? false,
+                GotThumbsUp = gotThumbsUp,
+                GotThumbsDown = gotThumbsDown,
                 IsFromReconnectOnLaunch = isFromReconnectOnLaunch
             };
             context.Request.CountrySlug = countrySlug;
@@ -369,10 +369,10 @@ namespace PelvaTec.Service.Implementations
 
         public Task ConnectCity(string cityName, string protocol, bool useFallback)
         {
-            return ConnectCity(cityName, protocol, useFallback, null, null, null, false, null, null, null, null, null);
+            return ConnectCity(cityName, protocol, useFallback, null, false, false, false, null, null, null, null, null);
         }
 
-        public Task ConnectCity(string cityName, string protocol, bool useFallback, object nasIdentifier, object gotThumbsUp, object gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer)
+        public Task ConnectCity(string cityName, string protocol, bool useFallback, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer)
         {
             var city = Manager?.Catalogue.FindCity(cityName);
             var context = new DialContext
@@ -384,8 +384,8 @@ namespace PelvaTec.Service.Implementations
                 CityName = city?.Name ?? cityName,
                 Flag = city == null ? null : FlagAssetPath + city.Country.Flag,
                 NasIdentifier = nasIdentifier,
-                GotThumbsUp = gotThumbsUp as bool? ?? false,
-                GotThumbsDown = gotThumbsDown as bool? ?? false,
+                GotThumbsUp = gotThumbsUp,
+                GotThumbsDown = gotThumbsDown,
                 IsFromReconnectOnLaunch = isFromReconnectOnLaunch
             };
             context.Request.CityName = cityName;
@@ -870,7 +870,7 @@ namespace PelvaTec.Service.Implementations
 
             public string Flag { get; set; }
 
-            public object NasIdentifier { get; set; }
+            public string NasIdentifier { get; set; }
 
             public bool GotThumbsUp { get; set; }
 
