@@ -961,7 +961,7 @@ namespace PelvaTec.App
         /// Connection over connection: whether a new connection may replace the one that is up.
         /// While nothing is connected it may. With split tunnelling on it may not (the user is
         /// told to disconnect first). A request for the location already connected is dropped
-        /// unless it changes the protocol. An allowed switch is reported to analytics.
+        /// unless it changes the protocol.
         /// </summary>
         public static bool ShouldStartCOC(string locationName, ConnectingFrom connectingFrom, SelectedInterfaceScreen selectedInterfaceScreen, ConnectedTo connectedTo, IMixpanelService mixpanelService, ISentryService sentryService)
         {
@@ -994,15 +994,6 @@ namespace PelvaTec.App
                     return false;
                 }
 
-                var properties = new Dictionary<string, object>
-                {
-                    { "selected_interface", PelvaTec.Service.Helper.Extensions.GetEnumDescription(connectedTo) },
-                    { "selected_interface_screen", PelvaTec.Service.Helper.Extensions.GetEnumDescription(selectedInterfaceScreen) },
-                    { "connecting_from", connectingFrom.ToString() },
-                    { "selected_location", locationName },
-                    { "is_protocol_change", isProtocolChange }
-                };
-                mixpanelService?.FireEvent("app_connection_over_connection", AtomModel.HostingID, properties);
                 return true;
             }
             catch (Exception ex)

@@ -43,7 +43,7 @@ namespace PelvaTec.App.Tests
             var sessions = new List<AfterConnectionModel>();
             service.DisconnectedOccured += sessions.Add;
 
-            await service.ConnectCountry("de", "WireGuard", false, ConnectingFrom.SelectedLocation, null, null, null, false, null, null, null, null, null);
+            await service.ConnectCountry("de", "WireGuard", false, ConnectingFrom.SelectedLocation, null, false, false, false, null, null, null, null, null);
 
             Assert.Equal(new[] { CurrentStatus.Connecting, CurrentStatus.Connected }, _statuses.Select(s => s.CurrentStatus).ToArray());
             Assert.Equal("Germany", LastStatus.Country);
@@ -115,7 +115,7 @@ namespace PelvaTec.App.Tests
         {
             var service = await StartAsync("vpnuser", "");
 
-            await service.ConnectCountry("us", "Automatic", true, ConnectingFrom.SelectedLocation, null, null, null, false, null, null, null, null, null);
+            await service.ConnectCountry("us", "Automatic", true, ConnectingFrom.SelectedLocation, null, false, false, false, null, null, null, null, null);
 
             Assert.True(LastStatus.ErrorOccured);
             Assert.Equal("5001", LastStatus.ErrorCode);
@@ -128,10 +128,10 @@ namespace PelvaTec.App.Tests
             var service = await StartAsync("vpnuser", "vpnpass");
 
             // Singapore's server does not offer WireGuard.
-            await service.ConnectCountry("sg", "WireGuard", false, ConnectingFrom.SelectedLocation, null, null, null, false, null, null, null, null, null);
+            await service.ConnectCountry("sg", "WireGuard", false, ConnectingFrom.SelectedLocation, null, false, false, false, null, null, null, null, null);
             Assert.Equal("5003", LastStatus.ErrorCode);
 
-            await service.ConnectCountry("sg", "WireGuard", true, ConnectingFrom.SelectedLocation, null, null, null, false, null, null, null, null, null);
+            await service.ConnectCountry("sg", "WireGuard", true, ConnectingFrom.SelectedLocation, null, false, false, false, null, null, null, null, null);
             Assert.Equal(CurrentStatus.Connected, LastStatus.CurrentStatus);
             Assert.Equal("ikev2", AtomModel.DialedProtocolForConnectionDetails);
             service.Disconnect(true);

@@ -105,7 +105,6 @@ namespace PelvaTec.App.Tests
             Assert.False(Common.ShouldStartCOC("norway", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, mixpanel, null));
             Assert.True(Common.ShouldStartCOC("Norway", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, mixpanel, null, true));
             Assert.True(Common.ShouldStartCOC("Chile", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, mixpanel, null));
-            Assert.Equal(2, mixpanel.Events.Count);
 
             AtomModel.IsSplitEnable = true;
             Assert.False(Common.ShouldStartCOC("Chile", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, mixpanel, null));
