@@ -117,6 +117,8 @@ namespace Stubs.Backend
                 UpdateFeed(request);
             else if (path == "/track" && method == "POST")
                 Track(request);
+            else if (path.StartsWith("/files/") && method == "GET")
+                RemoteFile(request);
             else if (path.StartsWith("/api/"))
                 Api(request);
             else
@@ -332,6 +334,24 @@ namespace Stubs.Backend
                 return;
             }
             request.Json(200, new { version = latest.Version.ToString(), url = latest.Url, channel = latest.Channel });
+        }
+
+        /// <summary>
+        /// The remote files the app caches: the device set-up list (from the same data as
+        /// /api/setup-devices) and the pages held in State.Files.
+        /// </summary>
+        private void RemoteFile(Request request)
+        {
+            var name = Uri.UnescapeDataString(request.Path.Substring("/files/".Length));
+            lock (State.Sync)
+            {
+                if (name == "setup-other-devices")
+                    request.Json(200, new { setup_devices = State.SetupDevices.Select(x => new { title = x.Title, url = x.Url, light_x1 = x.Icon }) });
+                else if (State.Files.TryGetValue(name, out var content))
+                    request.Html(200, content);
+                else
+                    request.Json(404, Header(404, "no such file: " + name));
+            }
         }
 
         private void Track(Request request)

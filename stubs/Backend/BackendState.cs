@@ -200,6 +200,8 @@ namespace Stubs.Backend
         public List<TroubleshootError> TroubleshootErrors { get; } = new List<TroubleshootError>();
         public List<FreemiumCountry> FreemiumCountries { get; } = new List<FreemiumCountry>();
         public List<SetupDevice> SetupDevices { get; } = new List<SetupDevice>();
+        /// <summary>Remote files by name, served at /files/{name}.</summary>
+        public Dictionary<string, string> Files { get; } = new Dictionary<string, string>();
 
         private int nextAccountNumber = 1000;
         private int nextTicketNumber = 5000;
@@ -219,6 +221,8 @@ namespace Stubs.Backend
             state.SetupDevices.Add(new SetupDevice { Title = "iOS", Url = "https://www.softvendor.example/download/ios", Icon = "ic_ios" });
             state.SetupDevices.Add(new SetupDevice { Title = "Android", Url = "https://www.softvendor.example/download/android", Icon = "ic_android" });
             state.SetupDevices.Add(new SetupDevice { Title = "macOS", Url = "https://www.softvendor.example/download/mac", Icon = "ic_mac" });
+            state.Files["dedicated-ip-addon-details_en.html"] = "<h1>Dedicated IP</h1><p>An IP address of your own, in the country you choose.</p>";
+            state.Files["password-manager-addon-details_en.html"] = "<h1>Password Manager</h1><p>Keep your passwords safe on every device.</p>";
             state.DislikeReasons.Add(new DislikeReason { Title = "Slow speed" });
             state.DislikeReasons.Add(new DislikeReason { Title = "Connection dropped" });
             state.DislikeReasons.Add(new DislikeReason { Title = "Other", IsReasonRequired = true, Placeholder = "Tell us what went wrong" });
