@@ -86,22 +86,13 @@ namespace PelvaTec.App
             }
         }
 
-        /// <summary>
-        /// Writes through a temporary file, so a crash mid-write leaves the previous file whole.
-        /// </summary>
         private static void WriteJson(string path, object value)
         {
             string json = JsonConvert.SerializeObject(value, JsonSettings);
             lock (FileLock)
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(path));
-                string temp = path + ".tmp";
-                File.WriteAllText(temp, json);
-                if (File.Exists(path))
-                {
-                    File.Delete(path);
-                }
-                File.Move(temp, path);
+                File.WriteAllText(path, json);
             }
         }
 
@@ -595,7 +586,8 @@ namespace PelvaTec.App
         #region Recent and favourite locations
 
         /// <summary>
-        /// Reads the selected VPN username's recent locations into AtomModel.LocationsRecent.
+        /// Reads the selected VPN username's recent locations into AtomModel.LocationsRecent, and
+        /// its favourites, which the sign-in reads with them.
         /// </summary>
         public static Task ReadRecentJson()
         {
@@ -610,7 +602,7 @@ namespace PelvaTec.App
                 PelvaTec.Service.Helper.Sentry.LoggingException(ex);
                 AtomModel.LocationsRecent = new List<LocationModel>();
             }
-            return Task.FromResult(true);
+            return ReadFavoriteJson();
         }
 
         /// <summary>
@@ -845,13 +837,9 @@ namespace PelvaTec.App
         /// <summary>
         /// Opens the streaming channel's page once its connection is up.
         /// </summary>
-        public static void OpenChannelUrlAfterConnected(object channelUrl)
+        public static void OpenChannelUrlAfterConnected(string channelUrl)
         {
-            string url = channelUrl?.ToString();
-            if (!string.IsNullOrWhiteSpace(url))
-            {
-                PelvaTec.App.Helper.BrowserHelper.OpenBrowser(string.Empty, url, false);
-            }
+            PelvaTec.App.Helper.BrowserHelper.OpenBrowser(string.Empty, channelUrl, false);
         }
 
         #endregion
@@ -875,23 +863,14 @@ namespace PelvaTec.App
         /// </summary>
         public static GeneralError GetGeneralError(int code)
         {
-            const string supportUrl = "https://www.vpnapp.example/support/";
             switch (code)
             {
                 case 5001: // VPN credentials refused
                     return Error(code, Properties.Resources.InvalidCredentials, Properties.Resources.InvalidCredentialsDesc, Properties.Resources.Logout, string.Empty, GetStringForActionEnum(PelvaTec.Entity.Enums.Action.Logout));
-                case 5002: // subscription expired
-                    return Error(code, Properties.Resources.AccountIsExpired, Properties.Resources.AccountIsExpiredDesc, Properties.Resources.RenewNow, string.Empty, NonTroubleshootAction.VpnLink.ToString());
-                case 5003: // account disabled
-                    return Error(code, Properties.Resources.AccountIsDisabled, Properties.Resources.AccountIsDisabledDesc, Properties.Resources.ConnectSupportAgent, string.Empty, GetStringForActionEnum(PelvaTec.Entity.Enums.Action.AccountSecurity));
                 case 5010: // location or server unreachable
                     return Error(code, Properties.Resources.TryAnotherLocation, Properties.Resources.TryAnotherLocationDesc, Properties.Resources.ChangeLocation, string.Empty, GetStringForActionEnum(PelvaTec.Entity.Enums.Action.NavigateLocationEnum));
                 case 5011: // protocol blocked on this network
                     return Error(code, Properties.Resources.EnableAutomaticProtocol, Properties.Resources.EnableAutomaticProtocolDesc, Properties.Resources.ChangeVPNProtocol, string.Empty, GetStringForActionEnum(PelvaTec.Entity.Enums.Action.NavigateConnectEnum));
-                case 5020: // no internet
-                    return Error(code, Properties.Resources.UnabletoConnectHeading, Properties.Resources.NoInternetConnection, string.Empty, string.Empty, GetStringForActionEnum(PelvaTec.Entity.Enums.Action.None));
-                case 5021: // network error during the handshake
-                    return Error(code, Properties.Resources.UnabletoConnectHeading, Properties.Resources.NetworkError, Properties.Resources.TalkToSupport, supportUrl, GetStringForActionEnum(PelvaTec.Entity.Enums.Action.Link));
                 case 5030: // VPN components missing or damaged
                     return Error(code, Properties.Resources.AtomDependenciesMissingTitle, Properties.Resources.AtomDependenciesMissingDesc, Properties.Resources.Restart, string.Empty, GetStringForActionEnum(PelvaTec.Entity.Enums.Action.InstallPureApp));
                 case 5040: // dedicated IP did not answer
@@ -959,9 +938,9 @@ namespace PelvaTec.App
 
         /// <summary>
         /// Connection over connection: whether a new connection may replace the one that is up.
-        /// While nothing is connected it may. With split tunnelling on it may not (the user is
-        /// told to disconnect first). A request for the location already connected is dropped
-        /// unless it changes the protocol.
+        /// While nothing is connected it may. A request for the location already connected is
+        /// dropped unless it changes the protocol. With split tunnelling on it may not (the user
+        /// is told to disconnect first).
         /// </summary>
         public static bool ShouldStartCOC(string locationName, ConnectingFrom connectingFrom, SelectedInterfaceScreen selectedInterfaceScreen, ConnectedTo connectedTo, IMixpanelService mixpanelService, ISentryService sentryService)
         {
@@ -977,6 +956,10 @@ namespace PelvaTec.App
                 {
                     return true;
                 }
+                if (!isProtocolChange && IsConnectedTo(locationName, connectingFrom))
+                {
+                    return false;
+                }
                 if (AtomModel.IsSplitEnable)
                 {
                     try
@@ -987,10 +970,6 @@ namespace PelvaTec.App
                     {
                         sentryService?.LoggingException(ex);
                     }
-                    return false;
-                }
-                if (!isProtocolChange && IsConnectedTo(locationName, connectingFrom))
-                {
                     return false;
                 }
 
@@ -1324,7 +1303,7 @@ namespace PelvaTec.App
                 RemoveItems(menu, x => Equals(x.Tag, RecentItemTag));
                 var recents = (AtomModel.LocationsRecent ?? new List<LocationModel>())
                     .Where(x => x != null && !string.IsNullOrEmpty(x.Name))
-                    .OrderByDescending(x => x.DateCreated as DateTime? ?? DateTime.MinValue)
+                    .OrderByDescending(x => x.DateCreated)
                     .Take(MaxRecentLocations)
                     .ToList();
                 for (int i = 0; i < recents.Count; i++)

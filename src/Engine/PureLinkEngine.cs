@@ -22,7 +22,9 @@ namespace PelvaTec.App.Engine
         public void Process(string url)
         {
             if (!Uri.TryCreate(url, UriKind.Absolute, out var uri))
+            {
                 return;
+            }
             var segments = uri.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(Uri.UnescapeDataString).ToList();
             if (segments.Count > 0 && Enum.TryParse(segments[0], out PureLinksActions action) && Enum.IsDefined(typeof(PureLinksActions), segments[0]))

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Caliburn.Micro;
-using PelvaTec.App.Models;
 using PelvaTec.Entity.Exceptions;
 using PelvaTec.Entity.Models;
 using PelvaTec.Service.Contracts;
@@ -18,19 +16,17 @@ namespace PelvaTec.App.Helper
     /// </summary>
     public class BackgroundWorker
     {
-        public static readonly TimeSpan RefreshInterval = TimeSpan.FromMinutes(15);
+        private static readonly TimeSpan RefreshInterval = TimeSpan.FromMinutes(15);
 
         private static readonly object TimerLock = new object();
         private static Timer _timer;
         private static int _isRefreshing;
 
         private readonly IDialerToServerService _dialerToServerService;
-        private readonly IEventAggregator _events;
 
-        public BackgroundWorker(IDialerToServerService dialerToServerService, IEventAggregator events)
+        public BackgroundWorker(IDialerToServerService dialerToServerService)
         {
             _dialerToServerService = dialerToServerService;
-            _events = events;
         }
 
         /// <summary>
@@ -51,8 +47,8 @@ namespace PelvaTec.App.Helper
         /// <summary>
         /// One refresh, skipped while signed out or while another is running: the profile replaces
         /// the stored one (keeping the VPN password secret it does not carry) and the account flags
-        /// are set again from the selected VPN username's status. A 401 reply or a forced-logout
-        /// error asks the shell to log out.
+        /// are set again from the selected VPN username's status. A session the back end refuses ends
+        /// in the forced logout that the back-end client requests.
         /// </summary>
         public async Task RefreshAccount()
         {
@@ -63,11 +59,6 @@ namespace PelvaTec.App.Helper
             try
             {
                 var reply = await _dialerToServerService.GetUserProfile();
-                if (reply?.header?.response_code == 401)
-                {
-                    _events.PublishOnUIThread(new OnForcedLogoutRequest());
-                    return;
-                }
                 if (reply?.body == null)
                 {
                     return;
@@ -83,12 +74,13 @@ namespace PelvaTec.App.Helper
                 string username = Common.SelectedVpnUsername?.username;
                 if (username != null)
                 {
-                    Common.SetDefaultUserValues(reply.body.VPNUsers?.FirstOrDefault(x => string.Equals(x?.username, username, StringComparison.OrdinalIgnoreCase)));
+                    Common.SelectedVpnUsername = reply.body.VPNUsers?.FirstOrDefault(x => string.Equals(x?.username, username, StringComparison.OrdinalIgnoreCase));
+                    Common.SetDefaultUserValues(Common.SelectedVpnUsername);
                 }
             }
             catch (ForceLogoutException)
             {
-                _events.PublishOnUIThread(new OnForcedLogoutRequest());
+                // The back-end client has already asked the shell to log out.
             }
             catch (Exception ex)
             {

@@ -37,10 +37,6 @@ namespace PelvaTec.App.Helper
         /// </summary>
         public static void RegisterProgram(string exeName, string version)
         {
-            if (string.IsNullOrWhiteSpace(exeName))
-            {
-                throw new ArgumentException("The program name is required.", nameof(exeName));
-            }
             string exePath = Path.Combine(Common.ApplicationRootPath ?? AppDomain.CurrentDomain.BaseDirectory, exeName + ".exe");
             using (var key = Registry.CurrentUser.CreateSubKey(SchemeKeyPath))
             {

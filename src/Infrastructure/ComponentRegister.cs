@@ -52,7 +52,9 @@ namespace PelvaTec.Infrastructure
         {
             container.RegisterType<TFrom, TTo>();
             if (typeof(TFrom) != typeof(TTo))
+            {
                 container.RegisterType<TFrom, TTo>(typeof(TTo).FullName);
+            }
         }
 
         public static void RegisterTypeSingleton<TFrom, TTo>() where TTo : TFrom

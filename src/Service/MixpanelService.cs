@@ -20,8 +20,10 @@ namespace PelvaTec.Service
 
         public void FireEvent(string eventName, object hostingId, Dictionary<string, object> properties = null)
         {
-            if (Equals(App.Common.MuteTracker, true))
+            if (App.Common.MuteTracker)
+            {
                 return;
+            }
             var payload = new Dictionary<string, object>
             {
                 ["event"] = eventName,
@@ -29,11 +31,8 @@ namespace PelvaTec.Service
                 ["token"] = Token,
                 ["properties"] = properties ?? new Dictionary<string, object>(),
             };
-            LastSent = Send(JsonConvert.SerializeObject(payload));
+            _ = Send(JsonConvert.SerializeObject(payload));
         }
-
-        /// <summary>The delivery of the last event, for callers that must wait for it.</summary>
-        public Task LastSent { get; private set; }
 
         private static async Task Send(string json)
         {
@@ -41,7 +40,9 @@ namespace PelvaTec.Service
             {
                 var url = new Uri(new Uri(App.Properties.Settings.Default.BackendBaseUrl), "track");
                 using (var content = new StringContent(json, Encoding.UTF8, "application/json"))
-                    await client.PostAsync(url, content).ConfigureAwait(false);
+                using (await client.PostAsync(url, content).ConfigureAwait(false))
+                {
+                }
             }
             catch (Exception)
             {

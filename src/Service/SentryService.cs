@@ -9,6 +9,7 @@ namespace PelvaTec.Service
     /// </summary>
     public class SentryService : ISentryService
     {
+        private readonly object sync = new object();
         private readonly string dsn;
         private IDisposable sdk;
 
@@ -20,14 +21,21 @@ namespace PelvaTec.Service
         public void LoggingException(Exception exception)
         {
             if (string.IsNullOrWhiteSpace(dsn) || exception == null)
+            {
                 return;
-            if (sdk == null)
-                sdk = SentrySdk.Init(options =>
+            }
+            lock (sync)
+            {
+                if (sdk == null)
                 {
-                    options.Dsn = dsn;
-                    options.Environment = App.Common.Environment;
-                    options.Release = App.Common.ProductVersion;
-                });
+                    sdk = SentrySdk.Init(options =>
+                    {
+                        options.Dsn = dsn;
+                        options.Environment = App.Common.Environment;
+                        options.Release = App.Common.ProductVersion;
+                    });
+                }
+            }
             SentrySdk.CaptureException(exception);
         }
     }

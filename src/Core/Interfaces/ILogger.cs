@@ -2,7 +2,7 @@ namespace PelvaTec.Core.Interfaces
 {
     public interface ILogger
     {
-        void Info(string p0);
-        void Info(string p0, object p1);
+        void Info(string message);
+        void Info(string message, object data);
     }
 }

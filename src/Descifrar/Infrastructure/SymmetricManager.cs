@@ -22,13 +22,17 @@ namespace PelvaTec.Descifrar.Infrastructure
         public SymmetricManager(string passphrase)
         {
             using (var derive = new Rfc2898DeriveBytes(passphrase, Salt, 10000))
+            {
                 key = derive.GetBytes(32);
+            }
         }
 
         public string Encrypt(string plainText)
         {
             if (plainText == null)
+            {
                 return null;
+            }
             using (var aes = Aes.Create())
             {
                 aes.Key = key;
@@ -49,7 +53,9 @@ namespace PelvaTec.Descifrar.Infrastructure
         public string Decrypt(string cipherText)
         {
             if (string.IsNullOrEmpty(cipherText))
+            {
                 return cipherText;
+            }
             var data = Convert.FromBase64String(cipherText);
             using (var aes = Aes.Create())
             {

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 
 namespace PelvaTec.Entity.Models
 {
@@ -15,8 +14,7 @@ namespace PelvaTec.Entity.Models
 
         /// <summary>
         /// True when no pre-connection measurement time is known or it is older than
-        /// <see cref="PreConnectionSpeedCacheLifetime"/>. The time is kept in UTC; read back from
-        /// the settings it may arrive as a DateTime or as its text.
+        /// <see cref="PreConnectionSpeedCacheLifetime"/>. The time is kept in UTC.
         /// </summary>
         public static bool IsCacheTimeExpired
         {

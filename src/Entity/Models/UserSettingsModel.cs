@@ -90,8 +90,8 @@ namespace PelvaTec.Entity.Models
         {
             Id = 1,
             DisplayName = AutoConnectOptionModel.RecommendedLocationLocalizedDisplayName,
-            Name = AutoConnectOption.RecommendedLocation.ToString(),
-            OptionSlug = AutoConnectOption.RecommendedLocation.ToString(),
+            Name = PelvaTec.Service.Helper.Extensions.GetEnumDescription(AutoConnectOption.RecommendedLocation),
+            OptionSlug = PelvaTec.Service.Helper.Extensions.GetEnumDescription(AutoConnectOption.RecommendedLocation),
             IsActive = true
         };
 

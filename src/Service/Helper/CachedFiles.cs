@@ -1,5 +1,3 @@
-using System;
-
 namespace PelvaTec.Service.Helper
 {
     /// <summary>
@@ -13,10 +11,6 @@ namespace PelvaTec.Service.Helper
         /// </summary>
         public string GetLocalizedFilename(string name, string locale)
         {
-            if (string.IsNullOrWhiteSpace(name))
-            {
-                throw new ArgumentException("A file name is required.", nameof(name));
-            }
             string language = locale?.Trim().ToLowerInvariant();
             return string.IsNullOrEmpty(language) ? name + ".html" : name + "_" + language + ".html";
         }

@@ -55,7 +55,7 @@ namespace PelvaTec.Service.Helper
         }
 
         /// <summary>
-        /// Favourites the user unmarked while connected to them; removed once the session ends.
+        /// Favourites the user unmarked while connected to them.
         /// </summary>
         public static List<LocationModel> PendingRemoveFavoriteList { get; set; } = new List<LocationModel>();
 

@@ -1,24 +1,16 @@
 using System;
-using System.ComponentModel;
-using System.Linq;
 
 namespace PelvaTec.Service.Helper
 {
     public static class Extensions
     {
         /// <summary>
-        /// The text of the value's [Description] attribute, or the member name when it has none
-        /// (also for a value outside the enum); empty for null.
+        /// The value's description (see Extension.GetEnumDescription); empty for null, which
+        /// AtomModel.LastConnectedTo is before the first connection.
         /// </summary>
         public static string GetEnumDescription(System.Enum value)
         {
-            if (value == null)
-            {
-                return string.Empty;
-            }
-            var field = value.GetType().GetField(value.ToString());
-            var attribute = field?.GetCustomAttributes(typeof(DescriptionAttribute), false).OfType<DescriptionAttribute>().FirstOrDefault();
-            return attribute?.Description ?? value.ToString();
+            return value == null ? string.Empty : PelvaTec.App.Extension.Extension.GetEnumDescription(value);
         }
 
         /// <summary>
