@@ -231,7 +231,7 @@ namespace Caliburn.Micro
                     if (ReferenceEquals(item, ActiveItem))
                     {
                         var index = Items.IndexOf(item);
-                        var next = Items.Where((x, i) => i != index).LastOrDefault();
+                        var next = index > 0 ? Items[index - 1] : Items.Skip(1).FirstOrDefault();
                         ChangeActiveItem(next, true);
                     }
                     else

@@ -68,7 +68,7 @@ namespace Caliburn.Micro
         {
             foreach (var part in ((string)e.NewValue ?? "").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
-                var sides = part.Split('=');
+                var sides = part.Split(new[] { '=' }, 2);
                 var eventName = WithoutKeyword(sides[0], "Event");
                 var action = WithoutKeyword(sides[1], "Action");
                 var methodName = action.Split('(')[0].Trim();
@@ -229,9 +229,9 @@ namespace Caliburn.Micro
             };
             if (isDialog && Application.Current?.MainWindow != null && Application.Current.MainWindow != window && Application.Current.MainWindow.IsLoaded)
                 window.Owner = Application.Current.MainWindow;
-            ViewModelBinder.Bind(rootModel, window);
-            if (view != window)
-                ViewModelBinder.Bind(rootModel, view);
+            // The view is bound once; a window that only wraps it just shares its data context.
+            ViewModelBinder.Bind(rootModel, view);
+            window.DataContext = rootModel;
             if (rootModel is IHaveDisplayName named && string.IsNullOrEmpty(window.Title))
                 window.SetBinding(Window.TitleProperty, nameof(IHaveDisplayName.DisplayName));
             foreach (var setting in settings ?? new Dictionary<string, object>())
