@@ -22,16 +22,11 @@ namespace PelvaTec.App.ViewModels
     {
         #region Globals
 
-        private readonly IDialerToServerService _dialerToServerService;
         private readonly IAtomService _atomService;
         private readonly ISentryService _sentryService;
         private readonly IMixpanelService _mixpanelService;
         private readonly IEventAggregator _events;
         private readonly CountriesConnectViewModel _countriesConnectViewModel;
-        private readonly ConnectionStatusViewModel _connectionStatusViewModel;
-        private readonly UpdateViewModel _updateViewModel;
-        private readonly IPortForwardingDetailsService _pfDetailsService;
-        private readonly IDashboardNotificationsService _dashboardNotifications;
 
         #endregion Globals
 
@@ -40,16 +35,11 @@ namespace PelvaTec.App.ViewModels
         public QuickConnectViewModel(IDialerToServerService dialerToServerService, IAtomService atomService, ISentryService sentryService, IMixpanelService mixpanelService, Caliburn.Micro.IEventAggregator events, CountriesConnectViewModel countriesConnectViewModel, PelvaTec.App.ViewModels.ConnectionStatusViewModel connectionStatusViewModel, UpdateViewModel updateViewModel, IPortForwardingDetailsService pfDetailsService, IDashboardNotificationsService dashboardNotifications)
         {
             DisplayName = "/assets/hamburger/ic_menu_home.png";
-            _dialerToServerService = dialerToServerService;
             _atomService = atomService;
             _sentryService = sentryService;
             _mixpanelService = mixpanelService;
             _events = events;
             _countriesConnectViewModel = countriesConnectViewModel;
-            _connectionStatusViewModel = connectionStatusViewModel;
-            _updateViewModel = updateViewModel;
-            _pfDetailsService = pfDetailsService;
-            _dashboardNotifications = dashboardNotifications;
         }
 
         #endregion Constructor

@@ -3,18 +3,12 @@ namespace MahApps.Metro.Controls
 {
     public enum FlyoutTheme
     {
-        Adapt,
-        Inverse,
         Dark,
-        Light,
-        Accent
+        Light
     }
 
     public enum Position
     {
-        Left,
-        Right,
-        Top,
         Bottom
     }
 

@@ -28,12 +28,12 @@ namespace VpnSdk
     {
         None = 0,
         /// <summary>Dialing before the SDK was started.</summary>
-        NotInitialized = 5000,
+        NotInitialized = 5030,
         CredentialsRefused = 5001,
-        LocationNotFound = 5002,
-        ProtocolNotSupported = 5003,
-        NoServerWithFeatures = 5004,
-        HostUnreachable = 5005
+        LocationNotFound = 5010,
+        ProtocolNotSupported = 5011,
+        NoServerWithFeatures = 5010,
+        HostUnreachable = 5040
     }
 
     /// <summary>
@@ -120,6 +120,9 @@ namespace VpnSdk
         private const int SpeedTestBytes = 4 * 1024 * 1024;
 
         private readonly object sync = new object();
+        private readonly object raising = new object();
+        private readonly Queue<VpnStateChange> pending = new Queue<VpnStateChange>();
+        private bool internetBlocked;
         private string username;
         private string password;
         private VpnState state = VpnState.Disconnected;
@@ -161,8 +164,6 @@ namespace VpnSdk
         /// until the kill switch is released or a tunnel comes up.
         /// </summary>
         public bool KillSwitchEnabled { get; set; }
-
-        public bool IsInternetBlocked { get; private set; }
 
         /// <summary>
         /// The VPN account the tunnels authenticate with.
@@ -225,8 +226,19 @@ namespace VpnSdk
                 state = VpnState.Connecting;
                 Raise(new VpnStateChange { State = VpnState.Connecting, Request = request });
             }
+            Flush();
 
-            var result = await Task.Run(() => Resolve(request)).ConfigureAwait(false);
+            VpnStateChange result;
+            try
+            {
+                result = await Task.Run(() => Resolve(request)).ConfigureAwait(false);
+            }
+            catch (Exception exception)
+            {
+                // A lookup that throws (a name the resolver rejects) fails the dial.
+                var error = string.IsNullOrWhiteSpace(request.Host) ? VpnError.LocationNotFound : VpnError.HostUnreachable;
+                result = Failed(new VpnStateChange { Request = request }, error, exception.Message);
+            }
             if (result.Error == VpnError.None)
             {
                 try
@@ -238,35 +250,42 @@ namespace VpnSdk
                 }
             }
 
-            lock (sync)
+            try
             {
-                if (dialCancellation != cancellation)
+                lock (sync)
                 {
-                    // Cancelled or replaced; that path has raised Disconnected already.
-                    return new VpnStateChange { State = VpnState.Disconnected, Request = request };
-                }
-                dialCancellation = null;
-                if (result.Error != VpnError.None)
-                {
-                    state = VpnState.Disconnected;
-                    current = null;
-                    IsInternetBlocked = KillSwitchEnabled;
-                    result.InternetBlocked = IsInternetBlocked;
+                    if (dialCancellation != cancellation)
+                    {
+                        // Cancelled or replaced; that path has queued Disconnected already.
+                        return new VpnStateChange { State = VpnState.Disconnected, Request = request };
+                    }
+                    dialCancellation = null;
+                    if (result.Error != VpnError.None)
+                    {
+                        state = VpnState.Disconnected;
+                        current = null;
+                        internetBlocked = KillSwitchEnabled;
+                        result.InternetBlocked = internetBlocked;
+                        Raise(result);
+                        return result;
+                    }
+
+                    state = VpnState.Connected;
+                    currentServer = result.Server;
+                    currentProtocol = result.Protocol;
+                    currentHost = result.Host;
+                    currentAddress = result.Address;
+                    internetBlocked = false;
+                    ReadInterfaceTotals(out receivedAtStart, out sentAtStart);
+                    var interval = Math.Max(Catalogue.CounterIntervalMs, 100);
+                    counterTimer = new Timer(ReportCounters, null, interval, interval);
                     Raise(result);
                     return result;
                 }
-
-                state = VpnState.Connected;
-                currentServer = result.Server;
-                currentProtocol = result.Protocol;
-                currentHost = result.Host;
-                currentAddress = result.Address;
-                IsInternetBlocked = false;
-                ReadInterfaceTotals(out receivedAtStart, out sentAtStart);
-                var interval = Math.Max(Catalogue.CounterIntervalMs, 100);
-                counterTimer = new Timer(ReportCounters, null, interval, interval);
-                Raise(result);
-                return result;
+            }
+            finally
+            {
+                Flush();
             }
         }
 
@@ -280,6 +299,7 @@ namespace VpnSdk
                 if (state == VpnState.Connecting)
                     EndSession(true);
             }
+            Flush();
         }
 
         /// <summary>
@@ -292,6 +312,7 @@ namespace VpnSdk
                 if (state != VpnState.Disconnected)
                     EndSession(userInitiated);
             }
+            Flush();
         }
 
         /// <summary>
@@ -299,7 +320,8 @@ namespace VpnSdk
         /// </summary>
         public void ReleaseKillSwitch()
         {
-            IsInternetBlocked = false;
+            lock (sync)
+                internetBlocked = false;
         }
 
         /// <summary>
@@ -442,7 +464,7 @@ namespace VpnSdk
         }
 
         /// <summary>
-        /// Ends the dial or tunnel and raises Disconnected. Called under the lock.
+        /// Ends the dial or tunnel and queues Disconnected. Called under the lock.
         /// </summary>
         private void EndSession(bool userInitiated)
         {
@@ -454,7 +476,7 @@ namespace VpnSdk
             counterTimer?.Dispose();
             counterTimer = null;
             state = VpnState.Disconnected;
-            IsInternetBlocked = !userInitiated && KillSwitchEnabled;
+            internetBlocked = !userInitiated && KillSwitchEnabled;
             var change = new VpnStateChange
             {
                 State = VpnState.Disconnected,
@@ -463,7 +485,7 @@ namespace VpnSdk
                 Protocol = currentProtocol,
                 Host = currentHost,
                 Address = currentAddress,
-                InternetBlocked = IsInternetBlocked
+                InternetBlocked = internetBlocked
             };
             current = null;
             currentServer = null;
@@ -473,9 +495,47 @@ namespace VpnSdk
             Raise(change);
         }
 
+        /// <summary>
+        /// Queues a change; called under the lock. Flush raises it once the lock is left, as the
+        /// handlers may wait for a thread that is waiting for the lock.
+        /// </summary>
         private void Raise(VpnStateChange change)
         {
-            StateChanged?.Invoke(change);
+            pending.Enqueue(change);
+        }
+
+        /// <summary>
+        /// Raises the queued changes in order, one thread at a time. A thread that finds another
+        /// raising leaves its changes to that thread, which looks again before it stops.
+        /// </summary>
+        private void Flush()
+        {
+            while (Monitor.TryEnter(raising))
+            {
+                try
+                {
+                    while (true)
+                    {
+                        VpnStateChange change;
+                        lock (sync)
+                        {
+                            if (pending.Count == 0)
+                                break;
+                            change = pending.Dequeue();
+                        }
+                        StateChanged?.Invoke(change);
+                    }
+                }
+                finally
+                {
+                    Monitor.Exit(raising);
+                }
+                lock (sync)
+                {
+                    if (pending.Count == 0)
+                        return;
+                }
+            }
         }
 
         private void ReportCounters(object state)

@@ -78,14 +78,28 @@ namespace PelvaTec.Service.Implementations
                 try
                 {
                     var manager = new VpnManager(secretKey, vpnNamespace, Catalogue.Load(Catalogue.DefaultPath));
+                    bool credentialsGiven;
+                    string username, password;
+                    lock (_sync)
+                    {
+                        credentialsGiven = _credentialsGiven;
+                        username = _username;
+                        password = _password;
+                    }
+                    if (credentialsGiven)
+                    {
+                        manager.SetCredentials(username, password);
+                    }
                     VpnManager previous;
                     lock (_sync)
                     {
+                        // Published with its handlers attached, so no dial finds it without them.
                         previous = _vpnManager;
                         _vpnManager = manager;
-                        if (_credentialsGiven)
+                        _eventsAttached = false;
+                        if (_eventsRequested)
                         {
-                            manager.SetCredentials(_username, _password);
+                            AttachEvents();
                         }
                     }
                     if (previous != null)
@@ -94,14 +108,6 @@ namespace PelvaTec.Service.Implementations
                         previous.Dispose();
                         previous.StateChanged -= OnStateChanged;
                         previous.PacketsTransmitted -= OnPacketsTransmitted;
-                    }
-                    lock (_sync)
-                    {
-                        _eventsAttached = false;
-                        if (_eventsRequested)
-                        {
-                            AttachEvents();
-                        }
                     }
                     isSuccess = true;
                 }
@@ -130,8 +136,7 @@ namespace PelvaTec.Service.Implementations
                 _credentialsGiven = true;
                 manager = _vpnManager;
             }
-            // Outside the lock: the SDK raises its events under its own lock, and the handlers
-            // take this one.
+            // Outside the lock: the SDK takes its own.
             manager?.SetCredentials(username, password);
         }
 
@@ -261,13 +266,21 @@ namespace PelvaTec.Service.Implementations
         public int GetPingForDedicatedIP()
         {
             var manager = Manager;
-            var countryIso = AtomModel.dedicatedIP?.body?.dedicated_ip_detail?.country_iso?.ToString();
-            var country = string.IsNullOrEmpty(countryIso) ? null : manager?.Catalogue.FindCountry(countryIso);
+            var country = DedicatedCountry(manager);
             if (country == null || country.Cities.Count == 0)
             {
                 return 0;
             }
             return country.Cities.Min(c => manager.Ping(c));
+        }
+
+        /// <summary>
+        /// The catalogue country of the dedicated IP in AtomModel, or null.
+        /// </summary>
+        private static Country DedicatedCountry(VpnManager manager)
+        {
+            var countryIso = AtomModel.dedicatedIP?.body?.dedicated_ip_detail?.country_iso;
+            return string.IsNullOrEmpty(countryIso) ? null : manager?.Catalogue.FindCountry(countryIso);
         }
 
         private List<CountryModel> GetCountries(string protocol)
@@ -280,7 +293,7 @@ namespace PelvaTec.Service.Implementations
             return manager.CitiesFor(protocol)
                 .GroupBy(c => c.Country)
                 .Select(g => ToCountryModel(manager, g.Key, g.ToList()))
-                .OrderBy(c => (int)c.Rank)
+                .OrderBy(c => c.Rank)
                 .ToList();
         }
 
@@ -418,8 +431,7 @@ namespace PelvaTec.Service.Implementations
         public Task ConnectDedicatedIP(string host, string protocol)
         {
             AtomModel.connectingFrom = ConnectingFrom.Dedicated;
-            var countryIso = AtomModel.dedicatedIP?.body?.dedicated_ip_detail?.country_iso?.ToString();
-            var country = string.IsNullOrEmpty(countryIso) ? null : Manager?.Catalogue.FindCountry(countryIso);
+            var country = DedicatedCountry(Manager);
             var context = new DialContext
             {
                 Request = CreateRequest(protocol, false, null, null, null, null, null),
