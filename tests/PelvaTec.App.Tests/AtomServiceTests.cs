@@ -106,7 +106,7 @@ namespace PelvaTec.App.Tests
 
             Assert.Equal(new[] { CurrentStatus.Connecting, CurrentStatus.Disconnected }, _statuses.Select(s => s.CurrentStatus).ToArray());
             Assert.True(LastStatus.ErrorOccured);
-            Assert.Equal("5002", LastStatus.ErrorCode);
+            Assert.Equal("5010", LastStatus.ErrorCode);
             Assert.True(AtomModel.IsDisconnected);
         }
 
@@ -129,7 +129,7 @@ namespace PelvaTec.App.Tests
 
             // Singapore's server does not offer WireGuard.
             await service.ConnectCountry("sg", "WireGuard", false, ConnectingFrom.SelectedLocation, null, false, false, false, null, null, null, null, null);
-            Assert.Equal("5003", LastStatus.ErrorCode);
+            Assert.Equal("5011", LastStatus.ErrorCode);
 
             await service.ConnectCountry("sg", "WireGuard", true, ConnectingFrom.SelectedLocation, null, false, false, false, null, null, null, null, null);
             Assert.Equal(CurrentStatus.Connected, LastStatus.CurrentStatus);
