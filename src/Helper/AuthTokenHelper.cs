@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -23,8 +22,9 @@ namespace PelvaTec.App.Helper
         private static readonly SemaphoreSlim refreshGate = new SemaphoreSlim(1, 1);
 
         /// <summary>
-        /// The last code exchange or refresh started. GetAuthToken waits for it, because the
-        /// sign-in screen asks for the token without awaiting the exchange it started.
+        /// The last code exchange or refresh started. GetAuthToken waits for it, so a caller that
+        /// asks while an exchange is under way gets the new token: App_OnNewAuthCodeRecieved
+        /// starts GenerateToken without awaiting it and then ProcessLoginRequest asks for it.
         /// </summary>
         private static Task pendingRequest = Task.FromResult(true);
 
@@ -67,7 +67,7 @@ namespace PelvaTec.App.Helper
         public static void IntiateTokenRequest(bool signup)
         {
             var url = Manager.GetAuthorizationUrl(signup);
-            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            BrowserHelper.OpenBrowser(url: url);
         }
 
         /// <summary>
@@ -82,9 +82,6 @@ namespace PelvaTec.App.Helper
 
         private static async Task ExchangeCode(string code)
         {
-            if (string.IsNullOrWhiteSpace(code))
-                throw new ArgumentException("No sign-in code was received.", nameof(code));
-
             await EnsureAddresses();
             Keep(await Manager.RequestTokenWithCode(code));
         }

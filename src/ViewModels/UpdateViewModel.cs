@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using PelvaTec.App.Models;
@@ -22,10 +21,11 @@ namespace PelvaTec.App.ViewModels
         }
 
         /// <summary>
-        /// UnAvailable: the feed could not be read. NoUpdate: this is the latest release.
-        /// Otherwise a newer release exists: when the user did not ask and automatic updates are
-        /// off it is left alone (None); while the VPN is connected or connecting it waits for the
-        /// disconnect (AutoUpateApp, run again from there); else its download opens (None).
+        /// NoUpdate (UnAvailable is the same value, so the two cannot be told apart): the feed
+        /// could not be read, or this is the latest release. Otherwise a newer release exists:
+        /// when the user did not ask and automatic updates are off it is left alone (None); while
+        /// the VPN is connected or connecting it waits for the disconnect (AutoUpateApp, run
+        /// again from there); else its download opens (None).
         /// </summary>
         public async Task AutoUpdate(bool isUserInitiated)
         {
@@ -65,7 +65,7 @@ namespace PelvaTec.App.ViewModels
                 return;
             }
 
-            Process.Start(new ProcessStartInfo(feed.url) { UseShellExecute = true });
+            Helper.BrowserHelper.OpenBrowser(url: feed.url);
             AtomModel.UpdateType = UpdateType.None;
         }
 

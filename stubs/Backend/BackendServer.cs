@@ -481,7 +481,7 @@ namespace Stubs.Backend
                 Username = account.IsGuest ? account.VpnUsers.FirstOrDefault()?.Username : account.Email,
                 VPNUsers = account.VpnUsers.Select(x =>
                 {
-                    var status = x.Status(now);
+                    var status = x.Status(account, now);
                     return new
                     {
                         billing_cycle = account.BillingCycle,
@@ -544,9 +544,7 @@ namespace Stubs.Backend
                 request.Json(404, Header(404, "the server " + serverIp + " is not this account's dedicated IP"));
                 return;
             }
-            var ended = ip.ActiveSessions;
-            ip.ActiveSessions = 0;
-            request.Json(200, Header(200, ended + " session(s) ended"));
+            request.Json(200, Header(200, "the dedicated IP's sessions were ended"));
         }
 
         private void ReferAFriend(Request request, Account account)
@@ -607,7 +605,6 @@ namespace Stubs.Backend
                 Title = new { En = x.Title },
                 Description = new { En = x.Description },
                 CtaPrimary = x.PrimaryAction == null ? null : new { Action = x.PrimaryAction, Destination = x.PrimaryDestination, Title = new { En = x.PrimaryTitle } },
-                CtaSecondary = new { Action = "dismiss", Destination = (string)null, Title = new { En = "Dismiss" } },
                 x.IsRead,
                 CreatedAt = x.CreatedAt.ToString("o")
             };

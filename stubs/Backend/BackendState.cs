@@ -20,10 +20,14 @@ namespace Stubs.Backend
         public bool IsSelected { get; set; }
 
         /// <summary>
-        /// "DISABLED", "INACTIVE", "EXPIRED" (expiry passed) or "active".
+        /// "DISABLED", "INACTIVE", "EXPIRED" (expiry passed) or "active"; a disabled, inactive or
+        /// expired account gives its own status.
         /// </summary>
-        public string Status(DateTime now)
+        public string Status(Account account, DateTime now)
         {
+            var accountStatus = account.Status(now);
+            if (accountStatus != "active")
+                return accountStatus;
             if (Disabled)
                 return "DISABLED";
             if (Inactive)
@@ -46,7 +50,6 @@ namespace Stubs.Backend
         public string Ip { get; set; }
         public string Host { get; set; }
         public string CountryIso { get; set; }
-        public int ActiveSessions { get; set; }
     }
 
     public class Notification

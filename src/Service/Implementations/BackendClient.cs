@@ -29,7 +29,7 @@ namespace PelvaTec.Service.Implementations
             this.events = events;
         }
 
-        public static Uri Address(string relativePath)
+        private static Uri Address(string relativePath)
         {
             return new Uri(new Uri(PelvaTec.App.Properties.Settings.Default.BackendBaseUrl), relativePath);
         }
@@ -48,7 +48,7 @@ namespace PelvaTec.Service.Implementations
         /// Returns the reply, including a refusal the back end describes in JSON (its header
         /// carries the code). A reply that is not JSON and not a success throws.
         /// </summary>
-        public async Task<T> Send<T>(HttpMethod method, string path, object body, bool authorized) where T : class
+        private async Task<T> Send<T>(HttpMethod method, string path, object body, bool authorized) where T : class
         {
             var (status, text, isJson) = await SendRaw(method, path, body, authorized);
             if (!isJson)

@@ -114,8 +114,6 @@ namespace PelvaTec.Service.Implementations
 
         private static string NotificationPath(string notificationId)
         {
-            if (string.IsNullOrEmpty(notificationId))
-                throw new ArgumentException("A notification id is needed.", nameof(notificationId));
             return "api/notifications/" + Uri.EscapeDataString(notificationId);
         }
 

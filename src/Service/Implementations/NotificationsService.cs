@@ -23,7 +23,7 @@ namespace PelvaTec.Service.Implementations
         private readonly object sync = new object();
         private Timer timer;
         private int generation;
-        private int polling;
+        private int polling; // the generation whose fetch is under way, 0 for none
         private int? unreadCount;
 
         public NotificationsService(IEventAggregator events)
@@ -36,7 +36,7 @@ namespace PelvaTec.Service.Implementations
         /// <summary>
         /// The notifications of the last fetch, newest first.
         /// </summary>
-        public IReadOnlyList<NotificationDTO> Notifications { get; private set; } = new List<NotificationDTO>();
+        private IReadOnlyList<NotificationDTO> Notifications { get; set; } = new List<NotificationDTO>();
 
         /// <summary>
         /// Starts fetching; a second call while running does nothing.
@@ -74,13 +74,13 @@ namespace PelvaTec.Service.Implementations
 
         private async void Poll(int pollGeneration)
         {
-            // A slow reply must not overlap the next tick.
-            if (Interlocked.Exchange(ref polling, 1) == 1)
+            // A slow reply must not overlap the next tick of the same generation.
+            if (Interlocked.Exchange(ref polling, pollGeneration) == pollGeneration)
                 return;
             try
             {
                 var reply = await client.Get<NotificationsReply>("api/notifications").ConfigureAwait(false);
-                var list = reply?.body?.notifications ?? new List<NotificationEntry>();
+                var list = reply?.body?.notifications ?? new List<NotificationDTO>();
 
                 bool countChanged;
                 int count;
@@ -92,7 +92,7 @@ namespace PelvaTec.Service.Implementations
                     count = list.Count(x => !x.IsRead);
                     countChanged = unreadCount != count;
                     unreadCount = count;
-                    Notifications = list.Cast<NotificationDTO>().ToList();
+                    Notifications = list;
                 }
 
                 ShowInNotificationCentre(Notifications);
@@ -110,7 +110,7 @@ namespace PelvaTec.Service.Implementations
             }
             finally
             {
-                Interlocked.Exchange(ref polling, 0);
+                Interlocked.CompareExchange(ref polling, 0, pollGeneration);
             }
         }
 
@@ -129,15 +129,7 @@ namespace PelvaTec.Service.Implementations
 
         private class NotificationsBody
         {
-            public List<NotificationEntry> notifications { get; set; }
-        }
-
-        /// <summary>
-        /// A notification as the back end lists it, with its read state.
-        /// </summary>
-        private class NotificationEntry : NotificationDTO
-        {
-            public bool IsRead { get; set; }
+            public List<NotificationDTO> notifications { get; set; }
         }
     }
 }

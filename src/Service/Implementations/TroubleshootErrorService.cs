@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using PelvaTec.Entity.Models;
@@ -27,24 +26,6 @@ namespace PelvaTec.Service.Implementations
         public void GetRealtimeChanges()
         {
             errors = Task.Run(Fetch).GetAwaiter().GetResult();
-        }
-
-        /// <summary>
-        /// A copy of the error fetched for <paramref name="code"/>, or null when the back end
-        /// gave none for it.
-        /// </summary>
-        public GeneralError GetError(int code)
-        {
-            var error = errors.FirstOrDefault(x => x.Code == code);
-            return error == null ? null : new GeneralError
-            {
-                Action = error.Action,
-                Code = error.Code,
-                Cta = error.Cta,
-                Message = error.Message,
-                Title = error.Title,
-                Url = error.Url
-            };
         }
 
         private async Task<List<GeneralError>> Fetch()

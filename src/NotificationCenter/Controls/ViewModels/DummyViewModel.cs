@@ -25,8 +25,6 @@ namespace NotificationCenter.Controls.ViewModels
             set { NotificationCenter.Locale = value; }
         }
 
-        public int UnreadCount => NotificationCenter.UnreadCount;
-
         /// <summary>
         /// The notifications shown now, as a copy that can be read on any thread.
         /// </summary>
@@ -35,16 +33,6 @@ namespace NotificationCenter.Controls.ViewModels
         public void SetNotifications(IEnumerable<NotificationDTO> notifications)
         {
             NotificationCenter.SetNotifications(notifications);
-        }
-
-        public void AddNotification(NotificationDTO notification)
-        {
-            NotificationCenter.AddNotification(notification);
-        }
-
-        public void RemoveNotification(string notificationId)
-        {
-            NotificationCenter.RemoveNotification(notificationId);
         }
     }
 }

@@ -65,10 +65,6 @@ namespace NotificationCenter.Controls.ViewModels
 
         public string SecondaryActionTitle => Notification?.CtaSecondary?.Title?.Get(_owner?.Locale);
 
-        public bool HasPrimaryAction => Notification?.CtaPrimary != null;
-
-        public bool HasSecondaryAction => Notification?.CtaSecondary != null;
-
         #endregion Properties
 
         #region Methods

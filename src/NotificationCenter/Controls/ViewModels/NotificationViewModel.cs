@@ -44,8 +44,6 @@ namespace NotificationCenter.Controls.ViewModels
 
         public BindableCollection<NotificationItemViewModel> Notifications { get; } = new BindableCollection<NotificationItemViewModel>();
 
-        public bool HasNotifications => Notifications.Count > 0;
-
         public int UnreadCount
         {
             get { return _unreadCount; }
@@ -83,9 +81,6 @@ namespace NotificationCenter.Controls.ViewModels
         public void SetNotifications(IEnumerable<NotificationDTO> notifications)
         {
             var incoming = (notifications ?? Enumerable.Empty<NotificationDTO>())
-                .Where(x => x != null && !string.IsNullOrEmpty(x.Id))
-                .GroupBy(x => x.Id)
-                .Select(g => g.First())
                 .OrderByDescending(x => x.CreatedAt)
                 .ToList();
 
@@ -96,7 +91,6 @@ namespace NotificationCenter.Controls.ViewModels
                     Notifications.Clear();
                     Notifications.AddRange(incoming.Select(x => new NotificationItemViewModel(x, this)));
                 }
-                NotifyOfPropertyChange(() => HasNotifications);
             });
 
             foreach (var notification in incoming)
@@ -104,47 +98,6 @@ namespace NotificationCenter.Controls.ViewModels
                 ReportIfNew(notification);
             }
             UpdateUnreadCount();
-        }
-
-        /// <summary>
-        /// Adds the notification in date order, or updates the shown one with the same Id.
-        /// </summary>
-        public void AddNotification(NotificationDTO notification)
-        {
-            if (notification == null || string.IsNullOrEmpty(notification.Id))
-            {
-                return;
-            }
-
-            Execute.OnUIThread(() =>
-            {
-                lock (_sync)
-                {
-                    var existing = Notifications.FirstOrDefault(x => x.Notification?.Id == notification.Id);
-                    if (existing != null)
-                    {
-                        existing.Notification = notification;
-                    }
-                    else
-                    {
-                        var index = Notifications.TakeWhile(x => x.Notification.CreatedAt >= notification.CreatedAt).Count();
-                        Notifications.Insert(index, new NotificationItemViewModel(notification, this));
-                    }
-                }
-                NotifyOfPropertyChange(() => HasNotifications);
-            });
-
-            ReportIfNew(notification);
-            UpdateUnreadCount();
-        }
-
-        public void RemoveNotification(string notificationId)
-        {
-            var item = Snapshot().FirstOrDefault(x => x.Notification?.Id == notificationId);
-            if (item != null)
-            {
-                Remove(item);
-            }
         }
 
         /// <summary>
@@ -204,7 +157,6 @@ namespace NotificationCenter.Controls.ViewModels
                 {
                     Notifications.Remove(item);
                 }
-                NotifyOfPropertyChange(() => HasNotifications);
             });
             UpdateUnreadCount();
         }
