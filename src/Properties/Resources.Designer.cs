@@ -738,15 +738,6 @@ namespace PelvaTec.App.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to inactive.
-        /// </summary>
-        public static string InActive {
-            get {
-                return ResourceManager.GetString("InActive", resourceCulture);
-            }
-        }
-        
-        /// <summary>
         ///   Looks up a localized string similar to No Update Available.
         /// </summary>
         public static string InstallNotAvailableHeading {

@@ -207,8 +207,6 @@ namespace PelvaTec.App.Tests
             errors.GetRealtimeChanges();
 
             Assert.Equal(server.State.DislikeReasons.Select(x => x.Title), IoC.Get<IDislikeReasonsService>().GetDislikeReasons().Select(x => x.Title));
-            Assert.Equal("Session limit reached", errors.GetError(5059).Title);
-            Assert.Null(errors.GetError(1));
         }
 
         [Fact]

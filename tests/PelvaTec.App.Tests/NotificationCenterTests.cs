@@ -67,7 +67,7 @@ namespace PelvaTec.App.Tests
             var centre = CreateCentre(events, analytics);
 
             centre.SetNotifications(new[] { Notification("n1", "open-screen", "protocols"), Notification("n2", "open-url", "https://example.org/") });
-            Assert.Equal(2, centre.UnreadCount);
+            Assert.Equal(2, centre.NotificationCenter.UnreadCount);
 
             var first = centre.Notifications.Single(x => x.Notification.Id == "n1");
             first.PrimaryAction();
@@ -75,7 +75,7 @@ namespace PelvaTec.App.Tests
             var navigate = afterClick.OfType<NavigateToRequest>().Single();
             Assert.Equal(typeof(SettingsViewModel), navigate.ViewModelType);
             Assert.Equal("n1", afterClick.OfType<NotificationMarkReadRequest>().Single().NotificationId);
-            Assert.Equal(1, centre.UnreadCount);
+            Assert.Equal(1, centre.NotificationCenter.UnreadCount);
 
             var second = centre.Notifications.Single(x => x.Notification.Id == "n2");
             second.Dismiss();
@@ -83,7 +83,7 @@ namespace PelvaTec.App.Tests
             Assert.Equal("n2", afterDismiss.OfType<NotificationMarkReadRequest>().Single().NotificationId);
             Assert.Equal("n2", afterDismiss.OfType<NotificationDeleteRequest>().Single().NotificationId);
             Assert.Single(centre.Notifications);
-            Assert.Equal(0, centre.UnreadCount);
+            Assert.Equal(0, centre.NotificationCenter.UnreadCount);
 
             Assert.Equal(new[] { "app_receive_notification", "app_receive_notification", "app_click_notification", "app_clear_notification" }, analytics.Events.ToArray());
         }
