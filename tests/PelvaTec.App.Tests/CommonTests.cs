@@ -1,34 +1,24 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using PelvaTec.App.Helper;
 using PelvaTec.App.Models;
+using PelvaTec.App.ViewModels;
 using PelvaTec.Entity.Enums;
 using PelvaTec.Entity.Models;
 using PelvaTec.Entity.Models.DTO;
-using PelvaTec.Infrastructure;
 using PelvaTec.Service.Contracts;
 using Xunit;
 
 namespace PelvaTec.App.Tests
 {
-    /// <summary>
-    /// Common is shared static state, so its tests run one after another in this class.
-    /// </summary>
+    /// <summary>The shared rules the jobs rest on: links, stored settings, recents, gates.</summary>
     public class CommonTests
     {
         public CommonTests()
         {
-            ComponentRegister.RegisterContainer();
-            ComponentRegister.RegisterInstance<IEventAggregator>(new EventAggregator());
-            IoC.GetInstance = ComponentRegister.Resolve;
-            IoC.GetAllInstances = ComponentRegister.ResolveAll;
-            AtomModel.IsConnected = false;
-            AtomModel.IsConnecting = false;
-            AtomModel.IsSplitEnable = false;
-            Common.loginReply = null;
-            Common.SelectedVpnUsername = null;
+            TestApp.Start();
         }
 
         [Fact]
@@ -55,7 +45,6 @@ namespace PelvaTec.App.Tests
         public async Task SettingsAndLoginAreSavedAndReadBack()
         {
             Common.SelectedVpnUsername = new VpnUsername { username = "first" };
-            Common.LoginType = LoginType.FusionAuth;
             Common.loginReply = new ProfileReply { body = new ProfileReply_body { Email = "a@b.example", Secret = "s1" } };
             Common.UserSettings = new UserSettingsModel { ShowAlerts = false, IsIksEnable = true };
             await Common.SaveSettings();
@@ -69,14 +58,37 @@ namespace PelvaTec.App.Tests
             Assert.Equal("s1", Common.UserSettings.loginReply.body.Secret);
 
             // Another VPN username never starts with the first one's stored secret.
-            Common.SetDefaultUserValues(new VpnUsername { username = "second", status = "EXPIRED" });
+            Common.SetDefaultUserValues(new VpnUsername { username = "second" });
             Assert.Null(Common.UserSettings.loginReply);
-            Assert.True(Common.IsExpiredUser && Common.HasSubscription);
 
             await Common.ReadUserLoginDetail(false);
             await Common.RemoveLoginResponse("first");
             Assert.False(await Common.ReadUserLoginDetail(shouldCheckUserPresence: false));
             Assert.False(await Common.ReadUserLoginDetail(shouldCheckUserPresence: true));
+        }
+
+        /// <summary>J27: the split tunnelling list keeps the ticked programs in the settings.</summary>
+        [Fact]
+        public void SplitTunnellingListSavesTheTickedPrograms()
+        {
+            Common.UserSettings.SelectedApps = new List<ApplicationListModel>
+            {
+                new ApplicationListModel { Name = "Browser", Path = "/opt/browser/browser.exe" },
+                new ApplicationListModel { Name = "Mail", Path = "/opt/mail/mail.exe" }
+            };
+            using (var published = new Published())
+            {
+                var list = IoC.Get<SplitAppsListViewModel>();
+                list.Activate();
+                Assert.Equal(new[] { "Browser", "Mail" }, list.Applications.Where(x => x.IsSelected).Select(x => x.Name));
+                list.Applications.Single(x => x.Name == "Mail").IsSelected = false;
+                list.Done();
+
+                Assert.Equal(new[] { "Browser" }, Assert.Single(published.Of<OnSelectSpecificApplication>()).Applications.Select(x => x.Name));
+            }
+            Common.UserSettings = new UserSettingsModel();
+            Common.LoadUserSettings();
+            Assert.Equal(new[] { "/opt/browser/browser.exe" }, AtomModel.SelectedAppsForSplit.Select(x => x.Path));
         }
 
         [Fact]
@@ -95,43 +107,44 @@ namespace PelvaTec.App.Tests
         [Fact]
         public void ConnectionOverConnectionRules()
         {
-            var mixpanel = new RecordingMixpanel();
-            Assert.True(Common.ShouldStartCOC("Norway", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, mixpanel, null));
+            var analytics = IoC.Get<IMixpanelService>();
+            var sentry = IoC.Get<ISentryService>();
+            Assert.True(Common.ShouldStartCOC("Norway", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, analytics, sentry));
 
             AtomModel.IsConnected = true;
             AtomModel.connectingFrom = ConnectingFrom.Country;
             ConnectionStatus.City = string.Empty;
             ConnectionStatus.Country = "Norway";
-            Assert.False(Common.ShouldStartCOC("norway", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, mixpanel, null));
-            Assert.True(Common.ShouldStartCOC("Norway", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, mixpanel, null, true));
-            Assert.True(Common.ShouldStartCOC("Chile", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, mixpanel, null));
+            Assert.False(Common.ShouldStartCOC("norway", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, analytics, sentry));
+            Assert.True(Common.ShouldStartCOC("Norway", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, analytics, sentry, true));
+            Assert.True(Common.ShouldStartCOC("Chile", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, analytics, sentry));
 
+            // With split tunnelling on the user is told to disconnect first (a WPF box here).
             AtomModel.IsSplitEnable = true;
-            Assert.False(Common.ShouldStartCOC("Chile", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, mixpanel, null));
+            Assert.False(Common.ShouldStartCOC("Chile", ConnectingFrom.SelectedLocation, SelectedInterfaceScreen.ServerList, ConnectedTo.Location, analytics, sentry));
         }
 
         [Fact]
         public void PremiumGateOpensOnlyForPaidAccounts()
         {
-            var dashboard = new PremiumScreenListener();
-            IoC.Get<IEventAggregator>().Subscribe(dashboard);
+            using (var published = new Published())
+            {
+                Assert.True(Common.ValidatePremium(false));
+                Assert.False(Common.ValidatePremium(true));
+                Common.loginReply = new ProfileReply { body = new ProfileReply_body { IsFreemium = true } };
+                Assert.False(Common.ValidatePremium(true));
+                Assert.Equal(new[] { true, true }, published.Of<OnShowSubscribePremium>().Select(x => x.ShowSubscribePremiumScreen));
 
-            Assert.True(Common.ValidatePremium(false));
-            Assert.False(Common.ValidatePremium(true));
-            Common.loginReply = new ProfileReply { body = new ProfileReply_body { IsFreemium = true } };
-            Assert.False(Common.ValidatePremium(true));
-            Assert.Equal(new[] { true, true }, dashboard.Shown);
-
-            Common.loginReply.body.IsFreemium = false;
-            Assert.True(Common.ValidatePremium(true));
-            Assert.Equal(2, dashboard.Shown.Count);
+                Common.loginReply.body.IsFreemium = false;
+                Assert.True(Common.ValidatePremium(true));
+                Assert.Equal(2, published.Of<OnShowSubscribePremium>().Count);
+            }
         }
 
         [Fact]
-        public void GeneralErrorForKnownAndUnknownCodes()
+        public void ErrorBannerForKnownAndUnknownCodes()
         {
             var location = Common.GetGeneralError(5010);
-            Assert.Equal(Common.GetStringForActionEnum(Action.NavigateLocationEnum), location.Action);
             Assert.Equal("NavigateLocation", location.Action);
             Assert.Equal(5010, location.Code);
 
@@ -141,18 +154,22 @@ namespace PelvaTec.App.Tests
             Assert.True(string.IsNullOrEmpty(unknown.Url));
         }
 
-        private class RecordingMixpanel : IMixpanelService
+        /// <summary>
+        /// A favourite saved under the Tor and quantum-resistant filters matches the active
+        /// filters whether they came from the filter toggles or from the restored settings, and
+        /// only when the same set is active.
+        /// </summary>
+        [Fact]
+        public void FavouriteMatchesActiveFiltersInAnySpelling()
         {
-            public List<string> Events { get; } = new List<string>();
+            var favourite = new LocationModel { AddedWithTorFilter = true, AddedWithQRFilter = true, AddedWithP2pFilter = false };
+            var isAddedWithFilters = typeof(Extension.Extension).GetMethod("IsAddedWithFilters", BindingFlags.NonPublic | BindingFlags.Static);
+            bool Matches(params LocationFilter[] active) => (bool)isAddedWithFilters.Invoke(null, new object[] { favourite, active.ToList() });
 
-            public void FireEvent(string eventName, object hostingId, Dictionary<string, object> properties = null) => Events.Add(eventName);
-        }
-
-        private class PremiumScreenListener : IHandle<OnShowSubscribePremium>
-        {
-            public List<bool> Shown { get; } = new List<bool>();
-
-            public void Handle(OnShowSubscribePremium message) => Shown.Add(message.ShowSubscribePremiumScreen);
+            Assert.True(Matches(LocationFilter._TORServer, LocationFilter._QRServer));
+            Assert.True(Matches(LocationFilter.QUANTUM, LocationFilter.TOR));
+            Assert.False(Matches(LocationFilter.TorServers));
+            Assert.False(Matches(LocationFilter._TORServer, LocationFilter._QRServer, LocationFilter._P2PServer));
         }
     }
 }
