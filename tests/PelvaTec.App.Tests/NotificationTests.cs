@@ -128,7 +128,6 @@ namespace PelvaTec.App.Tests
                 Common.MuteTracker = false;
             }
             analytics.SendAppClickSetupDevices("iOS");
-            await ((MixpanelService)analytics).LastSent;
 
             var sent = Assert.Single(await TestApp.Tracked(MixpanelEvents.app_click_setupdevice, user));
             Assert.Equal("iOS", sent.Property("setup_devicetype"));

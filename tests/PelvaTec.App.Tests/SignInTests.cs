@@ -96,10 +96,10 @@ namespace PelvaTec.App.Tests
         {
             var account = await TestApp.SignIn();
             var token = (await AuthTokenHelper.GetAuthToken()).Token;
-            var provider = (SettingsProvider)IoC.Get<ISettingsProvider>();
-            Assert.DoesNotContain(token, File.ReadAllText(provider.FilePath));
+            Assert.DoesNotContain(token, File.ReadAllText(Path.Combine(SettingsLocation.Directory, "user.settings")));
 
             AuthTokenHelper.Logout();
+            var provider = Common.SettingsProvider;
             Common.SettingsProvider = new SettingsProvider(new SymmetricManager());
             try
             {
