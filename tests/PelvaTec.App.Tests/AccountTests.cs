@@ -148,18 +148,14 @@ namespace PelvaTec.App.Tests
         [Fact]
         public void ExpiredPromptAnswersWithThePressedButton()
         {
-            var windows = IoC.Get<IWindowManager>();
-            var prompt = IoC.Get<MessageBoxViewModel>();
-            Assert.Equal(Properties.Resources.AccountExpiredMessage, prompt.Message);
-
+            var viewer = IoC.Get<IMessageBoxViewer>();
             TestApp.Windows.User = model => ((MessageBoxViewModel)model).SecondaryButton();
-            Assert.False(windows.ShowDialog(prompt));
-            Assert.Equal(MessageBoxResponse.Secondary, prompt.MessageBoxResponse);
+            Assert.Equal(MessageBoxResponse.Secondary, viewer.ShowAccountExpiredMessage("Renew to keep going"));
+            Assert.Equal("Renew to keep going", ((MessageBoxViewModel)TestApp.Windows.Shown.Last()).Message);
 
             TestApp.Windows.User = model => ((MessageBoxViewModel)model).PrimaryButton();
-            prompt = IoC.Get<MessageBoxViewModel>();
-            Assert.True(windows.ShowDialog(prompt));
-            Assert.Equal(MessageBoxResponse.Primary, prompt.MessageBoxResponse);
+            Assert.Equal(MessageBoxResponse.Primary, viewer.ShowAccountExpiredMessage(null));
+            Assert.Equal(Properties.Resources.AccountExpiredMessage, ((MessageBoxViewModel)TestApp.Windows.Shown.Last()).Message);
         }
 
         [Fact]
