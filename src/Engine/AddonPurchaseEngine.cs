@@ -2,7 +2,6 @@ using Caliburn.Micro;
 using PelvaTec.App.Interface;
 using PelvaTec.App.Models;
 using PelvaTec.App.ViewModels;
-using PelvaTec.Entity.Models;
 using PelvaTec.Entity.Models.DTO;
 using Store;
 
@@ -25,7 +24,7 @@ namespace PelvaTec.App.Engine
 
         public void Purchase(AddonType addonType)
         {
-            var result = AddonStore.RequestPurchase(addonType.ToString(), AtomModel.Username);
+            var result = AddonStore.RequestPurchase(addonType.ToString());
             if (result.IsPaid)
             {
                 events.PublishOnUIThread(new RefreshAddonDetails { AddonType = addonType });
