@@ -40,9 +40,19 @@ namespace PelvaTec.App.ViewModels
             _mixpanelService = mixpanelService;
             _events = events;
             _countriesConnectViewModel = countriesConnectViewModel;
+            ConnectionStatusViewModel = connectionStatusViewModel;
+            CountryStatusViewModel = Caliburn.Micro.IoC.Get<CountryStatusViewModel>();
         }
 
         #endregion Constructor
+
+        /// <summary>
+        /// The connection status panel (status, session rating, connection details) and the
+        /// connected country panel that the quick-connect screen shows.
+        /// </summary>
+        public ConnectionStatusViewModel ConnectionStatusViewModel { get; }
+
+        public CountryStatusViewModel CountryStatusViewModel { get; }
 
         #region Overrides
 

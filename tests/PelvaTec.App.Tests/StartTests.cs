@@ -1,4 +1,8 @@
 using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
 using System.Threading;
 using Caliburn.Micro;
 using PelvaTec.App.Interface;
@@ -9,7 +13,7 @@ using Xunit;
 
 namespace PelvaTec.App.Tests
 {
-    /// <summary>J2 second launch, J4 app links.</summary>
+    /// <summary>J1 the views the shell shows, J2 second launch, J4 app links.</summary>
     public class StartTests
     {
         public StartTests()
@@ -70,6 +74,39 @@ namespace PelvaTec.App.Tests
                 Assert.True(request.IsDeepLinks);
                 Assert.True(request.IsIntrusive);
                 Assert.Equal("quatevik://applinks/connect/de/wireguard/1", request.Url);
+            }
+        }
+
+        /// <summary>
+        /// Every view model the shell, the dashboard or a dialog shows has a compiled view where
+        /// the view lookup looks for it (the XAML is read from the assembly's resources, as WPF
+        /// cannot load here).
+        /// </summary>
+        [Fact]
+        public void EveryShownViewModelHasTheViewTheLookupFinds()
+        {
+            var assembly = typeof(Common).Assembly;
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                types = e.Types.Where(x => x != null).ToArray();
+            }
+            string[] views;
+            using (var reader = new ResourceReader(assembly.GetManifestResourceStream("QuateVik.g.resources")))
+            {
+                views = reader.Cast<DictionaryEntry>().Select(x => (string)x.Key).ToArray();
+            }
+            var shown = new[] { "ShellViewModel", "DashboardViewModel", "AuthViewModel", "FenlatecQuickConnectViewModel", "FenlatecSettingsViewModel", "AboutSettingsViewModel", "FenlatecHelpViewModel", "FenlatecDevicesViewModel", "ProfileViewModel", "SwitchAccountViewModel", "MessageBoxViewModel", "RateSessionViewModel", "GetAddonViewModel", "SplitAppsListViewModel", "SpecificLocationViewModel", "FlyoutConnectionDetailsViewModel", "CitiesConnectViewModel", "NotificationsViewModel", "ChannelsViewModel", "DummyViewModel", "ReferAFriendViewModel", "MemberLinksViewModel", "PasswordManagerAddOnViewModel", "GetDedicatedAddOnViewModel", "AuthenticationCodeViewModel", "SplashViewModel", "CountriesConnectViewModel", "CountryStatusViewModel", "ConnectionStatusViewModel" };
+            foreach (var name in shown)
+            {
+                var model = types.Single(x => x.Name == name);
+                var view = ViewLocator.LocateTypeNameForModelType(model);
+                var file = view.Substring(view.IndexOf(".Views.") + 1).Replace('.', '/').ToLowerInvariant() + ".baml";
+                Assert.Contains(file, views.Select(x => x.Replace("notificationcenter/controls/", "")));
             }
         }
     }
