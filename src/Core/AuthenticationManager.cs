@@ -106,7 +106,9 @@ namespace PelvaTec.Core
                     // The sign-in service answers invalid_grant (400) or 401 when it refuses the
                     // grant; for a refresh token that means the session is over.
                     if (isRefresh && (response.StatusCode == HttpStatusCode.BadRequest || response.StatusCode == HttpStatusCode.Unauthorized))
+                    {
                         throw new ForceLogoutException(message);
+                    }
                     throw new PelvaTecCoreException(message, (int)response.StatusCode);
                 }
 
@@ -126,14 +128,18 @@ namespace PelvaTec.Core
         private string Endpoint(string name)
         {
             if (string.IsNullOrEmpty(OAuth2BaseUrl))
+            {
                 throw new InvalidOperationException("The sign-in service address is not set.");
+            }
             return new Uri(new Uri(OAuth2BaseUrl), name).ToString();
         }
 
         private string RequireCallbackUrl()
         {
             if (string.IsNullOrEmpty(CallbackUrl))
+            {
                 throw new InvalidOperationException("The sign-in callback address is not set.");
+            }
             return CallbackUrl;
         }
     }

@@ -16,7 +16,7 @@ namespace PelvaTec.Core
             FilePath = filePath;
         }
 
-        public string FilePath { get; }
+        private string FilePath { get; }
 
         public void Info(string message)
         {

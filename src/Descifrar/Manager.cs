@@ -8,7 +8,7 @@ namespace PelvaTec.Descifrar
     /// </summary>
     public static class Manager
     {
-        public const string SharedPassphrase = "QuateVik.VpnPassword";
+        private const string SharedPassphrase = "QuateVik.VpnPassword";
 
         private static readonly SymmetricManager vpnPassword = new SymmetricManager(SharedPassphrase);
 

@@ -51,9 +51,13 @@ namespace PelvaTec.App.Helper
         private static async Task EnsureAddresses()
         {
             if (string.IsNullOrEmpty(Manager.OAuth2BaseUrl))
+            {
                 await SetAccessibleOAuth2URL(IoC.Get<IOAuth2BaseURLProvider>());
+            }
             if (string.IsNullOrEmpty(Manager.CallbackUrl))
+            {
                 await SetAccessibleCallbackURL(IoC.Get<IOAuth2BaseURLProvider>());
+            }
         }
 
         #endregion
@@ -100,7 +104,9 @@ namespace PelvaTec.App.Helper
         private static async Task Refresh(string refreshToken)
         {
             if (string.IsNullOrEmpty(refreshToken))
+            {
                 throw new ForceLogoutException("The session has no refresh token.");
+            }
 
             await EnsureAddresses();
             Keep(await Manager.RequestTokenWithRefreshToken(refreshToken));
@@ -127,7 +133,9 @@ namespace PelvaTec.App.Helper
             {
                 var authentication = Manager.Authentication;
                 if (authentication == null)
+                {
                     throw new ForceLogoutException("Nobody is signed in.");
+                }
 
                 if (authentication.IsTokenExpired)
                 {
@@ -169,7 +177,9 @@ namespace PelvaTec.App.Helper
         {
             var json = Settings?.AuthenticationJson;
             if (string.IsNullOrWhiteSpace(json))
+            {
                 return null;
+            }
 
             try
             {
@@ -191,7 +201,9 @@ namespace PelvaTec.App.Helper
         {
             var settings = Settings;
             if (settings == null)
+            {
                 return;
+            }
 
             settings.AuthenticationJson = JsonConvert.SerializeObject(authentication);
             settings.SaveSettings();

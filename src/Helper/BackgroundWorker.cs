@@ -50,7 +50,7 @@ namespace PelvaTec.App.Helper
         /// are set again from the selected VPN username's status. A session the back end refuses ends
         /// in the forced logout that the back-end client requests.
         /// </summary>
-        public async Task RefreshAccount()
+        private async Task RefreshAccount()
         {
             if (!AtomModel.IsLoggedIn || Interlocked.Exchange(ref _isRefreshing, 1) == 1)
             {

@@ -10,7 +10,7 @@ namespace PelvaTec.Infrastructure
     /// </summary>
     public class OAuth2BaseURLProvider : IOAuth2BaseURLProvider
     {
-        public const string CallbackURL = "quatevik://home/";
+        private const string CallbackURL = "quatevik://home/";
 
         public Task<string> GetOAuth2BaseURL()
         {

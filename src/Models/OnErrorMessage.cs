@@ -1,5 +1,3 @@
-using PelvaTec.Entity.Enums;
-
 namespace PelvaTec.App.Models
 {
     public class OnErrorMessage

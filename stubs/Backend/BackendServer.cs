@@ -104,25 +104,45 @@ namespace Stubs.Backend
             var method = request.Method;
 
             if (path == "/oauth2/authorize" && method == "GET")
+            {
                 AuthorizePage(request);
+            }
             else if (path == "/oauth2/authorize" && method == "POST")
+            {
                 AuthorizeSubmit(request);
+            }
             else if (path == "/oauth2/token" && method == "POST")
+            {
                 Token(request);
+            }
             else if (path == "/api/token-login" && method == "POST")
+            {
                 TokenLogin(request);
+            }
             else if (path == "/api/migration/token" && method == "POST")
+            {
                 MigrationToken(request);
+            }
             else if (path == "/update/latest" && method == "GET")
+            {
                 UpdateFeed(request);
+            }
             else if (path == "/track" && method == "POST")
+            {
                 Track(request);
+            }
             else if (path.StartsWith("/files/") && method == "GET")
+            {
                 RemoteFile(request);
+            }
             else if (path.StartsWith("/api/"))
+            {
                 Api(request);
+            }
             else
+            {
                 request.Json(404, Header(404, "no such endpoint: " + method + " " + path));
+            }
         }
 
         #region OAuth2 sign-in service
@@ -183,7 +203,9 @@ namespace Stubs.Backend
             var code = State.IssueCode(account.UserId, clientId, redirectUri);
             var location = redirectUri + (redirectUri.Contains("?") ? "&" : "?") + "code=" + Uri.EscapeDataString(code);
             if (!string.IsNullOrEmpty(form.Get("state")))
+            {
                 location += "&state=" + Uri.EscapeDataString(form.Get("state"));
+            }
             request.Redirect(location);
         }
 
@@ -195,12 +217,16 @@ namespace Stubs.Backend
             html.Append("<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>QuateVik</title></head><body>");
             html.Append(signup ? "<h1>Create your QuateVik account</h1>" : "<h1>Sign in to QuateVik</h1>");
             if (error != null)
+            {
                 html.Append("<p style=\"color:#b00\">").Append(WebUtility.HtmlEncode(error)).Append("</p>");
+            }
             html.Append("<form method=\"post\" action=\"/oauth2/authorize\">");
             html.Append("<p><label>E-mail <input name=\"username\" type=\"email\" value=\"").Append(Value("username")).Append("\"></label></p>");
             html.Append("<p><label>Password <input name=\"password\" type=\"password\"></label></p>");
             foreach (var hidden in new[] { "client_id", "redirect_uri", "state", "screen" })
+            {
                 html.Append("<input type=\"hidden\" name=\"").Append(hidden).Append("\" value=\"").Append(Value(hidden)).Append("\">");
+            }
             html.Append("<p><button type=\"submit\">").Append(signup ? "Create account" : "Sign in").Append("</button></p>");
             html.Append("</form></body></html>");
             return html.ToString();
@@ -346,11 +372,17 @@ namespace Stubs.Backend
             lock (State.Sync)
             {
                 if (name == "setup-other-devices")
+                {
                     request.Json(200, new { setup_devices = State.SetupDevices.Select(x => new { title = x.Title, url = x.Url, light_x1 = x.Icon }) });
+                }
                 else if (State.Files.TryGetValue(name, out var content))
+                {
                     request.Html(200, content);
+                }
                 else
+                {
                     request.Json(404, Header(404, "no such file: " + name));
+                }
             }
         }
 
@@ -395,7 +427,9 @@ namespace Stubs.Backend
             var method = request.Method;
             Account account;
             lock (State.Sync)
+            {
                 account = State.FindBySubject(subject);
+            }
 
             if (path == "/api/guest-accounts" && method == "POST")
             {
@@ -412,31 +446,57 @@ namespace Stubs.Backend
             {
                 var now = DateTime.UtcNow;
                 if (path == "/api/profile" && method == "GET")
+                {
                     request.Json(200, new { header = Ok(), body = Profile(account, now) });
+                }
                 else if (path == "/api/vpn-users/authentication-key" && method == "POST")
+                {
                     AuthenticationKey(request, account);
+                }
                 else if (path == "/api/dedicated-ip" && method == "GET")
+                {
                     DedicatedIpInfo(request, account, now);
+                }
                 else if (path == "/api/dedicated-ip/kill-session" && method == "POST")
+                {
                     KillSession(request, account, now);
+                }
                 else if (path == "/api/freemium-countries" && method == "GET")
+                {
                     request.Json(200, new { body = new { countries = State.FreemiumCountries.Select(x => new { iso2 = x.Iso2, is_recommended = x.IsRecommended }) } });
+                }
                 else if (path == "/api/refer-a-friend" && method == "GET")
+                {
                     ReferAFriend(request, account);
+                }
                 else if (path == "/api/setup-devices" && method == "GET")
+                {
                     request.Json(200, new { header = Ok(), body = new { setup_devices = State.SetupDevices.Select(x => new { title = x.Title, url = x.Url, light_x1 = x.Icon }) } });
+                }
                 else if (path == "/api/tickets" && method == "POST")
+                {
                     CreateTicket(request, account);
+                }
                 else if (path == "/api/notifications" && method == "GET")
+                {
                     request.Json(200, new { header = Ok(), body = new { notifications = account.Notifications.OrderByDescending(x => x.CreatedAt).Select(NotificationJson) } });
+                }
                 else if (path.StartsWith("/api/notifications/"))
+                {
                     ChangeNotification(request, account);
+                }
                 else if (path == "/api/dislike-reasons" && method == "GET")
+                {
                     request.Json(200, new { header = Ok(), body = new { reasons = State.DislikeReasons } });
+                }
                 else if (path == "/api/troubleshoot-errors" && method == "GET")
+                {
                     request.Json(200, new { header = Ok(), body = new { errors = State.TroubleshootErrors } });
+                }
                 else
+                {
                     request.Json(404, Header(404, "no such endpoint: " + method + " " + path));
+                }
             }
         }
 
@@ -642,7 +702,9 @@ namespace Stubs.Backend
                 if (body == null)
                 {
                     using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    {
                         body = reader.ReadToEnd();
+                    }
                 }
                 return body;
             }

@@ -27,13 +27,21 @@ namespace Stubs.Backend
         {
             var accountStatus = account.Status(now);
             if (accountStatus != "active")
+            {
                 return accountStatus;
+            }
             if (Disabled)
+            {
                 return "DISABLED";
+            }
             if (Inactive)
+            {
                 return "INACTIVE";
+            }
             if (Expiry.HasValue && Expiry.Value <= now)
+            {
                 return "EXPIRED";
+            }
             return "active";
         }
     }
@@ -101,9 +109,13 @@ namespace Stubs.Backend
         public string Status(DateTime now)
         {
             if (Disabled)
+            {
                 return "DISABLED";
+            }
             if (Inactive)
+            {
                 return "INACTIVE";
+            }
             return IsExpired(now) ? "EXPIRED" : "active";
         }
 
@@ -188,14 +200,14 @@ namespace Stubs.Backend
 
         public int AccessTokenLifetimeSeconds { get; set; } = 3600;
         public int RefreshTokenLifetimeSeconds { get; set; } = 30 * 24 * 3600;
-        public int CodeLifetimeSeconds { get; set; } = 300;
+        private int CodeLifetimeSeconds { get; set; } = 300;
 
         public List<Account> Accounts { get; } = new List<Account>();
         public Dictionary<string, Grant> Codes { get; } = new Dictionary<string, Grant>();
-        public Dictionary<string, Grant> AccessTokens { get; } = new Dictionary<string, Grant>();
+        private Dictionary<string, Grant> AccessTokens { get; } = new Dictionary<string, Grant>();
         public Dictionary<string, Grant> RefreshTokens { get; } = new Dictionary<string, Grant>();
         /// <summary>The grant_type of every successful token request, in order.</summary>
-        public List<string> TokenGrantLog { get; } = new List<string>();
+        private List<string> TokenGrantLog { get; } = new List<string>();
         public List<Ticket> Tickets { get; } = new List<Ticket>();
         public List<TrackedEvent> Events { get; } = new List<TrackedEvent>();
         public List<Release> Releases { get; } = new List<Release>();
@@ -357,7 +369,9 @@ namespace Stubs.Backend
             lock (Sync)
             {
                 if (token == null || !AccessTokens.TryGetValue(token, out var grant))
+                {
                     return null;
+                }
                 return !grant.Revoked && grant.Expires > DateTime.UtcNow ? grant.Subject : null;
             }
         }
@@ -373,7 +387,9 @@ namespace Stubs.Backend
                 foreach (var grant in AccessTokens.Values.Concat(RefreshTokens.Values))
                 {
                     if (grant.Subject == account.UserId || grant.Subject == account.DeviceSubject)
+                    {
                         grant.Revoked = true;
+                    }
                 }
             }
         }
@@ -406,7 +422,9 @@ namespace Stubs.Backend
         {
             var data = new byte[bytes];
             using (var rng = RandomNumberGenerator.Create())
+            {
                 rng.GetBytes(data);
+            }
             return Convert.ToBase64String(data).TrimEnd('=').Replace('+', 'A').Replace('/', 'B');
         }
     }

@@ -18,7 +18,9 @@ namespace Stubs.Backend
         private static readonly Lazy<byte[]> Key = new Lazy<byte[]>(() =>
         {
             using (var derive = new Rfc2898DeriveBytes(Passphrase, Salt, 10000))
+            {
                 return derive.GetBytes(32);
+            }
         });
 
         public static string Encrypt(string plainText)

@@ -23,7 +23,9 @@ namespace Caliburn.Micro
         public void Initialize()
         {
             if (isInitialized)
+            {
                 return;
+            }
             isInitialized = true;
             Execute.InitializeWithDispatcher();
             if (useApplication)

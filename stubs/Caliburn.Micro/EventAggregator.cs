@@ -32,7 +32,9 @@ namespace Caliburn.Micro
             lock (handlers)
             {
                 if (handlers.Any(h => ReferenceEquals(h.Target, subscriber)))
+                {
                     return;
+                }
                 handlers.Add(new WeakReference(subscriber));
             }
         }
@@ -40,13 +42,17 @@ namespace Caliburn.Micro
         public void Unsubscribe(object subscriber)
         {
             lock (handlers)
+            {
                 handlers.RemoveAll(h => ReferenceEquals(h.Target, subscriber));
+            }
         }
 
         public bool HandlerExistsFor(Type messageType)
         {
             lock (handlers)
+            {
                 return handlers.Select(h => h.Target).Any(t => t != null && HandleMethods(t, messageType).Any());
+            }
         }
 
         public void Publish(object message, Action<System.Action> marshal)
@@ -60,8 +66,12 @@ namespace Caliburn.Micro
             marshal(() =>
             {
                 foreach (var target in targets)
+                {
                     foreach (var method in HandleMethods(target, message.GetType()))
+                    {
                         method.Invoke(target, new[] { message });
+                    }
+                }
             });
         }
 

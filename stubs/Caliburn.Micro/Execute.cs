@@ -15,17 +15,25 @@ namespace Caliburn.Micro
         public static void OnUIThread(this System.Action action)
         {
             if (dispatcher == null || dispatcher.CheckAccess())
+            {
                 action();
+            }
             else
+            {
                 dispatcher.Invoke(DispatcherPriority.Normal, action);
+            }
         }
 
         public static void BeginOnUIThread(this System.Action action)
         {
             if (dispatcher == null)
+            {
                 action();
+            }
             else
+            {
                 dispatcher.BeginInvoke(DispatcherPriority.Normal, action);
+            }
         }
 
         public static Task OnUIThreadAsync(this System.Action action)
@@ -44,9 +52,13 @@ namespace Caliburn.Micro
                 }
             };
             if (dispatcher == null || dispatcher.CheckAccess())
+            {
                 run();
+            }
             else
+            {
                 dispatcher.BeginInvoke(DispatcherPriority.Normal, run);
+            }
             return completion.Task;
         }
     }

@@ -19,7 +19,9 @@ namespace Caliburn.Micro
         public virtual void NotifyOfPropertyChange([CallerMemberName] string propertyName = null)
         {
             if (IsNotifying)
+            {
                 Execute.OnUIThread(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName)));
+            }
         }
 
         public void NotifyOfPropertyChange<TProperty>(Expression<Func<TProperty>> property)
@@ -46,13 +48,17 @@ namespace Caliburn.Micro
         public void AddRange(IEnumerable<T> items)
         {
             foreach (var item in items)
+            {
                 Add(item);
+            }
         }
 
         public void RemoveRange(IEnumerable<T> items)
         {
             foreach (var item in new List<T>(items))
+            {
                 Remove(item);
+            }
         }
 
         public void Refresh() => OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));

@@ -90,7 +90,9 @@ namespace Caliburn.Micro
         public void Activate()
         {
             if (IsActive)
+            {
                 return;
+            }
             if (!IsInitialized)
             {
                 IsInitialized = true;
@@ -104,7 +106,9 @@ namespace Caliburn.Micro
         public void Deactivate(bool close)
         {
             if (!IsActive && !close)
+            {
                 return;
+            }
             IsActive = false;
             OnDeactivate(close);
             Deactivated?.Invoke(this, EventArgs.Empty);
@@ -121,9 +125,13 @@ namespace Caliburn.Micro
         public virtual void TryClose(bool? dialogResult = null)
         {
             if (Parent is IConductor conductor)
+            {
                 conductor.DeactivateItem(this, true);
+            }
             else
+            {
                 Deactivate(true);
+            }
             CloseWindow?.Invoke(dialogResult);
         }
     }
@@ -149,11 +157,17 @@ namespace Caliburn.Micro
         protected virtual void ChangeActiveItem(T newItem, bool closePrevious)
         {
             if (activeItem is IDeactivate previous && !ReferenceEquals(activeItem, newItem))
+            {
                 previous.Deactivate(closePrevious);
+            }
             if (newItem is IChild child)
+            {
                 child.Parent = this;
+            }
             if (IsActive && newItem is IActivate activate)
+            {
                 activate.Activate();
+            }
             activeItem = newItem;
             NotifyOfPropertyChange(nameof(ActiveItem));
         }
@@ -176,7 +190,9 @@ namespace Caliburn.Micro
             if (item != null && ReferenceEquals(item, ActiveItem))
             {
                 if (IsActive)
+                {
                     (item as IActivate)?.Activate();
+                }
                 return;
             }
             ChangeActiveItem(item, true);
@@ -185,11 +201,17 @@ namespace Caliburn.Micro
         public override void DeactivateItem(T item, bool close)
         {
             if (item == null || !ReferenceEquals(item, ActiveItem))
+            {
                 return;
+            }
             if (close)
+            {
                 ChangeActiveItem(null, true);
+            }
             else
+            {
                 (item as IDeactivate)?.Deactivate(false);
+            }
         }
 
         public partial class Collection
@@ -203,7 +225,9 @@ namespace Caliburn.Micro
                     if (item != null && ReferenceEquals(item, ActiveItem))
                     {
                         if (IsActive)
+                        {
                             (item as IActivate)?.Activate();
+                        }
                         return;
                     }
                     ChangeActiveItem(item, false);
@@ -212,17 +236,23 @@ namespace Caliburn.Micro
                 protected override void ChangeActiveItem(T newItem, bool closePrevious)
                 {
                     if (newItem != null && !Items.Contains(newItem))
+                    {
                         Items.Add(newItem);
+                    }
                     var previous = ActiveItem;
                     base.ChangeActiveItem(newItem, closePrevious);
                     if (closePrevious && previous != null && !ReferenceEquals(previous, newItem))
+                    {
                         Items.Remove(previous);
+                    }
                 }
 
                 public override void DeactivateItem(T item, bool close)
                 {
                     if (item == null)
+                    {
                         return;
+                    }
                     if (!close)
                     {
                         (item as IDeactivate)?.Deactivate(false);
@@ -246,11 +276,15 @@ namespace Caliburn.Micro
                     if (close)
                     {
                         foreach (var item in Items.OfType<IDeactivate>().ToList())
+                        {
                             item.Deactivate(true);
+                        }
                         Items.Clear();
                     }
                     else
+                    {
                         base.OnDeactivate(false);
+                    }
                 }
             }
         }

@@ -28,7 +28,9 @@ namespace Caliburn.Micro
             var name = modelType.FullName;
             var tick = name.IndexOf('`');
             if (tick >= 0)
+            {
                 name = name.Substring(0, tick);
+            }
             return name.Replace(".ViewModels.", ".Views.").Replace("ViewModel", "View");
         }
 
@@ -40,7 +42,9 @@ namespace Caliburn.Micro
                 var found = AssemblySource.Concat(new[] { type.Assembly })
                     .Select(a => a.GetType(viewName)).FirstOrDefault(t => t != null);
                 if (found != null)
+                {
                     return found;
+                }
             }
             return null;
         }
@@ -49,7 +53,9 @@ namespace Caliburn.Micro
         {
             var viewType = LocateTypeForModelType(model.GetType());
             if (viewType == null)
+            {
                 return new TextBlock { Text = "Cannot find view for " + model.GetType() };
+            }
             return (UIElement)Activator.CreateInstance(viewType);
         }
     }
@@ -111,7 +117,9 @@ namespace Caliburn.Micro
                         && m.GetParameters().Length >= values.Length
                         && m.GetParameters().Count(p => !p.IsOptional) <= values.Length);
                     if (method == null)
+                    {
                         continue;
+                    }
                     context.Target = target;
                     context.View = node;
                     method.Invoke(target, method.GetParameters().Select((p, i) =>
@@ -120,9 +128,11 @@ namespace Caliburn.Micro
                 }
             }
 
-            private static DependencyObject Parent(DependencyObject node) =>
-                node is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(node) ?? LogicalTreeHelper.GetParent(node)
+            private static DependencyObject Parent(DependencyObject node)
+            {
+                return node is System.Windows.Media.Visual ? System.Windows.Media.VisualTreeHelper.GetParent(node) ?? LogicalTreeHelper.GetParent(node)
                     : LogicalTreeHelper.GetParent(node);
+            }
 
             // Parameters left out take their declared defaults (an enum default may come as its number).
             private static object DefaultOf(ParameterInfo parameter)
@@ -130,7 +140,9 @@ namespace Caliburn.Micro
                 var value = parameter.DefaultValue;
                 var type = parameter.ParameterType;
                 if (value == null || value is DBNull || value == Type.Missing)
+                {
                     return type.IsValueType ? Activator.CreateInstance(type) : null;
+                }
                 return type.IsEnum && !type.IsInstanceOfType(value) ? Enum.ToObject(type, value) : value;
             }
 
@@ -138,7 +150,9 @@ namespace Caliburn.Micro
             private static object Convert(object value, Type type)
             {
                 if (!(value is string text) || type.IsAssignableFrom(typeof(string)))
+                {
                     return value;
+                }
                 return type.IsEnum ? Enum.Parse(type, text) : System.Convert.ChangeType(text, type, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
@@ -169,12 +183,16 @@ namespace Caliburn.Micro
                 {
                     var method = viewModel.GetType().GetMethod(button.Name, Type.EmptyTypes);
                     if (method != null)
+                    {
                         button.Click += (s, e) => method.Invoke(viewModel, null);
+                    }
                 }
                 // A host of another view model (cal:View.Model) holds a view bound to that model.
                 if (!(child is ContentControl content && content.Content is Screen)
                     && child.ReadLocalValue(View.ModelProperty) == DependencyProperty.UnsetValue)
+                {
                     BindButtons(child, viewModel);
+                }
             }
         }
     }
@@ -187,7 +205,11 @@ namespace Caliburn.Micro
             {
                 if (d is ContentControl host)
                 {
-                    if (e.NewValue == null) { host.Content = null; return; }
+                    if (e.NewValue == null)
+                    {
+                        host.Content = null;
+                        return;
+                    }
                     var view = ViewLocator.LocateForModel(e.NewValue);
                     ViewModelBinder.Bind(e.NewValue, view);
                     host.Content = view;
@@ -228,23 +250,33 @@ namespace Caliburn.Micro
                 WindowStartupLocation = WindowStartupLocation.CenterScreen,
             };
             if (isDialog && Application.Current?.MainWindow != null && Application.Current.MainWindow != window && Application.Current.MainWindow.IsLoaded)
+            {
                 window.Owner = Application.Current.MainWindow;
+            }
             // The view is bound once; a window that only wraps it just shares its data context.
             ViewModelBinder.Bind(rootModel, view);
             window.DataContext = rootModel;
             if (rootModel is IHaveDisplayName named && string.IsNullOrEmpty(window.Title))
+            {
                 window.SetBinding(Window.TitleProperty, nameof(IHaveDisplayName.DisplayName));
+            }
             foreach (var setting in settings ?? new Dictionary<string, object>())
+            {
                 window.GetType().GetProperty(setting.Key)?.SetValue(window, setting.Value);
+            }
             if (rootModel is Screen screen)
             {
                 screen.CloseWindow = result =>
                 {
                     screen.CloseWindow = null;
                     if (isDialog && result.HasValue)
+                    {
                         window.DialogResult = result;
+                    }
                     else
+                    {
                         window.Close();
+                    }
                 };
                 window.Closed += (s, e) =>
                 {

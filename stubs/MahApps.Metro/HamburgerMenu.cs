@@ -18,14 +18,18 @@ namespace MahApps.Metro.Controls
         {
             base.OnPreviewMouseLeftButtonUp(e);
             if (e.OriginalSource is DependencyObject source && ContainerFromElement(source) is ListBoxItem container)
+            {
                 ItemClick?.Invoke(this, new ItemClickEventArgs(ItemContainerGenerator.ItemFromContainer(container)));
+            }
         }
 
         protected override void OnKeyUp(KeyEventArgs e)
         {
             base.OnKeyUp(e);
             if (e.Key == Key.Enter && SelectedItem != null)
+            {
                 ItemClick?.Invoke(this, new ItemClickEventArgs(SelectedItem));
+            }
         }
     }
 }

@@ -170,10 +170,16 @@ namespace VpnSdk
         {
             var catalogue = JsonConvert.DeserializeObject<Catalogue>(File.ReadAllText(path));
             if (catalogue == null || catalogue.Protocols.Count == 0 || catalogue.Countries.Count == 0)
+            {
                 throw new InvalidDataException("The VPN catalogue " + path + " holds no protocols or countries.");
+            }
             foreach (var country in catalogue.Countries)
+            {
                 foreach (var city in country.Cities)
+                {
                     city.Country = country;
+                }
+            }
             return catalogue;
         }
 

@@ -142,9 +142,13 @@ namespace VpnSdk
         public VpnManager(string secretKey, string vpnNamespace, Catalogue catalogue)
         {
             if (string.IsNullOrWhiteSpace(secretKey))
+            {
                 throw new ArgumentException("A secret key is required.", nameof(secretKey));
+            }
             if (string.IsNullOrWhiteSpace(vpnNamespace))
+            {
                 throw new ArgumentException("A VPN namespace is required.", nameof(vpnNamespace));
+            }
             Catalogue = catalogue ?? throw new ArgumentNullException(nameof(catalogue));
         }
 
@@ -156,7 +160,13 @@ namespace VpnSdk
 
         public VpnState State
         {
-            get { lock (sync) return state; }
+            get
+            {
+                lock (sync)
+                {
+                    return state;
+                }
+            }
         }
 
         /// <summary>
@@ -196,7 +206,9 @@ namespace VpnSdk
         public IEnumerable<City> CitiesFor(string protocol)
         {
             if (IsAutomatic(protocol))
+            {
                 return Catalogue.Cities;
+            }
             var known = Catalogue.FindProtocol(protocol);
             return known == null ? Enumerable.Empty<City>() : Catalogue.Cities.Where(c => c.Supports(known));
         }
@@ -220,7 +232,9 @@ namespace VpnSdk
             lock (sync)
             {
                 if (state != VpnState.Disconnected)
+                {
                     EndSession(true);
+                }
                 dialCancellation = cancellation;
                 current = request;
                 state = VpnState.Connecting;
@@ -297,7 +311,9 @@ namespace VpnSdk
             lock (sync)
             {
                 if (state == VpnState.Connecting)
+                {
                     EndSession(true);
+                }
             }
             Flush();
         }
@@ -310,7 +326,9 @@ namespace VpnSdk
             lock (sync)
             {
                 if (state != VpnState.Disconnected)
+                {
                     EndSession(userInitiated);
+                }
             }
             Flush();
         }
@@ -321,7 +339,9 @@ namespace VpnSdk
         public void ReleaseKillSwitch()
         {
             lock (sync)
+            {
                 internetBlocked = false;
+            }
         }
 
         /// <summary>
@@ -332,7 +352,9 @@ namespace VpnSdk
         {
             City server;
             lock (sync)
+            {
                 server = state == VpnState.Connected ? currentServer : null;
+            }
 
             var report = new SpeedReport
             {
@@ -362,14 +384,18 @@ namespace VpnSdk
                 secret = password;
             }
             if (string.IsNullOrWhiteSpace(user) || string.IsNullOrWhiteSpace(secret))
+            {
                 return Failed(change, VpnError.CredentialsRefused, "The VPN credentials were refused.");
+            }
 
             Protocol protocol = null;
             if (!IsAutomatic(request.Protocol))
             {
                 protocol = Catalogue.FindProtocol(request.Protocol);
                 if (protocol == null)
+                {
                     return Failed(change, VpnError.ProtocolNotSupported, "Unknown protocol " + request.Protocol + ".");
+                }
             }
 
             if (!string.IsNullOrWhiteSpace(request.Host))
@@ -377,7 +403,9 @@ namespace VpnSdk
                 // A dedicated server is not in the catalogue; it is reached by its host.
                 var address = ResolveHost(request.Host);
                 if (address == null)
+                {
                     return Failed(change, VpnError.HostUnreachable, "The host " + request.Host + " cannot be reached.");
+                }
                 change.Host = request.Host;
                 change.Address = address.ToString();
                 change.Protocol = protocol ?? Catalogue.Protocols.First();
@@ -404,7 +432,9 @@ namespace VpnSdk
                 candidates = Catalogue.Cities;
             }
             if (candidates == null || !candidates.Any())
+            {
                 return Failed(change, VpnError.LocationNotFound, "The location is not in the catalogue.");
+            }
 
             var servers = candidates
                 .Where(c => (!request.RequireP2P || c.P2P) && (!request.RequireTor || c.Tor) && (!request.RequireVirtual || c.Virtual)
@@ -412,7 +442,9 @@ namespace VpnSdk
                 .OrderBy(Ping)
                 .ToList();
             if (servers.Count == 0)
+            {
                 return Failed(change, VpnError.NoServerWithFeatures, "No server of the location offers the requested features.");
+            }
 
             if (protocol == null)
             {
@@ -451,7 +483,9 @@ namespace VpnSdk
         private static IPAddress ResolveHost(string host)
         {
             if (IPAddress.TryParse(host, out var address))
+            {
                 return address;
+            }
             try
             {
                 var addresses = Dns.GetHostAddresses(host);
@@ -520,7 +554,9 @@ namespace VpnSdk
                         lock (sync)
                         {
                             if (pending.Count == 0)
+                            {
                                 break;
+                            }
                             change = pending.Dequeue();
                         }
                         StateChanged?.Invoke(change);
@@ -533,7 +569,9 @@ namespace VpnSdk
                 lock (sync)
                 {
                     if (pending.Count == 0)
+                    {
                         return;
+                    }
                 }
             }
         }
@@ -544,7 +582,9 @@ namespace VpnSdk
             lock (sync)
             {
                 if (counterTimer == null)
+                {
                     return;
+                }
                 ReadInterfaceTotals(out var received, out var sent);
                 counters = new PacketCounters
                 {
@@ -608,7 +648,9 @@ namespace VpnSdk
                         {
                             var block = new byte[64 * 1024];
                             for (var left = bytes; left > 0; left -= block.Length)
+                            {
                                 sender.Write(block, 0, Math.Min(block.Length, left));
+                            }
                         });
                         var buffer = new byte[64 * 1024];
                         long received = 0;
@@ -616,7 +658,9 @@ namespace VpnSdk
                         {
                             var read = receiver.Read(buffer, 0, buffer.Length);
                             if (read == 0)
+                            {
                                 break;
+                            }
                             received += read;
                         }
                         writer.Wait();

@@ -1,13 +1,7 @@
-using System;
-
 namespace PelvaTec.Core.PelvaTec.Core.Exceptions
 {
     public class PelvaTecCoreException : System.Exception
     {
-        public PelvaTecCoreException()
-        {
-        }
-
         /// <summary>
         /// A failure the back end reported, with the code it gave (an HTTP status code here).
         /// </summary>

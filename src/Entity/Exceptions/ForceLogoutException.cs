@@ -1,5 +1,3 @@
-using System;
-
 namespace PelvaTec.Entity.Exceptions
 {
     /// <summary>
@@ -8,10 +6,6 @@ namespace PelvaTec.Entity.Exceptions
     /// </summary>
     public class ForceLogoutException : System.Exception
     {
-        public ForceLogoutException()
-        {
-        }
-
         public ForceLogoutException(string message) : base(message)
         {
         }

@@ -1,5 +1,3 @@
-using System;
-
 namespace PelvaTec.Entity.Models
 {
     public class BgVpnModel

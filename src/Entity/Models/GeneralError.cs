@@ -1,5 +1,3 @@
-using PelvaTec.Entity.Enums;
-
 namespace PelvaTec.Entity.Models
 {
     public class GeneralError

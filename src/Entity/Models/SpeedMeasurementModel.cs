@@ -10,7 +10,7 @@ namespace PelvaTec.Entity.Models
         /// <summary>
         /// How long a pre-connection base speed stays valid.
         /// </summary>
-        public static readonly TimeSpan PreConnectionSpeedCacheLifetime = TimeSpan.FromDays(1);
+        private static readonly TimeSpan PreConnectionSpeedCacheLifetime = TimeSpan.FromDays(1);
 
         /// <summary>
         /// True when no pre-connection measurement time is known or it is older than

@@ -60,7 +60,7 @@ namespace PelvaTec.Infrastructure.Helper
         /// </summary>
         public event Action<object, ArgumentsReceivedEventArgs> ArgumentsReceived;
 
-        public bool IsFirstInstance { get; set; }
+        public bool IsFirstInstance { get; private set; }
 
         #endregion Properties
 

@@ -1,5 +1,3 @@
-using PelvaTec.Entity.Enums;
-
 namespace PelvaTec.Service.Contracts
 {
     public interface INotificationsService

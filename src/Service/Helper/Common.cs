@@ -1,7 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Globalization;
-using PelvaTec.App;
 using PelvaTec.Entity.Models;
 
 namespace PelvaTec.Service.Helper

@@ -1,5 +1,3 @@
-using System;
-
 namespace PelvaTec.Service.Helper
 {
     public static class Extensions

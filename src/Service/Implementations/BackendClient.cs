@@ -54,7 +54,9 @@ namespace PelvaTec.Service.Implementations
             if (!isJson)
             {
                 if ((int)status >= 200 && (int)status < 300 && string.IsNullOrWhiteSpace(text))
+                {
                     return null;
+                }
                 throw new PelvaTecCoreException($"{method} {path} answered {(int)status} without JSON", (int)status);
             }
             return JsonConvert.DeserializeObject<T>(text);
@@ -67,7 +69,9 @@ namespace PelvaTec.Service.Implementations
         {
             var (status, text, isJson) = await SendRaw(method, path, body, true);
             if ((int)status < 200 || (int)status >= 300)
+            {
                 throw new PelvaTecCoreException(MessageOf(text, isJson) ?? $"{method} {path} answered {(int)status}", (int)status);
+            }
         }
 
         private async Task<(HttpStatusCode status, string text, bool isJson)> SendRaw(HttpMethod method, string path, object body, bool authorized)
@@ -75,7 +79,9 @@ namespace PelvaTec.Service.Implementations
             using (var request = new HttpRequestMessage(method, Address(path)))
             {
                 if (body != null)
+                {
                     request.Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+                }
 
                 if (authorized)
                 {
@@ -120,7 +126,9 @@ namespace PelvaTec.Service.Implementations
         private static string MessageOf(string text, bool isJson)
         {
             if (!isJson || string.IsNullOrWhiteSpace(text))
+            {
                 return null;
+            }
             try
             {
                 return (string)JObject.Parse(text)["header"]?["message"];

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Caliburn.Micro;
-using NotificationCenter.Controls.ViewModels;
 using NotificationCenter.Infrastructure.Models;
 using PelvaTec.Entity.Exceptions;
 using PelvaTec.Service.Contracts;
@@ -46,7 +45,9 @@ namespace PelvaTec.Service.Implementations
             lock (sync)
             {
                 if (timer != null)
+                {
                     return;
+                }
                 var current = ++generation;
                 timer = new Timer(_ => Poll(current), null, TimeSpan.Zero, PollInterval);
             }
@@ -69,14 +70,18 @@ namespace PelvaTec.Service.Implementations
             }
             ShowInNotificationCentre(new List<NotificationDTO>());
             if (hadUnread)
+            {
                 NotificationsUnreadCountChanged?.Invoke(0);
+            }
         }
 
         private async void Poll(int pollGeneration)
         {
             // A slow reply must not overlap the next tick of the same generation.
             if (Interlocked.Exchange(ref polling, pollGeneration) == pollGeneration)
+            {
                 return;
+            }
             try
             {
                 var reply = await client.Get<NotificationsReply>("api/notifications").ConfigureAwait(false);
@@ -88,7 +93,9 @@ namespace PelvaTec.Service.Implementations
                 {
                     // Deinitialize (user switch, logout) ran while this fetch was under way.
                     if (pollGeneration != generation)
+                    {
                         return;
+                    }
                     count = list.Count(x => !x.IsRead);
                     countChanged = unreadCount != count;
                     unreadCount = count;
@@ -97,7 +104,9 @@ namespace PelvaTec.Service.Implementations
 
                 ShowInNotificationCentre(Notifications);
                 if (countChanged)
+                {
                     NotificationsUnreadCountChanged?.Invoke(count);
+                }
             }
             catch (ForceLogoutException)
             {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PelvaTec.Entity.Models;
 
 namespace PelvaTec.Entity.Models.DTO
 {

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Caliburn.Micro;
@@ -40,7 +39,7 @@ namespace NotificationCenter.Controls.ViewModels
 
         #region Properties
 
-        public INotificationLifecycleHandler LifecycleHandler { get; set; }
+        private INotificationLifecycleHandler LifecycleHandler { get; set; }
 
         public BindableCollection<NotificationItemViewModel> Notifications { get; } = new BindableCollection<NotificationItemViewModel>();
 
