@@ -281,7 +281,7 @@ namespace Stubs.Backend
                 }
             }
 
-            var tokens = State.IssueTokens(subject, clientId, grantType);
+            var tokens = State.IssueTokens(subject, clientId);
             request.Json(200, new
             {
                 access_token = tokens.access.Value,
@@ -335,7 +335,7 @@ namespace Stubs.Backend
                 request.Json(400, Header(400, "wrong username or password"));
                 return;
             }
-            var tokens = State.IssueTokens(account.UserId, clientId, "migration");
+            var tokens = State.IssueTokens(account.UserId, clientId);
             request.Json(200, new { body = new { token = tokens.access.Value, refreshToken = tokens.refresh.Value } });
         }
 

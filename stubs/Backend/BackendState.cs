@@ -206,8 +206,6 @@ namespace Stubs.Backend
         public Dictionary<string, Grant> Codes { get; } = new Dictionary<string, Grant>();
         private Dictionary<string, Grant> AccessTokens { get; } = new Dictionary<string, Grant>();
         public Dictionary<string, Grant> RefreshTokens { get; } = new Dictionary<string, Grant>();
-        /// <summary>The grant_type of every successful token request, in order.</summary>
-        private List<string> TokenGrantLog { get; } = new List<string>();
         public List<Ticket> Tickets { get; } = new List<Ticket>();
         public List<TrackedEvent> Events { get; } = new List<TrackedEvent>();
         public List<Release> Releases { get; } = new List<Release>();
@@ -344,10 +342,9 @@ namespace Stubs.Backend
         }
 
         /// <summary>
-        /// A new access and refresh token pair for <paramref name="subject"/>; the grant type is
-        /// logged.
+        /// A new access and refresh token pair for <paramref name="subject"/>.
         /// </summary>
-        public (Grant access, Grant refresh) IssueTokens(string subject, string clientId, string grantType)
+        public (Grant access, Grant refresh) IssueTokens(string subject, string clientId)
         {
             lock (Sync)
             {
@@ -356,7 +353,6 @@ namespace Stubs.Backend
                 var refresh = new Grant { Value = RandomToken(32), Subject = subject, ClientId = clientId, Expires = now.AddSeconds(RefreshTokenLifetimeSeconds) };
                 AccessTokens[access.Value] = access;
                 RefreshTokens[refresh.Value] = refresh;
-                TokenGrantLog.Add(grantType);
                 return (access, refresh);
             }
         }
