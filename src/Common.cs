@@ -537,12 +537,7 @@ namespace PelvaTec.App
         {
             try
             {
-                bgVpnModel = TakePreviousRunBgVpn(true) ?? new BgVpnModel
-                {
-                    ConnectedProtocol = AtomModel.DialedProtocolForConnectionDetails,
-                    Obfuscation = AtomModel.IsObfuscatedServer ? "Enabled" : "Disabled",
-                    ConnectedTime = DateTime.UtcNow
-                };
+                bgVpnModel = TakePreviousRunBgVpn(true) ?? CurrentBgVpn();
                 WriteJson(SettingsFile(BgVpnFileName), bgVpnModel);
             }
             catch (Exception ex)
@@ -550,6 +545,19 @@ namespace PelvaTec.App
                 PelvaTec.Service.Helper.Sentry.LoggingException(ex);
             }
             return Task.FromResult(true);
+        }
+
+        /// <summary>
+        /// The connection as it is now: protocol, obfuscation and the current time (UTC).
+        /// </summary>
+        private static BgVpnModel CurrentBgVpn()
+        {
+            return new BgVpnModel
+            {
+                ConnectedProtocol = AtomModel.DialedProtocolForConnectionDetails,
+                Obfuscation = AtomModel.IsObfuscatedServer ? "Enabled" : "Disabled",
+                ConnectedTime = DateTime.UtcNow
+            };
         }
 
         /// <summary>
@@ -563,12 +571,7 @@ namespace PelvaTec.App
             {
                 if (bgVpnModel == null)
                 {
-                    bgVpnModel = new BgVpnModel
-                    {
-                        ConnectedProtocol = AtomModel.DialedProtocolForConnectionDetails,
-                        Obfuscation = AtomModel.IsObfuscatedServer ? "Enabled" : "Disabled",
-                        ConnectedTime = DateTime.UtcNow
-                    };
+                    bgVpnModel = CurrentBgVpn();
                     WriteJson(SettingsFile(BgVpnFileName), bgVpnModel);
                 }
             }

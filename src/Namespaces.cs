@@ -1,6 +1,5 @@
 // Namespaces that the screens import but that hold no types of their own in this build.
 namespace AtomService { }
-namespace NotificationCenter.Infrastructure { }
 namespace PelvaTec.App.Constant { }
 namespace PelvaTec.App.Controls.Notifications { }
 namespace PelvaTec.App.ExtensionMethods { }
@@ -25,5 +24,4 @@ namespace PelvaTec.Entity.Models.AllLocations { }
 namespace PelvaTec.Entity.Models.SQLite { }
 namespace PelvaTec.Service.Models { }
 namespace PelvaTec.Service.Services { }
-namespace PelvaTec.App.Views { }
 namespace PelvaTec.SpeedTest.Services { }
