@@ -23,9 +23,10 @@ namespace Caliburn.Micro
     {
         public static readonly List<Assembly> AssemblySource = new List<Assembly>();
 
-        public static string LocateTypeNameForModelType(Type modelType)
+        /// <summary>The view's full name for a view model's full name.</summary>
+        public static string LocateTypeNameForModelName(string modelName)
         {
-            var name = modelType.FullName;
+            var name = modelName;
             var tick = name.IndexOf('`');
             if (tick >= 0)
             {
@@ -38,7 +39,7 @@ namespace Caliburn.Micro
         {
             for (var type = modelType; type != null && type != typeof(object); type = type.BaseType)
             {
-                var viewName = LocateTypeNameForModelType(type);
+                var viewName = LocateTypeNameForModelName(type.FullName);
                 var found = AssemblySource.Concat(new[] { type.Assembly })
                     .Select(a => a.GetType(viewName)).FirstOrDefault(t => t != null);
                 if (found != null)

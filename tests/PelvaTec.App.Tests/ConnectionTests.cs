@@ -105,7 +105,9 @@ namespace PelvaTec.App.Tests
 
             service.QuickConnect("Automatic", false);
 
-            Assert.True(await TestApp.Eventually(() => AtomModel.IsConnected));
+            // The connected state is set on AtomModel just before the status is raised.
+            Assert.True(await TestApp.Eventually(() => { lock (statuses) return statuses.LastOrDefault()?.CurrentStatus == CurrentStatus.Connected; }));
+            Assert.True(AtomModel.IsConnected);
             // Amsterdam has the lowest ping of the catalogue.
             Assert.Equal("Netherlands", LastStatus.Country);
         }

@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Linq;
-using System.Reflection;
+using System.IO;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
 using System.Resources;
 using System.Threading;
 using Caliburn.Micro;
@@ -86,14 +88,14 @@ namespace PelvaTec.App.Tests
         public void EveryShownViewModelHasTheViewTheLookupFinds()
         {
             var assembly = typeof(Common).Assembly;
-            Type[] types;
-            try
+            string[] types;
+            // The names are read from the metadata: Mono cannot load the classes that derive
+            // from WPF types.
+            using (var image = new PEReader(File.OpenRead(assembly.Location)))
             {
-                types = assembly.GetTypes();
-            }
-            catch (ReflectionTypeLoadException e)
-            {
-                types = e.Types.Where(x => x != null).ToArray();
+                var metadata = image.GetMetadataReader();
+                types = metadata.TypeDefinitions.Select(metadata.GetTypeDefinition)
+                    .Select(x => metadata.GetString(x.Namespace) + "." + metadata.GetString(x.Name)).ToArray();
             }
             string[] views;
             using (var reader = new ResourceReader(assembly.GetManifestResourceStream("QuateVik.g.resources")))
@@ -103,8 +105,8 @@ namespace PelvaTec.App.Tests
             var shown = new[] { "ShellViewModel", "DashboardViewModel", "AuthViewModel", "FenlatecQuickConnectViewModel", "FenlatecSettingsViewModel", "AboutSettingsViewModel", "FenlatecHelpViewModel", "FenlatecDevicesViewModel", "ProfileViewModel", "SwitchAccountViewModel", "MessageBoxViewModel", "RateSessionViewModel", "GetAddonViewModel", "SplitAppsListViewModel", "SpecificLocationViewModel", "FlyoutConnectionDetailsViewModel", "CitiesConnectViewModel", "NotificationsViewModel", "ChannelsViewModel", "DummyViewModel", "ReferAFriendViewModel", "MemberLinksViewModel", "PasswordManagerAddOnViewModel", "GetDedicatedAddOnViewModel", "AuthenticationCodeViewModel", "SplashViewModel", "CountriesConnectViewModel", "CountryStatusViewModel", "ConnectionStatusViewModel" };
             foreach (var name in shown)
             {
-                var model = types.Single(x => x.Name == name);
-                var view = ViewLocator.LocateTypeNameForModelType(model);
+                var model = types.Single(x => x.EndsWith("." + name));
+                var view = ViewLocator.LocateTypeNameForModelName(model);
                 var file = view.Substring(view.IndexOf(".Views.") + 1).Replace('.', '/').ToLowerInvariant() + ".baml";
                 Assert.Contains(file, views.Select(x => x.Replace("notificationcenter/controls/", "")));
             }
