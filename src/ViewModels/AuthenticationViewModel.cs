@@ -589,19 +589,18 @@ namespace PelvaTec.App.ViewModels
         }
 
         /// <summary>
-        /// A missing login reply or body counts as freemium, so all channels are locked.
+        /// On the free plan, as MarkFreemiumCountries set it, all channels are locked.
         /// </summary>
         private async Task MarkFreemiumChannels(List<ChannelModel> channelModels)
         {
-            var showLock = Common.loginReply?.body?.IsFreemium ?? true;
-
-            channelModels.ForEach(x => { x.IsLocked = showLock; });
+            _atomService.MarkFreemium(null, null, channelModels);
         }
 
         /// <summary>
-        /// Freemium status is assumed when the login reply or its body is missing. A country is
-        /// unlocked when its ISOCode equals a free entry's iso2 exactly. For non-freemium users the
-        /// free list stays empty, so every country is unlocked and FreemiumCountries ends up empty.
+        /// Freemium status is assumed when the login reply or its body is missing. A country, with
+        /// its cities, is unlocked when its ISOCode equals a free entry's iso2 exactly. For
+        /// non-freemium users nothing is locked and FreemiumCountries ends up empty. The VPN
+        /// service keeps the same marks on every list it hands out later.
         /// </summary>
         private async Task MarkFreemiumCountries(List<CountryModel> countriesModel)
         {
@@ -615,26 +614,10 @@ namespace PelvaTec.App.ViewModels
                 freemiumCountries = freecountriesresponse.body?.countries ?? new List<FreemiumCountriesModel>();
             }
 
-            List<CountryModel> freeCountriesModel = new List<CountryModel>();
+            _atomService.FreemiumCountries = isFreemium ? freemiumCountries : null;
+            _atomService.MarkFreemium(countriesModel, AtomModel.Cities, null);
 
-            countriesModel.ForEach(x =>
-            {
-                var freeCountry = freemiumCountries.FirstOrDefault(y => y.iso2 == x.ISOCode);
-
-                if (freeCountry != null)
-                {
-                    x.IsLocked = false;
-                    x.IsRecommendedForFreemium = freeCountry.is_recommended;
-                    freeCountriesModel.Add(x);
-                }
-                else
-                {
-                    x.IsLocked = isFreemium;
-                    x.IsRecommendedForFreemium = false;
-                }
-            });
-
-            AtomModel.FreemiumCountries = freeCountriesModel;
+            AtomModel.FreemiumCountries = countriesModel.Where(x => freemiumCountries.Any(y => y.iso2 == x.ISOCode)).ToList();
         }
 
         private async Task DoLogin()

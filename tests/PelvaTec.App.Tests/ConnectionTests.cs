@@ -179,6 +179,38 @@ namespace PelvaTec.App.Tests
         }
 
         /// <summary>
+        /// The free plan's locks, from the back end's free list, stay on every list the service
+        /// hands out later (as the Locations screen reloads them) and go on a paid plan.
+        /// </summary>
+        [Fact]
+        public async Task FreePlanLocksHoldOnReloadedLists()
+        {
+            await TestApp.SignIn();
+            await StartVpn("vpnuser", "vpnpass");
+            service.FreemiumCountries = (await IoC.Get<IDialerToServerService>().GetFreemiumCountries()).body.countries;
+            try
+            {
+                var countries = await service.GetCountriesWithPingByProtocol(string.Empty);
+                var cities = await service.GetCitiesByProtocol(string.Empty);
+                Assert.True(countries.Single(c => c.ISOCode == "JP").IsLocked);
+                Assert.True(cities.Single(c => c.Name == "Tokyo").IsLocked);
+                Assert.False(countries.Single(c => c.ISOCode == "DE").IsLocked);
+                Assert.False(cities.Single(c => c.Name == "Berlin").IsLocked);
+                Assert.True(countries.Single(c => c.ISOCode == "US").IsRecommendedForFreemium);
+                Assert.All(await service.GetChannelsByProtocol(string.Empty), c => Assert.True(c.IsLocked));
+
+                service.FreemiumCountries = null;
+                service.MarkFreemium(countries, cities, null);
+                Assert.DoesNotContain(countries, c => c.IsLocked);
+                Assert.DoesNotContain(cities, c => c.IsLocked);
+            }
+            finally
+            {
+                service.FreemiumCountries = null;
+            }
+        }
+
+        /// <summary>
         /// The back end gives the dedicated IP only with its add-on; its host is then dialed.
         /// </summary>
         [Fact]

@@ -36,6 +36,13 @@ namespace PelvaTec.Service.Contracts
         Task<LocationModel> GetFastestLocationByProtocol(string protocolSlug);
         int GetPingForDedicatedIP();
 
+        /// <summary>
+        /// The free plan's countries, null when the account is not on the free plan. Every
+        /// country, city and channel handed out is locked as they allow.
+        /// </summary>
+        List<FreemiumCountriesModel> FreemiumCountries { get; set; }
+        void MarkFreemium(List<CountryModel> countries, List<CityModel> cities, List<ChannelModel> channels);
+
         Task ConnectCountry(string countrySlug, string protocol, bool useFallback, ConnectingFrom connectingFrom, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer);
         Task ConnectCity(string cityName, string protocol, bool useFallback);
         Task ConnectCity(string cityName, string protocol, bool useFallback, string nasIdentifier, bool gotThumbsUp, bool gotThumbsDown, bool isFromReconnectOnLaunch, bool? obfuscated, bool? tor, bool? quantumResistant, bool? p2p, bool? virtualServer);

@@ -283,6 +283,33 @@ namespace PelvaTec.Service.Implementations
             return string.IsNullOrEmpty(countryIso) ? null : manager?.Catalogue.FindCountry(countryIso);
         }
 
+        public List<FreemiumCountriesModel> FreemiumCountries { get; set; }
+
+        /// <summary>
+        /// Locks the given lists as the free plan allows: a country outside the free list, and
+        /// its cities, are locked, and so is every channel; nothing is locked on a paid plan.
+        /// </summary>
+        public void MarkFreemium(List<CountryModel> countries, List<CityModel> cities, List<ChannelModel> channels)
+        {
+            countries?.ForEach(country => MarkFreemium(country));
+            cities?.ForEach(city => city.IsLocked = IsLockedForFreemium(Manager?.Catalogue.FindCountry(city.CountrySlug)?.Iso));
+            channels?.ForEach(channel => channel.IsLocked = FreemiumCountries != null);
+        }
+
+        private CountryModel MarkFreemium(CountryModel country)
+        {
+            var freeCountry = FreemiumCountries?.FirstOrDefault(y => y.iso2 == country.ISOCode);
+            country.IsLocked = IsLockedForFreemium(country.ISOCode);
+            country.IsRecommendedForFreemium = freeCountry?.is_recommended ?? false;
+            return country;
+        }
+
+        private bool IsLockedForFreemium(string countryIso)
+        {
+            var freemiumCountries = FreemiumCountries;
+            return freemiumCountries != null && !freemiumCountries.Any(y => y.iso2 == countryIso);
+        }
+
         private List<CountryModel> GetCountries(string protocol)
         {
             var manager = Manager;
@@ -317,16 +344,16 @@ namespace PelvaTec.Service.Implementations
             var cities = manager.CitiesFor(protocol).ToList();
             return manager.Catalogue.Channels
                 .Where(channel => manager.Catalogue.CitiesOf(channel).Any(cities.Contains))
-                .Select(channel => new ChannelModel { Id = channel.Id.ToString(), Name = channel.Name, Title = channel.Title, ChannelUrl = channel.Url })
+                .Select(channel => new ChannelModel { Id = channel.Id.ToString(), Name = channel.Name, Title = channel.Title, ChannelUrl = channel.Url, IsLocked = FreemiumCountries != null })
                 .ToList();
         }
 
         /// <summary>
         /// A country with the features and the lowest ping of the given cities.
         /// </summary>
-        private static CountryModel ToCountryModel(VpnManager manager, Country country, List<City> cities)
+        private CountryModel ToCountryModel(VpnManager manager, Country country, List<City> cities)
         {
-            return new CountryModel
+            return MarkFreemium(new CountryModel
             {
                 Name = country.Name,
                 CountrySlug = country.Slug,
@@ -339,14 +366,15 @@ namespace PelvaTec.Service.Implementations
                 IsVirtual = cities.Any(c => c.Virtual),
                 IsQrServer = cities.Any(c => c.QuantumResistant),
                 IsObfuscatedServer = cities.Any(c => c.Obfuscated)
-            };
+            });
         }
 
-        private static CityModel ToCityModel(VpnManager manager, City city)
+        private CityModel ToCityModel(VpnManager manager, City city)
         {
             return new CityModel
             {
                 Name = city.Name,
+                IsLocked = IsLockedForFreemium(city.Country.Iso),
                 CountrySlug = city.Country.Slug,
                 Latency = manager.Ping(city),
                 IsP2P = city.P2P,
