@@ -20,6 +20,12 @@ namespace PelvaTec.App.Helper
             // The dialog is a window, so it is shown on the UI thread.
             Execute.OnUIThread(() => IoC.Get<IWindowManager>().ShowDialog(messageBox));
 
+            // Renew now opens the renewal page (the news service's for its accounts).
+            if (messageBox.MessageBoxResponse == MessageBoxResponse.Primary)
+            {
+                BrowserHelper.OpenBrowser(string.Empty, Common.IsElteNia ? "https://www.newsservice.example/" : Common.GenerateLink("https://www.vpnplatform.example/applinks/home?_username__uuid__token_"));
+            }
+
             // MessageBoxResponse stays null when the window is closed another way: that is Not now.
             return messageBox.MessageBoxResponse ?? MessageBoxResponse.Tertiary;
         }

@@ -18,9 +18,12 @@ namespace PelvaTec.App.ViewModels
              dialerToServerService, atomService, sentryService, mixpanelService, updateViewModel, backgroundWorker, settingsProvider,
             migrationService, authFactory)
         {
-            // Building this screen immediately starts a free-account sign-in, the same call the
-            // skip button makes.
-            FreemiumAccountLogin();
+            // Without a saved session, building this screen starts a free-account sign-in, the
+            // same call the skip button makes; a saved one is restored by OnViewLoaded.
+            if (!Helper.AuthTokenHelper.IsAuthTokenAvailableInCache())
+            {
+                FreemiumAccountLogin();
+            }
         }
 
         public void LoginButton()

@@ -997,6 +997,7 @@ namespace PelvaTec.App.ViewModels
                 // Reset before the timer starts, so the first tick shows the button.
                 ViaTimerCount = 0;
                 IsLoginViaButton = false;
+                IsLoading = true;
                 MixpanelExtenions.SendRouteWebLogin(this._mixpanelService);
                 AuthTokenHelper.IntiateTokenRequest(signup);
 
@@ -1401,6 +1402,7 @@ namespace PelvaTec.App.ViewModels
                 Common.loginReply = setloginreply ?? Common.UserSettings?.loginReply; // assigning the Desired Outcome data
                 AtomModel.Profile = Common.loginReply ?? AtomModel.Profile;
                 Common.LoginType = Common.UserSettings.LoginType;
+                AtomModel.UUID = Common.loginReply.body.UserId;
             }
             else
             {

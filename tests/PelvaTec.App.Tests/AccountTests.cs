@@ -143,7 +143,8 @@ namespace PelvaTec.App.Tests
 
         /// <summary>
         /// The expired-account prompt as the window manager shows it (MessageBoxViewer's own
-        /// first step is WPF): Renew closes with true, the other buttons with false.
+        /// first step is WPF): Renew closes with true and opens the renewal page, the other
+        /// buttons close with false.
         /// </summary>
         [Fact]
         public void ExpiredPromptAnswersWithThePressedButton()
@@ -152,10 +153,12 @@ namespace PelvaTec.App.Tests
             TestApp.Windows.User = model => ((MessageBoxViewModel)model).SecondaryButton();
             Assert.Equal(MessageBoxResponse.Secondary, viewer.ShowAccountExpiredMessage("Renew to keep going"));
             Assert.Equal("Renew to keep going", ((MessageBoxViewModel)TestApp.Windows.Shown.Last()).Message);
+            Assert.Empty(TestApp.Browser.Opened);
 
             TestApp.Windows.User = model => ((MessageBoxViewModel)model).PrimaryButton();
             Assert.Equal(MessageBoxResponse.Primary, viewer.ShowAccountExpiredMessage(null));
             Assert.Equal(Properties.Resources.AccountExpiredMessage, ((MessageBoxViewModel)TestApp.Windows.Shown.Last()).Message);
+            Assert.StartsWith("https://www.vpnplatform.example/applinks/home", Assert.Single(TestApp.Browser.Opened));
         }
 
         [Fact]

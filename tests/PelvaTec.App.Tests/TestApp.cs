@@ -40,6 +40,8 @@ namespace PelvaTec.App.Tests
 
         public static RecordingWindowManager Windows { get; } = new RecordingWindowManager();
 
+        public static RecordingBrowser Browser { get; } = new RecordingBrowser();
+
         public static BackendServer Backend { get; private set; }
 
         public static void Start()
@@ -63,6 +65,7 @@ namespace PelvaTec.App.Tests
                 AtomModel.IsConnecting = false;
                 AtomModel.IsSplitEnable = false;
                 Windows.Shown.Clear();
+                Browser.Opened.Clear();
                 Windows.User = model => { };
             }
         }
@@ -94,7 +97,7 @@ namespace PelvaTec.App.Tests
             AppDomain.CurrentDomain.ProcessExit += stop;
         }
 
-        /// <summary>Bootstrapper.Configure, line by line, with the recording window manager.</summary>
+        /// <summary>Bootstrapper.Configure, line by line, with the recording window manager and browser.</summary>
         private static void Configure()
         {
             ComponentRegister.RegisterContainer();
@@ -104,7 +107,7 @@ namespace PelvaTec.App.Tests
             ComponentRegister.RegisterInstance<IFactory>(new AunthenticationManagerFactory());
             ComponentRegister.RegisterInstance<ISymmetricManager>(new SymmetricManager());
             ComponentRegister.RegisterInstance<ISettingsProvider>(new SettingsProvider(ComponentRegister.Resolve<ISymmetricManager>()));
-            ComponentRegister.RegisterInstance<IBrowserLauncher>(new InAppBrowserLauncher());
+            ComponentRegister.RegisterInstance<IBrowserLauncher>(Browser);
             ComponentRegister.RegisterType<INotificationDelegates, NotificationDelegates>();
             ComponentRegister.RegisterType<NotificationCenter.Infrastructure.Handlers.INotificationLifecycleHandler, Handlers.NotificationLifecycleHandler>();
             ComponentRegister.RegisterTypeSingleton<SplashViewModel, SplashViewModel>();
@@ -283,6 +286,14 @@ namespace PelvaTec.App.Tests
                 Shown.Add(rootModel);
             (rootModel as IActivate)?.Activate();
         }
+    }
+
+    /// <summary>Records the pages the program opens in place of the browser.</summary>
+    internal class RecordingBrowser : IBrowserLauncher
+    {
+        public List<string> Opened { get; } = new List<string>();
+
+        public void Open(string title, string url, bool inApp) => Opened.Add(url);
     }
 
     /// <summary>Records every message the program publishes while it is alive.</summary>
