@@ -36,9 +36,9 @@ namespace PelvaTec.App.ViewModels
 {
     /// <summary>
     /// Dashboard conductor. MainItems holds the screens and only one is active at a time. The
-    /// screen shown is driven by CustomSelectedItemIndex and CustomSelectedOptionsItemIndex. The
-    /// class also owns the error banner and the troubleshoot panel (the UTC properties) and reacts
-    /// to many event-aggregator messages.
+    /// screen shown is ActiveItem; CustomSelectedItemIndex and CustomSelectedOptionsItemIndex
+    /// mark it in the menus. The class also owns the error banner and the troubleshoot panel (the
+    /// UTC properties) and reacts to many event-aggregator messages.
     /// </summary>
     public class DashboardViewModel : Conductor<object>.Collection.OneActive, IHandle<OnLoginAttemptMessage>, IHandle<OnErrorMessage>, IHandle<OnShowLoader>, IHandle<OnShowSwitchAccountLoader>, IHandle<OnShowFetchingUserNamesLoader>, IHandle<OnShowInitializingSdkLoader>, IHandle<NavigateToRequest>, IHandle<ConnectionRequest>, IHandle<NotificationMarkReadRequest>, IHandle<NotificationDeleteRequest>, IHandle<OnUserSwitchedRequest>, IHandle<OnPurchaseAddon>, IHandle<OnAutoConnecAfterAppLaunch>, IHandle<OnShowSubscribePremium>, IHandle<OnBack>
     {
@@ -852,8 +852,7 @@ namespace PelvaTec.App.ViewModels
         }
 
         /// <summary>
-        /// Every field is replaced, so a message leaves no earlier values behind. ActionButtonText
-        /// is set to null whatever the message holds.
+        /// Every field is replaced, so a message leaves no earlier values behind.
         /// </summary>
         public void Handle(OnErrorMessage message)
         {
@@ -862,7 +861,7 @@ namespace PelvaTec.App.ViewModels
                 IsError = message.IsError;
                 Message = message.Message;
                 Heading = message.Heading;
-                ActionButtonText = null;
+                ActionButtonText = message.ActionButtonText;
                 ActionButtonUrl = message.ActionButtonUrl;
                 BackgroundColor = message.BackgroundColor;
                 ShowCloseButton = message.ShowCloseButton;
@@ -929,8 +928,8 @@ namespace PelvaTec.App.ViewModels
         /// <summary>
         /// Option items are searched first. A hit there returns without touching the main index.
         /// A screen matches when it is of the requested type or derives from it, and a negative
-        /// index means not found. The settings tab is copied only when the match is a
-        /// SettingsViewModel.
+        /// index means not found. The match is activated; the settings tab is copied only when the
+        /// match is a SettingsViewModel.
         /// </summary>
         public void Handle(NavigateToRequest navigationRequest)
         {
@@ -944,18 +943,19 @@ namespace PelvaTec.App.ViewModels
                     if (itemIndex >= 0)
                     {
                         CustomSelectedOptionsItemIndex = itemIndex;
-                        var settingsViewModel = OptionItems.ElementAtOrDefault(itemIndex) as SettingsViewModel;
-                        if (settingsViewModel != null)
-                        {
-                            settingsViewModel.SelectedSettingsTab = navigationRequest.SelectedSettingsTab;
-                        }
-
+                        ChangeActiveItem(OptionItems[itemIndex], closePrevious: false);
                         return;
                     }
                     itemIndex = MainItems.Index(FindItemWithType);
                     if (itemIndex >= 0)
                     {
                         CustomSelectedItemIndex = itemIndex;
+                        ChangeActiveItem(MainItems[itemIndex], closePrevious: false);
+                        var settingsViewModel = MainItems[itemIndex] as SettingsViewModel;
+                        if (settingsViewModel != null)
+                        {
+                            settingsViewModel.SelectedSettingsTab = navigationRequest.SelectedSettingsTab;
+                        }
                     }
                 }
             }
@@ -2083,15 +2083,13 @@ namespace PelvaTec.App.ViewModels
             ChangeActiveItem(MainItems[1], closePrevious: false);
         }
 
-        /// <summary>
-        /// Sets the index only and does not call ChangeActiveItem, unlike RedirectToSettings.
-        /// </summary>
         public void RedirectToProtocol()
         {
             Common.SettingsTabIndex = 1;
             CustomSelectedOptionsItemIndex = -1;
             int indexModel = GetSettingsTabIndex();
             CustomSelectedItemIndex = indexModel;
+            ChangeActiveItem(MainItems[indexModel], closePrevious: false);
         }
 
         public void RedirectToSplit()
@@ -2100,6 +2098,7 @@ namespace PelvaTec.App.ViewModels
             CustomSelectedOptionsItemIndex = -1;
             int indexModel = GetSettingsTabIndex();
             CustomSelectedItemIndex = indexModel;
+            ChangeActiveItem(MainItems[indexModel], closePrevious: false);
         }
 
         /// <summary>

@@ -68,6 +68,12 @@ namespace VpnSdk
         public bool RequireObfuscated { get; set; }
 
         /// <summary>
+        /// Split tunnelling: the programs (executable paths) whose traffic goes around the tunnel;
+        /// null or empty sends everything through it.
+        /// </summary>
+        public List<string> AppsOutsideTunnel { get; set; }
+
+        /// <summary>
         /// The caller's own data; handed back with every state change of this dial.
         /// </summary>
         public object Tag { get; set; }
@@ -174,6 +180,20 @@ namespace VpnSdk
         /// until the kill switch is released or a tunnel comes up.
         /// </summary>
         public bool KillSwitchEnabled { get; set; }
+
+        /// <summary>
+        /// The programs the open tunnel leaves outside (split tunnelling); null while no tunnel is up.
+        /// </summary>
+        public IReadOnlyList<string> AppsOutsideTunnel
+        {
+            get
+            {
+                lock (sync)
+                {
+                    return state == VpnState.Connected ? current?.AppsOutsideTunnel : null;
+                }
+            }
+        }
 
         /// <summary>
         /// The VPN account the tunnels authenticate with.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using PelvaTec.App.Models;
@@ -96,6 +97,20 @@ namespace PelvaTec.App.Tests
             {
                 service.DisconnectedOccured -= sessions.Add;
             }
+        }
+
+        /// <summary>J27: with split tunnelling on, the dial hands the chosen programs to the SDK's tunnel.</summary>
+        [Fact]
+        public async Task SplitTunnellingAppsReachTheTunnel()
+        {
+            await StartVpn("vpnuser", "vpnpass");
+            AtomModel.IsSplitEnable = true;
+            AtomModel.SelectedAppsForSplit = new List<ApplicationListModel> { new ApplicationListModel { Name = "Mail", Path = "/opt/mail/mail.exe" } };
+
+            await ConnectCountry("de", "WireGuard", false);
+
+            var sdk = (VpnSdk.VpnManager)service.GetType().GetField("_vpnManager", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+            Assert.Equal(new[] { "/opt/mail/mail.exe" }, sdk.AppsOutsideTunnel);
         }
 
         [Fact]

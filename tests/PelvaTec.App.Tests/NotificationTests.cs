@@ -53,7 +53,8 @@ namespace PelvaTec.App.Tests
                     centre.Notifications.Single(x => x.Notification.Id == protocols.Id).PrimaryAction();
                     var navigate = Assert.Single(published.Of<NavigateToRequest>());
                     Assert.Equal(typeof(SettingsViewModel), navigate.ViewModelType);
-                    Assert.Equal(SettingsTab.Protocols, navigate.SelectedSettingsTab);
+                    // The settings screen casts the tab to its tab index; the protocol tab is 1.
+                    Assert.Equal(1, (int)navigate.SelectedSettingsTab);
                     Assert.True(await TestApp.Eventually(() => published.Of<NotificationMarkReadRequest>().Any()));
                     await dialer.MarkNotificationAsRead(published.Of<NotificationMarkReadRequest>().Single().NotificationId);
                     Assert.True(protocols.IsRead);

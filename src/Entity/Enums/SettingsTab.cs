@@ -2,7 +2,7 @@ namespace PelvaTec.Entity.Enums
 {
     public enum SettingsTab
     {
-        Protocols,
-        Settings
+        Settings = 0,
+        Protocols = 1
     }
 }

@@ -27,7 +27,7 @@ namespace PelvaTec.Entity.Models
 
         public DateTime DateCreated { get; set; }
 
-        public string DisplayNameWithSlug { get; set; }
+        public string DisplayNameWithSlug => Name + ", " + CountrySlug;
 
         public string FavImgSource { get; set; }
 

@@ -531,6 +531,7 @@ namespace PelvaTec.Service.Implementations
         private async Task DialAsync(DialContext context)
         {
             context.Request.Tag = context;
+            context.Request.AppsOutsideTunnel = AtomModel.IsSplitEnable ? AtomModel.SelectedAppsForSplit?.Select(app => app.Path).ToList() : null;
             VpnManager manager;
             lock (_sync)
             {
