@@ -435,8 +435,7 @@ namespace PelvaTec.App
 
             var body = loginReply?.body;
             IsGigaNews = string.Equals(body?.PaymentGateway?.Name, Properties.Resources.GigaNews, StringComparison.OrdinalIgnoreCase);
-            IsPwmSubscribed = body != null && (body.PasswordManager
-                || (body.ActiveAddons?.Any(x => x?.Slug != null && x.Slug.ToLowerInvariant().Contains(AddonType.purekeep.ToString())) ?? false));
+            IsPwmSubscribed = body?.ActiveAddons?.Any(x => x?.Slug != null && x.Slug.ToLowerInvariant().Contains(AddonType.purekeep.ToString())) ?? false;
 
             if (UserSettings?.loginReply != null && !string.Equals(UserSettings.LoginReplyUsername, vpnUsername?.username, StringComparison.OrdinalIgnoreCase))
             {
@@ -445,7 +444,7 @@ namespace PelvaTec.App
             }
         }
 
-        private static bool IsStatus(string status, UserStatusCode code)
+        internal static bool IsStatus(string status, UserStatusCode code)
         {
             return string.Equals(status, code.ToString(), StringComparison.OrdinalIgnoreCase);
         }

@@ -115,7 +115,7 @@ namespace PelvaTec.App.ViewModels
 
             NotificationsService = IoC.Get<INotificationsService>();
             NotificationsViewModel = IoC.Get<NotificationsViewModel>();
-            OptionItems = new BindableCollection<object> { NotificationsViewModel, IoC.Get<ReferAFriendViewModel>(), IoC.Get<MemberLinksViewModel>() };
+            OptionItems = new BindableCollection<object> { NotificationsViewModel, IoC.Get<ReferAFriendViewModel>(), IoC.Get<MemberLinksViewModel>(), IoC.Get<PasswordManagerAddOnViewModel>() };
             FlyoutConnectionDetails = IoC.Get<FlyoutConnectionDetailsViewModel>();
 
         }

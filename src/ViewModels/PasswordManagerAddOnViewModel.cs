@@ -39,6 +39,7 @@ namespace PelvaTec.App.ViewModels
             _events = eventAggregator;
             // DisplayName holds an icon key rather than readable text.
             DisplayName = "ic_password_manager";
+            DisplayItemName = "PASSWORD MANAGER";
         }
 
         /// <summary>

@@ -946,7 +946,7 @@ namespace PelvaTec.App.ViewModels
              SubscriptionType = !string.IsNullOrEmpty(AtomModel.Profile?.body?.ClientType) ? AtomModel.Profile.body.ClientType[0].ToString().ToUpper() + AtomModel.Profile?.body.ClientType.Substring(1) : "--";
              BillingCycle = !string.IsNullOrEmpty(AtomModel.Profile?.body?.BillingCycle) && Common.LoginType == LoginType.FusionAuth ? AtomModel.Profile.body.BillingCycle[0].ToString().ToUpper() + AtomModel.Profile?.body.BillingCycle.Substring(1) : "--";
              SubscriptionStatus = !string.IsNullOrEmpty(AtomModel.Profile?.body?.Status) && Common.LoginType == LoginType.FusionAuth ? AtomModel.Profile.body.Status[0].ToString().ToUpper() + AtomModel.Profile?.body.Status.Substring(1) : "--";
-            if (AtomModel.Profile?.body?.Status == UserStatusCode.EXPIRED.ToString())
+            if (Common.IsStatus(AtomModel.Profile?.body?.Status, UserStatusCode.EXPIRED))
             {
                 Common.IsExpiredUser = false;
                 ExpiryMessageAndRenewButtonVisibility = Visibility.Visible;

@@ -1,4 +1,6 @@
 using System.Windows.Controls;
+using System.Windows.Navigation;
+using PelvaTec.App.ViewModels;
 
 namespace PelvaTec.App.Views
 {
@@ -10,6 +12,14 @@ namespace PelvaTec.App.Views
         public SupportView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A finished FAQ load hides the view model's loading panel.
+        /// </summary>
+        private void OnLoadCompleted(object sender, NavigationEventArgs e)
+        {
+            ((SupportViewModel)DataContext).IsSuccessful = true;
         }
     }
 }

@@ -536,7 +536,8 @@ namespace Stubs.Backend
                 Method = account.IsGuest ? "Id" : "Fusion",
                 account.PasswordManager,
                 PaymentGateway = new { Name = account.PaymentGateway },
-                Status = account.Status(now),
+                // The profile spells an expired account "expired"; the VPN usernames keep "EXPIRED".
+                Status = account.Status(now).Replace("EXPIRED", "expired"),
                 account.UserId,
                 Username = account.IsGuest ? account.VpnUsers.FirstOrDefault()?.Username : account.Email,
                 VPNUsers = account.VpnUsers.Select(x =>

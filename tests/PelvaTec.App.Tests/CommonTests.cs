@@ -141,6 +141,21 @@ namespace PelvaTec.App.Tests
             }
         }
 
+        /// <summary>
+        /// Only the password manager add-on subscribes; the profile's PasswordManager flag is the offer.
+        /// </summary>
+        [Fact]
+        public void PasswordManagerIsSubscribedThroughItsAddOnOnly()
+        {
+            Common.loginReply = new ProfileReply { body = new ProfileReply_body { PasswordManager = true } };
+            Common.SetDefaultUserValues(null);
+            Assert.False(Common.IsPwmSubscribed);
+
+            Common.loginReply.body.ActiveAddons = new List<ActiveAddon> { new ActiveAddon { Slug = "purekeep" } };
+            Common.SetDefaultUserValues(null);
+            Assert.True(Common.IsPwmSubscribed);
+        }
+
         [Fact]
         public void ErrorBannerForKnownAndUnknownCodes()
         {
