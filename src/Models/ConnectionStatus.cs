@@ -39,9 +39,24 @@ namespace PelvaTec.App.Models
         protected const int _MAX_PF_ATTEMPTS_COUNT = 3;
 
         /// <summary>
-        /// Gets or sets the graph timer.
+        /// Gets or sets the graph timer: each second while connected it adds a second to the
+        /// connected time and shows it in Duration.
         /// </summary>
-        public static Timer Graph_Timer { get; set; }
+        public static Timer Graph_Timer { get; set; } = CreateGraphTimer();
+
+        private static Timer CreateGraphTimer()
+        {
+            var timer = new Timer(1000);
+            timer.Elapsed += (sender, e) =>
+            {
+                ConnectedSeconds++;
+                ConnectedMinutes = ConnectedSeconds / 60;
+                ConnectedHours = ConnectedSeconds / 3600;
+                ConnectedDays = ConnectedSeconds / 86400;
+                Duration = string.Format("{0:00}:{1:00}:{2:00}", ConnectedHours, ConnectedMinutes % 60, ConnectedSeconds % 60);
+            };
+            return timer;
+        }
 
         #region Static Variables
 

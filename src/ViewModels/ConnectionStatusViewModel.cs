@@ -863,14 +863,12 @@ namespace PelvaTec.App.ViewModels
             ConnectionStatus.ConnectedHours = (int)(TimeNow.Subtract(ConnectedTime).TotalHours);
             ConnectionStatus.ConnectedDays = (int)(TimeNow.Subtract(ConnectedTime).TotalDays);
 
-            // Stop then Start restarts the timer from the recomputed values. Graph_Timer must be
-            // non-null here because this method has no try.
+            // Stop then Start restarts the timer from the recomputed values.
             ConnectionStatus.Graph_Timer.Stop();
             ConnectionStatus.Graph_Timer.Start();
         }
         /// <summary>
-        /// Starts the duration count from zero for a fresh connection. Exceptions are swallowed, so
-        /// a missing timer leaves the duration unchanged.
+        /// Starts the duration count from zero for a fresh connection.
         /// </summary>
         private void startDurationtimer()
         {

@@ -42,6 +42,7 @@ namespace PelvaTec.App.ViewModels
                                 model.Host = AtomModel.dedicatedIP?.body?.dedicated_ip_detail.host;
                                 model.IP = AtomModel.dedicatedIP?.body?.dedicated_ip_detail.ip;
                                 model.CountrySlug = AtomModel.dedicatedIP?.body?.dedicated_ip_detail?.country_iso;
+                                model.CountryName = AtomModel.Countries?.FirstOrDefault(x => string.Equals(x.ISOCode, model.CountrySlug, StringComparison.OrdinalIgnoreCase))?.Name;
                                 model.Latency = _atomService.GetPingForDedicatedIP();
                                 model.ShowPing = IsShowPingValues;
                                 _lstdedi.Add(model);

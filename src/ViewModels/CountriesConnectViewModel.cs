@@ -225,8 +225,9 @@ namespace PelvaTec.App.ViewModels
             set
             {
                 // This is stored on AtomModel first, then FastestModel is rebuilt before bindings
-                // are told to refresh.
+                // are told to refresh. The fastest-server box shows its country.
                 AtomModel.FastestLocation = value;
+                FastestCountry = value?.Country;
                 ProcessFastestLocation();
                 NotifyOfPropertyChange(() => FastestLocation);
                 NotifyOfPropertyChange(() => FastestModel);

@@ -25,10 +25,11 @@ namespace PelvaTec.App.ViewModels
     public class FlyoutConnectionDetailsViewModel : FlyoutBaseViewModel, IHandle<OnSpeedMeasurementResponse>
     {
         private IEventAggregator _eventAggregator;
+        private readonly IPortForwardingDetailsService _pfDetailsService;
         string downloadSpeed = string.Empty;
         string uploadSpeed = string.Empty;
 
-        public FlyoutConnectionDetailsViewModel(IEventAggregator eventAggregator, IWindowManager windowManager, GetDedicatedAddOnViewModel dedicatedAddOnViewModel, IMixpanelService mixpanelService)
+        public FlyoutConnectionDetailsViewModel(IEventAggregator eventAggregator, IWindowManager windowManager, GetDedicatedAddOnViewModel dedicatedAddOnViewModel, IMixpanelService mixpanelService, IAtomService atomService, IPortForwardingDetailsService pfDetailsService)
         {
             _eventAggregator = eventAggregator;
             EventAggregator = eventAggregator;
@@ -42,6 +43,15 @@ namespace PelvaTec.App.ViewModels
             MixpanelService = mixpanelService;
             DedicatedAddOnViewModel = dedicatedAddOnViewModel;
             SetDefaultValueOfDownloadAndUploadSpeed();
+            _pfDetailsService = pfDetailsService;
+            // Each tunnel that comes up fetches the account's port-forwarding details.
+            atomService.StatusChanged += status =>
+            {
+                if (status.CurrentStatus == Entity.Enums.CurrentStatus.Connected)
+                {
+                    LoadPortForwardingDetails();
+                }
+            };
         }
 
         public IWindowManager WindowManager { get; }
@@ -95,6 +105,30 @@ namespace PelvaTec.App.ViewModels
             if (PortForwardingDetailsStatus == PortForwardingDetailsStatus.NotAvailable)
             {
                 SendPFAddonClickMixpanelEvent();
+            }
+        }
+
+        /// <summary>
+        /// The ports button shows the forwarded ports, or offers the add-on when the account has
+        /// none. A failed call is tried again up to the maximum attempts, in the retry state.
+        /// </summary>
+        private async void LoadPortForwardingDetails()
+        {
+            try
+            {
+                var details = await _pfDetailsService.GetPortForwardingDetails();
+                PortForwardingDetailsStatus = details.is_available ? PortForwardingDetailsStatus.Available : PortForwardingDetailsStatus.NotAvailable;
+                EnabledPortsText = details.is_available ? "Enabled ports: " + string.Join(", ", details.ports) : "Get port forwarding";
+                IsPFRetryEnabled = false;
+                IsDisplayPortsLoader = false;
+            }
+            catch (Exception)
+            {
+                IsPFRetryEnabled = true;
+                if (++PFFailedAttemtps < _MAX_PF_ATTEMPTS_COUNT)
+                {
+                    LoadPortForwardingDetails();
+                }
             }
         }
 

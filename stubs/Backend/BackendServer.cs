@@ -457,6 +457,11 @@ namespace Stubs.Backend
                 {
                     DedicatedIpInfo(request, account, now);
                 }
+                else if (path == "/api/port-forwarding" && method == "GET")
+                {
+                    var active = account.HasActiveAddon("port_forwarding", now);
+                    request.Json(200, new { header = Ok(), body = new { is_available = active, ports = active ? account.ForwardedPorts : new List<int>() } });
+                }
                 else if (path == "/api/dedicated-ip/kill-session" && method == "POST")
                 {
                     KillSession(request, account, now);

@@ -97,6 +97,8 @@ namespace Stubs.Backend
         public List<Addon> Addons { get; } = new List<Addon>();
         public List<VpnUser> VpnUsers { get; } = new List<VpnUser>();
         public DedicatedIp DedicatedIp { get; set; }
+        /// <summary>The ports the port_forwarding add-on forwards.</summary>
+        public List<int> ForwardedPorts { get; } = new List<int>();
         public List<Notification> Notifications { get; } = new List<Notification>();
 
         public bool IsFreemium => Plan == "free" || Plan == "guest";

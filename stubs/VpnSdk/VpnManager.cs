@@ -502,11 +502,10 @@ namespace VpnSdk
         /// </summary>
         private void EndSession(bool userInitiated)
         {
-            if (dialCancellation != null)
-            {
-                dialCancellation.Cancel();
-                dialCancellation = null;
-            }
+            // A pending dial is cancelled on a timer thread, so it resumes outside the lock,
+            // finds it is no longer current and raises nothing.
+            dialCancellation?.CancelAfter(0);
+            dialCancellation = null;
             counterTimer?.Dispose();
             counterTimer = null;
             state = VpnState.Disconnected;

@@ -99,6 +99,51 @@ namespace PelvaTec.App.Tests
         }
 
         [Fact]
+        public async Task CancelWhileDialingRaisesNoConnected()
+        {
+            await StartVpn("vpnuser", "vpnpass");
+
+            var dialing = ConnectCountry("de", "Automatic", true);
+            // Into the dial's 400 ms.
+            await Task.Delay(200);
+            service.Cancel();
+            await dialing;
+
+            Assert.Equal(new[] { CurrentStatus.Connecting, CurrentStatus.Disconnected }, statuses.Select(s => s.CurrentStatus).ToArray());
+            Assert.False(AtomModel.IsConnected);
+        }
+
+        /// <summary>
+        /// What the locations screen writes (opened while connected, or connecting a channel)
+        /// shows the connection on every screen.
+        /// </summary>
+        [Fact]
+        public void LocationsScreenValuesShowTheConnection()
+        {
+            foreach (var connectedTo in new[] { ConnectedTo.CONNECTMAIN, ConnectedTo.Channel })
+            {
+                ConnectionStatus.ConnectedTo = connectedTo;
+                Assert.True(ConnectionStatus.ShowConnection);
+            }
+            ConnectionStatus.ConnectedTo = ConnectedTo.None;
+        }
+
+        [Fact]
+        public async Task ConnectedTimeTicksIntoDuration()
+        {
+            ConnectionStatus.ConnectedSeconds = 0;
+            ConnectionStatus.Graph_Timer.Start();
+            try
+            {
+                Assert.True(await TestApp.Eventually(() => ConnectionStatus.Duration == "00:00:01"));
+            }
+            finally
+            {
+                ConnectionStatus.Graph_Timer.Stop();
+            }
+        }
+
+        [Fact]
         public async Task QuickConnectTakesTheFastestServer()
         {
             await StartVpn("vpnuser", "vpnpass");
@@ -200,6 +245,31 @@ namespace PelvaTec.App.Tests
 
             Assert.Equal(CurrentStatus.Connected, LastStatus.CurrentStatus);
             Assert.Equal("Germany", LastStatus.Country);
+        }
+
+        /// <summary>
+        /// On Connected the flyout's ports button offers the add-on, or shows its ports once the
+        /// account has it.
+        /// </summary>
+        [Fact]
+        public async Task ConnectionDetailsShowThePortForwarding()
+        {
+            var account = await TestApp.SignIn();
+            var flyout = IoC.Get<FlyoutConnectionDetailsViewModel>();
+            await StartVpn(account.VpnUsers[0].Username, account.VpnUsers[0].Password);
+
+            await ConnectCountry("de", "Automatic", true);
+            Assert.True(await TestApp.Eventually(() => flyout.IsEnablePortsClickable));
+            Assert.Equal("Get port forwarding", flyout.EnabledPortsText);
+
+            lock (TestApp.Backend.State.Sync)
+            {
+                account.Addons.Add(new Addon { Slug = "port_forwarding", Title = "Port Forwarding", Expiry = DateTime.UtcNow.AddDays(30) });
+                account.ForwardedPorts.AddRange(new[] { 8080, 9090 });
+            }
+            await ConnectCountry("nl", "Automatic", true);
+            Assert.True(await TestApp.Eventually(() => flyout.PortForwardingDetailsStatus == PortForwardingDetailsStatus.Available));
+            Assert.Equal("Enabled ports: 8080, 9090", flyout.EnabledPortsText);
         }
 
         /// <summary>

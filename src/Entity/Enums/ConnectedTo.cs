@@ -17,11 +17,14 @@ namespace PelvaTec.Entity.Enums
         [Description("quick_connect")] Quick,
         [Description("quick_connect")] QuickConnect = Quick,
         [Description("quick_connect")] Fastest = Quick,
-        // The locations screen (countries and cities, the CONNECT tab).
+        // The locations screen (countries and cities, the CONNECT tab; CONNECTMAIN when opened
+        // while not connecting, Channel for a channel it connects).
         [Description("locations")] Location,
         [Description("locations")] LocationsScreen = Location,
         [Description("locations")] _LocationConnectTo = Location,
         [Description("locations")] CONNECTTAB = Location,
+        [Description("locations")] CONNECTMAIN = Location,
+        [Description("locations")] Channel = Location,
         [Description("recent")] Recent,
         [Description("recent")] Recents = Recent,
         // The tray icon's recent-locations menu.
@@ -32,9 +35,7 @@ namespace PelvaTec.Entity.Enums
         [Description("recommended")] _RecommendationConnectTo,
         [Description("favorites")] Favorites,
         [Description("automatic_launch")] AutomaticLaunch,
-        [Description("channel")] Channel,
         [Description("dedicated_ip")] DedicatedIp,
-        [Description("fastest_city")] FastestCity,
-        [Description("connect_main")] CONNECTMAIN
+        [Description("fastest_city")] FastestCity
     }
 }

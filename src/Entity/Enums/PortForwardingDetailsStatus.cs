@@ -2,6 +2,7 @@ namespace PelvaTec.Entity.Enums
 {
     public enum PortForwardingDetailsStatus
     {
-        NotAvailable
+        NotAvailable,
+        Available
     }
 }
