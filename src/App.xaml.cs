@@ -81,8 +81,8 @@ namespace PelvaTec.App
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            // Every copy of the app must use this same GUID to find the first instance. Builds
-            // with different GUIDs would all run as first instances.
+            // Every copy of the app, and PelvaTec.Launcher, must use this same GUID to find the
+            // first instance. Builds with different GUIDs would all run as first instances.
             var guid = new Guid("f10cca65-1481-4ddf-bf5b-8a17d5ce25ab");
             this.singleInstance = new SingleInstance(guid);
 
@@ -219,6 +219,7 @@ namespace PelvaTec.App
             using (SentrySdk.Init(
                 options =>
                 {
+                    options.Dsn = PelvaTec.App.Properties.Settings.Default.SentryDsn;
                     options.AttachStacktrace = true;
                     options.SendDefaultPii = true;
                     options.Environment = Common.Environment;

@@ -73,7 +73,7 @@ namespace PelvaTec.App.Properties {
         
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://quatevik@127.0.0.1:5080/1")]
         public string SentryDsn {
             get {
                 return ((string)(this["SentryDsn"]));

@@ -1,10 +1,12 @@
 // Stand-in for the back-end servers the app talks to: the account API (/api/...), the OAuth2
 // sign-in service (/oauth2/authorize, /oauth2/token), the notification store, the help desk,
-// the update feed (/update/latest) and the analytics intake (POST /track). One HttpListener on
-// 127.0.0.1; every answer is computed from BackendState and the request.
+// the update feed (/update/latest), the analytics intake (POST /track) and Sentry's event upload
+// (POST /api/{project}/envelope/). One HttpListener on 127.0.0.1; every answer is computed from
+// BackendState and the request.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -134,6 +136,10 @@ namespace Stubs.Backend
             else if (path.StartsWith("/files/") && method == "GET")
             {
                 RemoteFile(request);
+            }
+            else if (path.StartsWith("/api/") && path.EndsWith("/envelope") && method == "POST")
+            {
+                SentryEnvelope(request);
             }
             else if (path.StartsWith("/api/"))
             {
@@ -406,6 +412,27 @@ namespace Stubs.Backend
                 });
             }
             request.Json(200, new { status = 1 });
+        }
+
+        /// <summary>
+        /// A Sentry envelope: a header line, then each item's header line and payload line. Each
+        /// event's exception (the outermost, listed last) is recorded.
+        /// </summary>
+        private void SentryEnvelope(Request request)
+        {
+            var lines = request.Body().Split('\n');
+            for (var i = 1; i + 1 < lines.Length; i += 2)
+            {
+                if ((string)JObject.Parse(lines[i])["type"] == "event")
+                {
+                    var exception = JObject.Parse(lines[i + 1]).SelectToken("exception.values")?.Last;
+                    lock (State.Sync)
+                    {
+                        State.SentryEvents.Add(new SentryEvent { Type = (string)exception?["type"], Message = (string)exception?["value"] });
+                    }
+                }
+            }
+            request.Json(200, new { id = (string)JObject.Parse(lines[0])["event_id"] });
         }
 
         #endregion
@@ -697,11 +724,12 @@ namespace Stubs.Backend
             public Dictionary<string, string> Query { get; }
             public System.Collections.Specialized.NameValueCollection Headers => context.Request.Headers;
 
-            private string Body()
+            public string Body()
             {
                 if (body == null)
                 {
-                    using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
+                    var input = context.Request.Headers["Content-Encoding"] == "gzip" ? new GZipStream(context.Request.InputStream, CompressionMode.Decompress) : context.Request.InputStream;
+                    using (var reader = new StreamReader(input, Encoding.UTF8))
                     {
                         body = reader.ReadToEnd();
                     }

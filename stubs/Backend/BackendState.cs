@@ -1,7 +1,8 @@
 // Stand-in for the back-end servers' data: the account database (web and guest accounts, VPN
 // usernames, subscriptions, add-ons, dedicated IPs), the OAuth2 sign-in service's codes and
-// tokens, the notification store, the help-desk tickets, the update feed's releases and the
-// analytics intake's events. Everything is held in memory for one run.
+// tokens, the notification store, the help-desk tickets, the update feed's releases, the
+// analytics intake's events and the events Sentry received. Everything is held in memory for one
+// run.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -153,6 +154,12 @@ namespace Stubs.Backend
         public DateTime ReceivedAt { get; set; }
     }
 
+    public class SentryEvent
+    {
+        public string Type { get; set; }
+        public string Message { get; set; }
+    }
+
     public class Release
     {
         public string Channel { get; set; }
@@ -208,6 +215,7 @@ namespace Stubs.Backend
         public Dictionary<string, Grant> RefreshTokens { get; } = new Dictionary<string, Grant>();
         public List<Ticket> Tickets { get; } = new List<Ticket>();
         public List<TrackedEvent> Events { get; } = new List<TrackedEvent>();
+        public List<SentryEvent> SentryEvents { get; } = new List<SentryEvent>();
         public List<Release> Releases { get; } = new List<Release>();
         public List<DislikeReason> DislikeReasons { get; } = new List<DislikeReason>();
         public List<TroubleshootError> TroubleshootErrors { get; } = new List<TroubleshootError>();

@@ -285,6 +285,15 @@ namespace Caliburn.Micro
                     screen.Deactivate(true);
                 };
             }
+            // As in Caliburn, a model that guards its close keeps its window open unless it answers true.
+            if (rootModel is IGuardClose guard)
+            {
+                window.Closing += (s, e) =>
+                {
+                    e.Cancel = true;
+                    guard.CanClose(canClose => e.Cancel = !canClose);
+                };
+            }
             (rootModel as IActivate)?.Activate();
             return window;
         }

@@ -6,16 +6,18 @@ using System.Reflection.Metadata;
 using System.Reflection.PortableExecutable;
 using System.Resources;
 using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using PelvaTec.App.Interface;
 using PelvaTec.App.Models;
 using PelvaTec.App.ViewModels;
 using PelvaTec.Infrastructure.Helper;
+using PelvaTec.Service.Contracts;
 using Xunit;
 
 namespace PelvaTec.App.Tests
 {
-    /// <summary>J1 the views the shell shows, J2 second launch, J4 app links.</summary>
+    /// <summary>J1 the views the shell shows, J2 second launch, J3 crash reports, J4 app links.</summary>
     public class StartTests
     {
         public StartTests()
@@ -56,6 +58,19 @@ namespace PelvaTec.App.Tests
 
             using (var next = new SingleInstance(guid))
                 Assert.True(next.IsFirstInstance);
+        }
+
+        [Fact]
+        public async Task HandledExceptionReachesSentry()
+        {
+            var message = "report " + Guid.NewGuid();
+            IoC.Get<ISentryService>().LoggingException(new InvalidOperationException(message));
+
+            Assert.True(await TestApp.Eventually(() =>
+            {
+                lock (TestApp.Backend.State.Sync)
+                    return TestApp.Backend.State.SentryEvents.Any(x => x.Type == "System.InvalidOperationException" && x.Message == message);
+            }));
         }
 
         /// <summary>

@@ -68,8 +68,8 @@ namespace PelvaTec.App.Tests
         }
 
         /// <summary>
-        /// The back-end stand-in on a free port, named by the BackendBaseUrl setting, and a
-        /// settings folder of this run's own; both go when the run ends.
+        /// The back-end stand-in on a free port, named by the BackendBaseUrl and SentryDsn
+        /// settings, and a settings folder of this run's own; both go when the run ends.
         /// </summary>
         private static void StartBackEnd()
         {
@@ -78,6 +78,7 @@ namespace PelvaTec.App.Tests
             Backend = new BackendServer();
             Backend.Start(0);
             Properties.Settings.Default.BackendBaseUrl = Backend.BaseUrl;
+            Properties.Settings.Default.SentryDsn = $"http://quatevik@127.0.0.1:{Backend.Port}/1";
             EventHandler stop = (sender, e) =>
             {
                 Backend.Stop();
