@@ -26,7 +26,8 @@ namespace PelvaTec.Service
             }
             lock (sync)
             {
-                if (sdk == null)
+                // The crash handler's own Init and Dispose leave the SDK shut down: set it up again.
+                if (sdk == null || !SentrySdk.IsEnabled)
                 {
                     sdk = SentrySdk.Init(options =>
                     {

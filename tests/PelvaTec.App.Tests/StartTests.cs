@@ -60,17 +60,32 @@ namespace PelvaTec.App.Tests
                 Assert.True(next.IsFirstInstance);
         }
 
+        /// <summary>A handled exception, a crash, and a handled exception after it: all three are reported.</summary>
         [Fact]
         public async Task HandledExceptionReachesSentry()
         {
             var message = "report " + Guid.NewGuid();
-            IoC.Get<ISentryService>().LoggingException(new InvalidOperationException(message));
+            IoC.Get<ISentryService>().LoggingException(new InvalidOperationException(message + " before"));
+            Assert.True(await Reported(message + " before"));
 
-            Assert.True(await TestApp.Eventually(() =>
+            // The crash handler's own pattern (App.Application_DispatcherUnhandledException).
+            using (Sentry.SentrySdk.Init(options => options.Dsn = Properties.Settings.Default.SentryDsn))
+            {
+                Sentry.SentrySdk.CaptureException(new InvalidOperationException(message + " crash"));
+            }
+            Assert.True(await Reported(message + " crash"));
+
+            IoC.Get<ISentryService>().LoggingException(new InvalidOperationException(message + " after"));
+            Assert.True(await Reported(message + " after"));
+        }
+
+        private static Task<bool> Reported(string message)
+        {
+            return TestApp.Eventually(() =>
             {
                 lock (TestApp.Backend.State.Sync)
                     return TestApp.Backend.State.SentryEvents.Any(x => x.Type == "System.InvalidOperationException" && x.Message == message);
-            }));
+            });
         }
 
         /// <summary>
