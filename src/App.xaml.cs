@@ -169,9 +169,9 @@ namespace PelvaTec.App
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                PelvaTec.Service.Helper.Sentry.LoggingException(ex);
             }
         }
 

@@ -46,7 +46,7 @@ namespace PelvaTec.App.Extension
                     continue;
 
                 // Static properties are not copied.
-                if ((targetProperty.GetSetMethod().Attributes & MethodAttributes.Static) != 0)
+                if ((targetProperty.GetSetMethod(true).Attributes & MethodAttributes.Static) != 0)
                     continue;
 
                 if (!targetProperty.PropertyType.IsAssignableFrom(srcProp.PropertyType))
@@ -100,7 +100,7 @@ namespace PelvaTec.App.Extension
             {
                 T item = list.FirstOrDefault(predicate);
 
-                if (item != null)
+                if (item != null && predicate(item))
                 {
                     index = list.IndexOf(item);
                 }

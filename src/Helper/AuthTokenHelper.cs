@@ -23,8 +23,7 @@ namespace PelvaTec.App.Helper
 
         /// <summary>
         /// The last code exchange or refresh started. GetAuthToken waits for it, so a caller that
-        /// asks while an exchange is under way gets the new token: App_OnNewAuthCodeRecieved
-        /// starts GenerateToken without awaiting it and then ProcessLoginRequest asks for it.
+        /// asks while an exchange is under way gets the new token.
         /// </summary>
         private static Task pendingRequest = Task.FromResult(true);
 

@@ -18,12 +18,8 @@ namespace PelvaTec.App.ViewModels
              dialerToServerService, atomService, sentryService, mixpanelService, updateViewModel, backgroundWorker, settingsProvider,
             migrationService, authFactory)
         {
-            // Without a saved session, building this screen starts a free-account sign-in, the
-            // same call the skip button makes; a saved one is restored by OnViewLoaded.
-            if (!Helper.AuthTokenHelper.IsAuthTokenAvailableInCache())
-            {
-                FreemiumAccountLogin();
-            }
+            // Building this screen signs nobody in: a saved session is restored by OnViewLoaded,
+            // and a free-account sign-in starts from the skip button.
         }
 
         public void LoginButton()

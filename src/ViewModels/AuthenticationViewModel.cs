@@ -189,11 +189,10 @@ namespace PelvaTec.App.ViewModels
         /// <summary>
         /// Each grant code is handled at most once per arming. The flag is cleared before any work,
         /// so a second code that arrives during the token exchange is ignored until FusionAuthLogin
-        /// or ClearTokenFromCache sets it again. GenerateToken returns at its first await and the
-        /// task from ProcessLoginRequest is not awaited, so this try/catch covers only their
-        /// synchronous parts.
+        /// or ClearTokenFromCache sets it again. The account is loaded once the token exchange has
+        /// ended, and a failure of either is reported.
         /// </summary>
-        private void App_OnNewAuthCodeRecieved(string authGrantcode)
+        private async void App_OnNewAuthCodeRecieved(string authGrantcode)
         {
             try
             {
@@ -207,12 +206,14 @@ namespace PelvaTec.App.ViewModels
                 if (!this.IsActive)
                     LaunchLoginScreen();
 
-                GenerateToken(authGrantcode);
+                await GenerateToken(authGrantcode);
 
-                ProcessLoginRequest();
+                await ProcessLoginRequest();
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                _sentryService.LoggingException(exception);
+                IsLoading = false;
             }
         }
 
@@ -785,8 +786,11 @@ namespace PelvaTec.App.ViewModels
                 Common.IsUserLoggedOut = false;
                 Common.SaveSettings(saveSpeedTestResultSettings: true);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                _sentryService.LoggingException(exception);
+                ShowLoginFailureMessage(exception.GetInnerMostMessage(), ExtractCodeFromException(exception));
+                IsLoading = false;
             }
         }
 
@@ -1033,7 +1037,7 @@ namespace PelvaTec.App.ViewModels
 
                 if (!string.IsNullOrEmpty(tokenLoginResult?.body?.code))
                 {
-                    GenerateToken(tokenLoginResult.body.code);
+                    await GenerateToken(tokenLoginResult.body.code);
                     await ProcessLoginRequest();
                 }
                 else
@@ -1272,10 +1276,10 @@ namespace PelvaTec.App.ViewModels
         }
 
         /// <summary>
-        /// async void: callers continue at the first await. The UUID comes from the token only for
-        /// web logins. Guest UUIDs come from CreateGuestAccount.
+        /// Callers await the exchange before loading the account. The UUID comes from the token
+        /// only for web logins. Guest UUIDs come from CreateGuestAccount.
         /// </summary>
-        public async void GenerateToken(string authGrantcode)
+        public async Task GenerateToken(string authGrantcode)
         {
             try
             {

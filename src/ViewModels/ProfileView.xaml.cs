@@ -352,15 +352,15 @@ namespace PelvaTec.App.ViewModels
 
         private Task GetLatestUserInfoFromFusionAuth()
         {
-            // Runs on the thread pool. Any failure is logged to Sentry and swallowed, including a
-            // null reply reaching VPNUsers, so the caller goes on with the earlier account list.
+            // Runs on the thread pool. Any failure is logged to Sentry and swallowed, so the caller
+            // goes on with the earlier account list.
             return Task.Run(async () => {
                 try
                 {
                     // Awaited before the profile request. The returned token is not used here.
                     await GetToken();
-                    Common.loginReply = await _dialerToServerService.GetUserProfile();
                     // A null reply keeps the earlier profile.
+                    Common.loginReply = await _dialerToServerService.GetUserProfile() ?? Common.loginReply;
                     AtomModel.Profile = Common.loginReply ?? AtomModel.Profile;
                     Common.VpnUsernames = Common.loginReply.body.VPNUsers;
                 }
@@ -428,7 +428,7 @@ namespace PelvaTec.App.ViewModels
                     UserEmail = AtomModel.Profile?.body != null && !string.IsNullOrEmpty(AtomModel.Profile?.body.Email) ? AtomModel.Profile?.body.Email : "--";
                     UserName = AtomModel.Profile?.body != null && !string.IsNullOrEmpty(AtomModel.Profile?.body.Username) ? AtomModel.Profile?.body.Username : "--";
                     SubscriptionType = AtomModel.Profile?.body != null && !string.IsNullOrEmpty(AtomModel.Profile?.body.ClientType) ? AtomModel.Profile.body.ClientType[0].ToString().ToUpper() + AtomModel.Profile?.body.ClientType.Substring(1) : "--";
-                    BillingCycle = AtomModel.Profile?.body != null && !string.IsNullOrEmpty(AtomModel.Profile?.body.BillingCycle) ? AtomModel.Profile.body.BillingPlan[0].ToString().ToUpper() + AtomModel.Profile?.body.BillingPlan.Substring(1) : "--";
+                    BillingCycle = AtomModel.Profile?.body != null && !string.IsNullOrEmpty(AtomModel.Profile?.body.BillingCycle) ? AtomModel.Profile.body.BillingCycle[0].ToString().ToUpper() + AtomModel.Profile?.body.BillingCycle.Substring(1) : "--";
                     SubscriptionStatus = AtomModel.Profile?.body != null && !string.IsNullOrEmpty(AtomModel.Profile?.body.Status) ? AtomModel.Profile.body.Status[0].ToString().ToUpper() + AtomModel.Profile?.body.Status.Substring(1) : "--";
 
                     if (AtomModel.Profile?.body != null && AtomModel.Profile?.body.ActiveAddons != null && AtomModel.Profile?.body.ActiveAddons.Count > 0)
@@ -695,8 +695,10 @@ namespace PelvaTec.App.ViewModels
                 Common.LoadFastestServer = true;
                 Common.AddRecentMenuItem(true);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _sentryService.LoggingException(ex);
+                result = false;
             }
             return result;
         }

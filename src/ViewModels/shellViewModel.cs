@@ -77,14 +77,14 @@ namespace PelvaTec.App.ViewModels
                 Common.ShowAppFromTaskBar();
 
                 // For a sign-up, the user is alerted and sent to the payment page with
-                // _user_email_ replaced by Common.UserEmail. The flag is then cleared so this
-                // happens once.
+                // _user_email_ replaced by the escaped Common.UserEmail. The flag is then cleared so
+                // this happens once.
                 if (Common.IsFromSignUp)
                 {
                     var result = MessageBoxExtended.Show("You will now be redirected to the payment website. Please login again after completing the payment process.", "Attention",
                     MessageBoxButton.OK, "", false, "", "", true, false, false, false, false, false, false);
 
-                    BrowserHelper.OpenBrowser("", " https://www.vendor.example/buyvpn/?useremail=_user_email_".Replace("_user_email_", Common.UserEmail));
+                    BrowserHelper.OpenBrowser("", "https://www.vendor.example/buyvpn/?useremail=_user_email_".Replace("_user_email_", Uri.EscapeDataString(Common.UserEmail ?? string.Empty)));
                     Common.IsFromSignUp = false;
                 }
 
@@ -501,7 +501,7 @@ namespace PelvaTec.App.ViewModels
 
         /// <summary>
         /// With relaunch, PelvaTec.Launcher.exe is started hidden from the app's own folder with
-        /// the argument "none". A failure to start it is swallowed, and shutdown still happens. The
+        /// the argument "none". A failure to start it is reported, and shutdown still happens. The
         /// exit toast is shown only when not relaunching.
         /// </summary>
         private static void ExitApp(bool isRelaunch)
@@ -519,7 +519,10 @@ namespace PelvaTec.App.ViewModels
                         WorkingDirectory = mainAppDirectoryPath,
                     });
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    PelvaTec.Service.Helper.Sentry.LoggingException(ex);
+                }
             }
             // The null-conditional lets this run even when no Application instance remains.
             Application.Current?.Shutdown();
@@ -867,15 +870,15 @@ namespace PelvaTec.App.ViewModels
             try
             {
                 // Takes at most one queued link per message. A null or empty queue does nothing,
-                // and exceptions from processing are swallowed.
+                // and exceptions from processing are reported.
                 if (Common.DeepLinksQueue?.Count > 0 && Common.DeepLinksQueue.TryDequeue(out string link))
                 {
                     App_OnPureLinksRecieved(link);
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                _sentryService.LoggingException(ex);
             }
         }
         #endregion

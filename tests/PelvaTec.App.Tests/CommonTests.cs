@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using PelvaTec.App.Extension;
 using PelvaTec.App.Models;
 using PelvaTec.App.ViewModels;
 using PelvaTec.Entity.Enums;
@@ -185,6 +186,24 @@ namespace PelvaTec.App.Tests
             Assert.True(Matches(LocationFilter.QUANTUM, LocationFilter.TOR));
             Assert.False(Matches(LocationFilter.TorServers));
             Assert.False(Matches(LocationFilter._TORServer, LocationFilter._QRServer, LocationFilter._P2PServer));
+        }
+
+        private class Shown
+        {
+            public string Name { get; internal set; }
+
+            public int Pings { get; protected set; }
+        }
+
+        /// <summary>A copy fills the destination's internal and protected setters too.</summary>
+        [Fact]
+        public void CopyPropertiesFillsSettersThatAreNotPrivate()
+        {
+            var shown = new Shown();
+            new { Name = "Berlin", Pings = 3 }.CopyProperties(shown);
+
+            Assert.Equal("Berlin", shown.Name);
+            Assert.Equal(3, shown.Pings);
         }
     }
 }

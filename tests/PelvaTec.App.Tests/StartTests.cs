@@ -8,9 +8,11 @@ using System.Resources;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using PelvaTec.App.Handlers;
 using PelvaTec.App.Interface;
 using PelvaTec.App.Models;
 using PelvaTec.App.ViewModels;
+using PelvaTec.Entity.Models.DTO;
 using PelvaTec.Infrastructure.Helper;
 using PelvaTec.Service.Contracts;
 using Xunit;
@@ -106,6 +108,10 @@ namespace PelvaTec.App.Tests
                 Assert.True(request.IsDeepLinks);
                 Assert.True(request.IsIntrusive);
                 Assert.Equal("quatevik://applinks/connect/de/wireguard/1", request.Url);
+
+                // A connect action that comes with no parameter list still asks to connect.
+                IoC.Get<IActionHandler>().Process(new PureAction(), "quatevik://applinks/connect");
+                Assert.Null(published.Of<ConnectionRequest>()[1].Country);
             }
         }
 
