@@ -693,11 +693,15 @@ namespace PelvaTec.App.ViewModels
                                 // instead.
                                 if (isFreemium == true && Common.SelectedVpnUsername?.status == UserStatusCode.INACTIVE.ToString() && _countriesConnectViewModel.FastestLocation.City.IsLocked)
                                 {
+                                    AtomModel.IsConnecting = false;
+                                    ConnectionStatus.IsConnecting = false;
                                     Common.ShowBuyPremium();
                                     return;
                                 }
                                 if (Common.SelectedVpnUsername?.status != UserStatusCode.INACTIVE.ToString() && _countriesConnectViewModel.FastestLocation.City.IsLocked)
                                 {
+                                    AtomModel.IsConnecting = false;
+                                    ConnectionStatus.IsConnecting = false;
                                     Common.ShowBuyPremium();
                                     return;
                                 }
@@ -784,10 +788,11 @@ namespace PelvaTec.App.ViewModels
             }
             catch (Exception ex)
             {
-                // On any failure the UI flags are reset so the screen does not stay in the
-                // connecting state.
+                // On any failure the UI flags and AtomModel.IsConnecting are reset so neither the
+                // screen nor a later tray connect stays in the connecting state.
                 ConnectionStatus.IsConnecting = false;
                 ConnectionStatus.IsConnected = false;
+                AtomModel.IsConnecting = false;
             }
         }
         /// <summary>

@@ -642,6 +642,7 @@ namespace PelvaTec.App.ViewModels
         protected override void OnActivate()
         {
             _lastDashboardViewModelInstance = this;
+            base.OnActivate();
         }
 
         /// <summary>
@@ -2405,8 +2406,8 @@ namespace PelvaTec.App.ViewModels
 
         private bool _showPremiumView;
         /// <summary>
-        /// Requires Common.loginReply and its body to be set. The button text is recomputed on
-        /// every assignment, including when the view is hidden.
+        /// Without Common.loginReply or its body the button offers the upgrade. The button text is
+        /// recomputed on every assignment, including when the view is hidden.
         /// </summary>
         public bool ShowPremiumView
         {
@@ -2414,7 +2415,7 @@ namespace PelvaTec.App.ViewModels
             set
             {
                 _showPremiumView = value;
-                if (Common.loginReply.body.IsExpired == true)
+                if (Common.loginReply?.body?.IsExpired == true)
                     ActionButtonPremiumView = "RENEW SUBSCRIPTION";
                 else
                     ActionButtonPremiumView = "UPGRADE TO PREMIUM";

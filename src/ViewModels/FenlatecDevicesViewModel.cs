@@ -38,8 +38,8 @@ namespace PelvaTec.App.ViewModels
 
                 RedirectSetupDevices(devicesModel);
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            { PelvaTec.Service.Helper.Sentry.LoggingException(ex); }
         }
 
         public void SetupAndroid()
@@ -54,8 +54,8 @@ namespace PelvaTec.App.ViewModels
 
                 RedirectSetupDevices(devicesModel);
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            { PelvaTec.Service.Helper.Sentry.LoggingException(ex); }
         }
 
         public void SetupMac()
@@ -69,8 +69,8 @@ namespace PelvaTec.App.ViewModels
                 devicesModel.URL = "https://www.vendor.example/vpn-setup/";
                 RedirectSetupDevices(devicesModel);
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            { PelvaTec.Service.Helper.Sentry.LoggingException(ex); }
         }
         #endregion Functions
     }

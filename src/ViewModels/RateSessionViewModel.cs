@@ -131,9 +131,10 @@ namespace PelvaTec.App.ViewModels
             }
             catch (Exception ex)
             {
+                _sentryService.LoggingException(ex);
                 OnLoad = new MahApps.Metro.Controls.ProgressRing().IsActive = false;
                 IsLoading = false;
-                TryClose(true);
+                TryClose(false);
             }
         }
 

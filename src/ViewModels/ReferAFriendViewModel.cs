@@ -83,12 +83,12 @@ namespace PelvaTec.App.ViewModels
                 this.SendMixpanelEvent(MixpanelEvents.app_click_refer_a_friend, shareButtonProperties); 
                 var mailSubject = Properties.Resources.ReferAFriendEmailSubject;
                 // %0D%0A puts a line break between the message text and the link in the mail body.
-                var email = string.Format("{0}%0D%0A{1}", Properties.Resources.ReferAFriendEmailContent, await GetLink());
+                var email = string.Format("{0}%0D%0A{1}", Properties.Resources.ReferAFriendEmailContent, Uri.EscapeDataString(await GetLink() ?? string.Empty));
                 Process.Start("mailto:?subject=" + mailSubject + " &body=" + email);
             }
             catch (Exception e)
             {
-
+                _sentryService.LoggingException(e);
             }
         }
 
@@ -105,14 +105,14 @@ namespace PelvaTec.App.ViewModels
             }
             catch (Exception e)
             {
-
+                _sentryService.LoggingException(e);
             }
         }
 
         /// <summary>
         /// Uses the cached link first. Otherwise it fetches from the server and stores the result
-        /// on the profile, so later calls skip the request. Returns empty on an exception; the
-        /// result may also be null or empty.
+        /// on the profile, when there is one, so later calls skip the request. Returns empty on an
+        /// exception; the result may also be null or empty.
         /// </summary>
         private async Task<string> GetLink()
         {
@@ -123,7 +123,7 @@ namespace PelvaTec.App.ViewModels
                 if (string.IsNullOrEmpty(link))
                 {
                     link = (await _dialerToServerService.GetReferAFrinedCountAndLink())?.body?.ReferalLink;
-                    if (!string.IsNullOrEmpty(link))
+                    if (!string.IsNullOrEmpty(link) && AtomModel.Profile?.body != null)
                     {
                         AtomModel.Profile.body.ReferralLink = link;
                     }
@@ -133,7 +133,7 @@ namespace PelvaTec.App.ViewModels
             }
             catch (Exception e)
             {
-
+                _sentryService.LoggingException(e);
             }
 
             return string.Empty;
@@ -145,6 +145,7 @@ namespace PelvaTec.App.ViewModels
         /// </summary>
         private void InitializeLinkCopiedNotifTimer()
         {
+            this.LinkCopiedNotifTimer?.Dispose();
             this.LinkCopiedNotifTimer = new Timer(800);
             this.LinkCopiedNotifTimer.Elapsed += LinkCopiedNotifTimer_Elapsed;
             this.LinkCopiedNotifTimer.AutoReset = true;
