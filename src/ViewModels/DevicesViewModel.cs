@@ -200,7 +200,7 @@ namespace PelvaTec.App.ViewModels
         }
 
         /// <summary>
-        /// A failure to launch the browser is swallowed, so the click has no visible effect.
+        /// A failure to launch the browser is reported, and the click has no visible effect.
         /// </summary>
         void RedirectToBrowser(string authUrl)
         {
@@ -208,9 +208,9 @@ namespace PelvaTec.App.ViewModels
             {
                 Process.Start(authUrl);
             }
-            catch
+            catch (Exception ex)
             {
-
+                _sentryService.LoggingException(ex);
             }
         }
     }
