@@ -81,8 +81,9 @@ namespace PelvaTec.App.ViewModels
 
                 base.OnViewLoaded(view);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _sentryService.LoggingException(ex);
             }
         }
 
@@ -223,6 +224,8 @@ namespace PelvaTec.App.ViewModels
                 ConnectionStatus.IsConnecting = false;
                 ConnectionStatus.IsConnected = false;
                 ConnectionStatus.ClearStatus();
+                AtomModel.IsConnecting = false;
+                _sentryService.LoggingException(ex);
             }
         }
 
@@ -283,7 +286,7 @@ namespace PelvaTec.App.ViewModels
                     xStatusModel.CurrentStatus = Entity.Enums.CurrentStatus.ConnectionDrop;
                     xStatusModel.Country = string.Empty;
                     xStatusModel.Ip = string.Empty;
-                    StatusChanged(xStatusModel);
+                    StatusChanged?.Invoke(xStatusModel);
                 }
 
                 Dictionary<String, Object> props = new Dictionary<String, Object>();

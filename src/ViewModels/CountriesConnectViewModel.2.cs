@@ -74,9 +74,10 @@ namespace PelvaTec.App.ViewModels
                         await LoadChannels();
                         Common.ReloadLocations = false;
                     }
-                    // This is a name-sorted snapshot of the cached countries. The continuation
-                    // below replaces it with the list for the selected protocol.
-                    _tempCountries = AtomModel.Countries.OrderBy(x => x.Name).ToList();
+                    // This is a name-sorted snapshot of the cached countries, null when none are
+                    // cached. The continuation below replaces it with the list for the selected
+                    // protocol.
+                    _tempCountries = AtomModel.Countries?.OrderBy(x => x.Name).ToList();
                     // The protocol is chosen once and kept in AtomModel. It is the name from the
                     // user settings unless automatic protocol is on, in which case it is
                     // "automatic".
@@ -167,7 +168,7 @@ namespace PelvaTec.App.ViewModels
                                     }
                                     else if (favcountry == null && AtomModel.LocationsRecentCache != null && AtomModel.LocationsRecentCache.Count > 0 && AtomModel.LocationsRecentCache.Any(x => x.CountrySlug.ToLower() == country.CountrySlug.ToLower()))
                                     {
-                                        _tempFavoriteLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.CountrySlug == country.CountrySlug);
+                                        _tempFavoriteLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.CountrySlug.ToLower() == country.CountrySlug.ToLower());
                                     }
                                     else if (favcountry == null && AtomModel.LocationsRecent != null && AtomModel.LocationsRecent.Count > 0 && AtomModel.LocationsRecent.Any(x => x.CountrySlug.ToLower() == country.CountrySlug.ToLower()))
                                     {
@@ -235,7 +236,7 @@ namespace PelvaTec.App.ViewModels
                                         }
                                         else if (_favCity == null && AtomModel.LocationsRecentCache != null && AtomModel.LocationsRecentCache.Count > 0 && AtomModel.LocationsRecentCache.Any(x => x.Name.ToLower() == cities.Name.ToLower()))
                                         {
-                                            _tempFavoriteLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.Name == cities.Name);
+                                            _tempFavoriteLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.Name.ToLower() == cities.Name.ToLower());
                                         }
                                         else if (_favCity == null && AtomModel.LocationsRecent != null && AtomModel.LocationsRecent.Count > 0 && AtomModel.LocationsRecent.Any(x => x.Name.ToLower() == cities.Name.ToLower()))
                                         {
@@ -259,15 +260,16 @@ namespace PelvaTec.App.ViewModels
 
                         // ProtocolSupported marks each favourite as usable with the current
                         // protocol. Names are compared case-insensitively against the protocol's
-                        // countries or cities.
+                        // channels, countries or cities.
                         if (Common.lstFavoriteLocation != null && Common.lstFavoriteLocation.Count > 0)
                         {
                             for (int i = 0; i <= Common.lstFavoriteLocation.Count - 1; i++)
                             {
-                                // Channel favourites skip the country and city checks.
+                                // Channel favourites are looked up in the channels and skip the
+                                // country and city checks.
                                 if (Common.lstFavoriteLocation[i].IsChannel)
                                 {
-                                    if (Common.lstFavoriteLocation.Where(x => x.Name.ToLower() == Common.lstFavoriteLocation[i].Name.ToLower())?.ToList()?.FirstOrDefault() == null)
+                                    if (AtomModel.Channels?.Where(x => x.Name.ToLower() == Common.lstFavoriteLocation[i].Name.ToLower())?.ToList()?.FirstOrDefault() == null)
                                     {
                                         Common.lstFavoriteLocation[i].ProtocolSupported = false;
                                     }
@@ -425,12 +427,14 @@ namespace PelvaTec.App.ViewModels
                     AllServers();
                 else ResetFilters(false);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _sentryService.LoggingException(ex);
             }
-            // This also runs after a swallowed exception, so the progress state never stays on
-            // after a failed load.
+            // This also runs after a reported exception, so neither the progress state nor the
+            // disabled search bar stays on after a failed load.
             OnFav = new ProgressRing().IsActive = false;
+            txtLocationSearchBar = !OnFav;
         }
     }
 }

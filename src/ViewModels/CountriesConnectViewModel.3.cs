@@ -23,7 +23,8 @@ namespace PelvaTec.App.ViewModels
         /// <summary>
         /// Builds a one-entry list only when a dedicated IP host is present. Otherwise
         /// DedicatedModel and Common.DedicatedIp are left unchanged. The work runs on a pool thread
-        /// so the ping lookup stays off the UI thread.
+        /// so the ping lookup stays off the UI thread; a failure there is reported from the
+        /// task's continuation.
         /// </summary>
         void BindDedicatedIp()
         {
@@ -56,7 +57,7 @@ namespace PelvaTec.App.ViewModels
                             }
                         }
                     }
-                });
+                }).ContinueWith(task => _sentryService.LoggingException(task.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);
             }
             catch (Exception e)
             {
@@ -107,6 +108,9 @@ namespace PelvaTec.App.ViewModels
                     // the state untouched.
                     if (!AtomModel.IsConnecting)
                     {
+                        // Raised before the next await, so a second attempt meanwhile gets the
+                        // message.
+                        AtomModel.IsConnecting = true;
                         if (AtomModel.IsEnableNetworkAnalysis) {
                             ShowSpeedTestProgressRingBeforeConnection = false;
                         }
@@ -123,7 +127,6 @@ namespace PelvaTec.App.ViewModels
                         CurrentStatus = Resources.ConnectionStatusConnecting;
                         IsConnecting = true;
                         Heading = string.Empty;
-                        AtomModel.IsConnecting = true;
                         AtomModel.IsCancelled = false;
                         AtomModel.LastConnectionType = ConnectingFrom.DedicatedIP;
                         AtomModel.connectingFrom = ConnectingFrom.DedicatedIP;
@@ -230,7 +233,7 @@ namespace PelvaTec.App.ViewModels
                                 foreach (var city in Cities)
                                 {
                                     var ct = Cities.FirstOrDefault(x => x.Name == city.Name);
-                                    var fCity = Common.lstFavoriteLocation.Where(x => x.Name == ct.Name)?.FirstOrDefault();
+                                    var fCity = Common.lstFavoriteLocation.Where(x => x.Name == ct.Name && x.IsCity)?.FirstOrDefault();
                                     if (fCity != null && fCity.IsCity)
                                     {
                                         ct.FavImgSource = Resources.FavoriteIconSelected;
@@ -353,6 +356,9 @@ namespace PelvaTec.App.ViewModels
                     await _events.PublishOnUIThreadAsync(new OnLoginAttemptMessage { ShowDashboard = true });
                     if (!AtomModel.IsConnecting)
                     {
+                        // Raised before the next await, so a second attempt meanwhile gets the
+                        // message.
+                        AtomModel.IsConnecting = true;
                         if (AtomModel.IsEnableNetworkAnalysis)
                         {
                             ShowSpeedTestProgressRingBeforeConnection = false;
@@ -366,7 +372,6 @@ namespace PelvaTec.App.ViewModels
                         CurrentStatus = Resources.ConnectionStatusConnecting;
                         IsConnecting = true;
                         Heading = string.Empty;
-                        AtomModel.IsConnecting = true;
                         AtomModel.IsCancelled = false;
                         AtomModel.LastConnectionType = ConnectingFrom.SelectedLocation;
                         AtomModel.connectingFrom = ConnectingFrom.SelectedLocation;

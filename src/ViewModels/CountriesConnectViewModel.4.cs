@@ -64,6 +64,10 @@ namespace PelvaTec.App.ViewModels
                     // AtomModel.IsConnecting is set shows an alert and changes nothing.
                     if (!AtomModel.IsConnecting)
                     {
+                        // The flag is raised before any await. A second request made during the
+                        // awaits reaches the "already connecting" alert instead of starting
+                        // another connection.
+                        AtomModel.IsConnecting = true;
                         if (AtomModel.IsEnableNetworkAnalysis)
                         {
                             ShowSpeedTestProgressRingBeforeConnection = false;
@@ -79,10 +83,6 @@ namespace PelvaTec.App.ViewModels
                         IsConnecting = true;
 
                         Heading = string.Empty;
-                        // The flag is raised before the awaited connect call. A second request
-                        // made during the await reaches the "already connecting" alert instead of
-                        // starting another connection.
-                        AtomModel.IsConnecting = true;
                         AtomModel.IsCancelled = false;
                         AtomModel.LastConnectionType = ConnectingFrom.Custom;
                         AtomModel.connectingFrom = ConnectingFrom.Custom;
@@ -384,7 +384,7 @@ namespace PelvaTec.App.ViewModels
                     foreach (var city in Cities)
                     {
                         var ct = Cities.FirstOrDefault(x => x.Name == city.Name);
-                        var location = Common.lstFavoriteLocation.Where(x => x.Name == ct.Name)?.FirstOrDefault();
+                        var location = Common.lstFavoriteLocation.Where(x => x.Name == ct.Name && x.IsCity)?.FirstOrDefault();
 
                         // A city is marked as a favourite only when the favourite with the same
                         // name is itself a city. A country favourite that shares the name does not

@@ -34,8 +34,9 @@ namespace PelvaTec.App.ViewModels
         /// <param name="source">Source Title</param>
         public void MarkRemoveFavorites(LocationModel location, string source)
         {
-            // Any exception ends the method with no message, so the steps after the failing one,
-            // including saving the favorites, do not run.
+            // Any exception ends the method with no message to the user and is reported to
+            // Sentry, so the steps after the failing one, including saving the favorites, do not
+            // run.
             try
             {
                 if (Common.lstFavoriteLocation == null)
@@ -176,8 +177,9 @@ namespace PelvaTec.App.ViewModels
                 this.ProcessFastestLocation();
                 Common.SaveFavorites();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                this._sentryService.LoggingException(ex);
             }
         }
 
@@ -189,17 +191,16 @@ namespace PelvaTec.App.ViewModels
         /// </param>
         private void ApplyFilter(LocationModel location)
         {
-            // With no active filter this overload leaves the existing flags and
-            // ActiveFiltersWhenAdded untouched, whereas the CountryModel and CityModel overloads
-            // clear the flags first.
+            // As in the CountryModel and CityModel overloads, the flags are cleared first, so
+            // with no active filter all five end up null; ActiveFiltersWhenAdded then stays as it
+            // was.
+            location.AddedWithObfFilter = null;
+            location.AddedWithP2pFilter = null;
+            location.AddedWithQRFilter = null;
+            location.AddedWithTorFilter = null;
+            location.AddedWithVirtualFilter = null;
             if (AtomModel.locationFilters != null && AtomModel.locationFilters.Count > 0)
             {
-                location.AddedWithObfFilter = null;
-                location.AddedWithP2pFilter = null;
-                location.AddedWithQRFilter = null;
-                location.AddedWithTorFilter = null;
-                location.AddedWithVirtualFilter = null;
-
                 // Each active filter sets only its own flag to true, so a flag for an inactive
                 // filter stays null and is never false.
                 foreach (LocationFilter item in AtomModel.locationFilters)

@@ -227,6 +227,9 @@ namespace PelvaTec.App.ViewModels
                             case LocationFilter.VirutalServers:
                                 filter.Append("IsVirtual=true");
                                 break;
+                            case LocationFilter.Favourites:
+                                filter.Append("IsFavorite=true");
+                                break;
 
                         }
                     }
@@ -268,8 +271,9 @@ namespace PelvaTec.App.ViewModels
                 AtomModel.Channels = await _atomService.GetChannelsByProtocol();
                 ApplyColorCodeToChannels();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _sentryService.LoggingException(ex);
             }
         }
 
@@ -321,6 +325,10 @@ namespace PelvaTec.App.ViewModels
                             // message and starts nothing.
                             if (AtomModel.IsConnecting == false)
                             {
+                                // The connecting flag is set before any await, so the app state
+                                // reads as connecting for the whole attempt and a second request
+                                // meanwhile gets the message.
+                                AtomModel.IsConnecting = true;
                                 if (AtomModel.IsEnableNetworkAnalysis)
                                 {
                                     ShowSpeedTestProgressRingBeforeConnection = false;
@@ -337,10 +345,6 @@ namespace PelvaTec.App.ViewModels
                                 CurrentStatus = Resources.ConnectionStatusConnecting;
                                 IsConnecting = true;
                                 Heading = string.Empty;
-                                // The model flags are set before ConnectCity is awaited, so the
-                                // app state reads as connecting for the whole time the connect
-                                // call runs.
-                                AtomModel.IsConnecting = true;
                                 AtomModel.IsCancelled = false;
                                 AtomModel.LastConnectionType = ConnectingFrom.CountriesConnect;
                                 AtomModel.connectingFrom = ConnectingFrom.CountriesConnect;

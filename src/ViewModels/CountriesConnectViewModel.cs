@@ -565,8 +565,9 @@ namespace PelvaTec.App.ViewModels
                 // The base activation runs last, after all state is prepared.
                 base.OnActivate();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _sentryService.LoggingException(ex);
             }
         }
 
@@ -679,8 +680,9 @@ namespace PelvaTec.App.ViewModels
 
                 base.OnViewLoaded(view);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _sentryService.LoggingException(ex);
             }
         }
     }

@@ -178,8 +178,8 @@ namespace PelvaTec.App.ViewModels
         private string filter = "";
 
         /// <summary>
-        /// Only an actual change raises notifications. The setter does no filtering. It just tells
-        /// bindings to re-read Countries, Cities, DockHeight and IsFilter.
+        /// Only an actual change acts: it runs the search, then tells bindings to re-read
+        /// Countries, Cities, DockHeight and IsFilter.
         /// </summary>
         public string Filter
         {
@@ -189,6 +189,7 @@ namespace PelvaTec.App.ViewModels
                 if (value != filter)
                 {
                     filter = value;
+                    SearchCountry();
                     NotifyOfPropertyChange(() => Countries);
                     NotifyOfPropertyChange(() => Cities);
                     NotifyOfPropertyChange(() => DockHeight);
@@ -298,8 +299,11 @@ namespace PelvaTec.App.ViewModels
                 IsLoading = false;
                 OnLoad = new ProgressRing().IsActive = false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                IsLoading = false;
+                OnLoad = new ProgressRing().IsActive = false;
+                _sentryService.LoggingException(ex);
             }
         }
 
@@ -342,7 +346,7 @@ namespace PelvaTec.App.ViewModels
                         CityModel ct = Cities.FirstOrDefault(x => x.Name == city.Name);
                         // Favourites are matched by name and must be flagged IsCity, so a
                         // favourite country with the same name as a city does not mark that city.
-                        LocationModel fav = Common.lstFavoriteLocation.Where(x => x.Name == ct.Name)?.FirstOrDefault();
+                        LocationModel fav = Common.lstFavoriteLocation.Where(x => x.Name == ct.Name && x.IsCity)?.FirstOrDefault();
 
                         if (fav?.IsCity == true)
                         {

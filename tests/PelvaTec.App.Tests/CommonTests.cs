@@ -91,6 +91,22 @@ namespace PelvaTec.App.Tests
             Assert.Equal(new[] { "/opt/browser/browser.exe" }, AtomModel.SelectedAppsForSplit.Select(x => x.Path));
         }
 
+        /// <summary>J27: the auto-connect location search shows the countries and cities that match.</summary>
+        [Fact]
+        public void AutoConnectLocationSearchShowsTheMatches()
+        {
+            AtomModel.Countries = new List<CountryModel> { new CountryModel { Name = "Germany" }, new CountryModel { Name = "Japan" } };
+            AtomModel.Cities = new List<CityModel> { new CityModel { Name = "Berlin" }, new CityModel { Name = "Tokyo" } };
+            // Built by its constructor: under Mono the container cannot build the settings and
+            // locations screens it is handed, which it only keeps.
+            var picker = new SpecificLocationViewModel(IoC.Get<IEventAggregator>(), null, null, IoC.Get<IAtomService>(), IoC.Get<ISentryService>(), IoC.Get<IMixpanelService>(), IoC.Get<IDialerToServerService>());
+            picker.ViewLoaded();
+
+            picker.Filter = "er";
+            Assert.Equal(new[] { "Germany" }, picker.Countries.Select(x => x.Name));
+            Assert.Equal(new[] { "Berlin" }, picker.Cities.Select(x => x.Name));
+        }
+
         [Fact]
         public void RecentLocationsKeepTheNewestThreeWithoutDuplicates()
         {

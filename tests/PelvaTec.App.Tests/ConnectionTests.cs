@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using PelvaTec.App.Models;
 using PelvaTec.App.ViewModels;
+using PelvaTec.Core.Interfaces;
 using PelvaTec.Entity.Enums;
 using PelvaTec.Entity.Models;
 using PelvaTec.Service.Contracts;
@@ -236,6 +237,30 @@ namespace PelvaTec.App.Tests
             Assert.Equal("BritView", LastStatus.Country);
             Assert.EndsWith(".gb.vpn.test", AtomModel.ServerAddress);
             Assert.Equal(ConnectingFrom.ChannelDialer, AtomModel.connectingFrom);
+        }
+
+        /// <summary>
+        /// J19: the locations screen loads the countries when none are cached yet, and a search
+        /// under the favourites filter keeps the favourite cities only.
+        /// </summary>
+        [Fact]
+        public async Task LocationsScreenLoadsAndSearchesTheFavourites()
+        {
+            await StartVpn("vpnuser", "vpnpass");
+            AtomModel.Countries = null;
+            AtomModel.LocationsRecent = new List<LocationModel>();
+            // Built by its constructor: under Mono the container cannot read its members that
+            // name WPF types.
+            var locations = new CountriesConnectViewModel(service, IoC.Get<ISentryService>(), IoC.Get<IEventAggregator>(), IoC.Get<IMixpanelService>(), IoC.Get<ILogger>());
+
+            await locations.ViewLoaded();
+            Assert.Contains(locations.Countries, c => c.Name == "Germany");
+
+            AtomModel.Cities.Single(c => c.Name == "Berlin").IsFavorite = true;
+            AtomModel.locationFilters = new List<LocationFilter> { LocationFilter.Favourites };
+            locations.Filter = "er";
+            Assert.Equal(new[] { "Berlin" }, locations.Cities.Select(c => c.Name));
+            AtomModel.locationFilters = null;
         }
 
         /// <summary>
