@@ -114,6 +114,8 @@ namespace PelvaTec.App.ViewModels
                         return;
                     }
 
+                    // Raised before the first await, so a second attempt meanwhile gets the message.
+                    AtomModel.IsConnecting = true;
                     await _events.PublishOnUIThreadAsync(new OnLoginAttemptMessage { ShowDashboard = true });
                     if (AtomModel.IsEnableNetworkAnalysis)
                     {
@@ -129,7 +131,6 @@ namespace PelvaTec.App.ViewModels
                     IsConnecting = true;
                     Heading = string.Empty;
 
-                    AtomModel.IsConnecting = true;
                     AtomModel.IsCancelled = false;
                     AtomModel.LastConnectionType = ConnectingFrom.Quick;
                     AtomModel.connectingFrom = ConnectingFrom.Quick;
