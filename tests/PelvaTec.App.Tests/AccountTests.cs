@@ -15,7 +15,7 @@ using Xunit;
 
 namespace PelvaTec.App.Tests
 {
-    /// <summary>J12-J17 and J28: the account's dialogs and screens.</summary>
+    /// <summary>The account's dialogs and screens.</summary>
     public class AccountTests
     {
         private readonly IDialerToServerService dialer;

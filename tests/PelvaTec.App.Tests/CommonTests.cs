@@ -68,7 +68,7 @@ namespace PelvaTec.App.Tests
             Assert.False(await Common.ReadUserLoginDetail(shouldCheckUserPresence: true));
         }
 
-        /// <summary>J27: the split tunnelling list keeps the ticked programs in the settings.</summary>
+        /// <summary>The split tunnelling list keeps the ticked programs in the settings.</summary>
         [Fact]
         public void SplitTunnellingListSavesTheTickedPrograms()
         {
@@ -92,7 +92,7 @@ namespace PelvaTec.App.Tests
             Assert.Equal(new[] { "/opt/browser/browser.exe" }, AtomModel.SelectedAppsForSplit.Select(x => x.Path));
         }
 
-        /// <summary>J27: the auto-connect location search shows the countries and cities that match.</summary>
+        /// <summary>The auto-connect location search shows the countries and cities that match.</summary>
         [Fact]
         public void AutoConnectLocationSearchShowsTheMatches()
         {

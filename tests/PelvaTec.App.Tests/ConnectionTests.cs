@@ -18,8 +18,8 @@ using Xunit;
 namespace PelvaTec.App.Tests
 {
     /// <summary>
-    /// J18-J22 through IAtomService as the container gives it, on the VPN SDK stand-in, and the
-    /// J24 connection details flyout.
+    /// Connecting through IAtomService as the container gives it, on the VPN SDK stand-in, and the
+    /// connection details flyout.
     /// </summary>
     public class ConnectionTests : IDisposable
     {
@@ -100,7 +100,7 @@ namespace PelvaTec.App.Tests
             }
         }
 
-        /// <summary>J27: with split tunnelling on, the dial hands the chosen programs to the SDK's tunnel.</summary>
+        /// <summary>With split tunnelling on, the dial hands the chosen programs to the SDK's tunnel.</summary>
         [Fact]
         public async Task SplitTunnellingAppsReachTheTunnel()
         {
@@ -240,7 +240,7 @@ namespace PelvaTec.App.Tests
         }
 
         /// <summary>
-        /// J19: the locations screen loads the countries when none are cached yet, and a search
+        /// The locations screen loads the countries when none are cached yet, and a search
         /// under the favourites filter keeps the favourite cities only.
         /// </summary>
         [Fact]

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace PelvaTec.App.Tests
 {
-    /// <summary>J29 notification centre and J31 analytics.</summary>
+    /// <summary>The notification centre and analytics.</summary>
     public class NotificationTests
     {
         private readonly IDialerToServerService dialer;

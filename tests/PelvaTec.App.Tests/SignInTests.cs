@@ -16,7 +16,7 @@ using Xunit;
 
 namespace PelvaTec.App.Tests
 {
-    /// <summary>J5-J10: sign-in, the saved session, switching VPN username, logout.</summary>
+    /// <summary>Sign-in, the saved session, switching VPN username, logout.</summary>
     public class SignInTests
     {
         private readonly IDialerToServerService dialer;

@@ -19,7 +19,7 @@ using Xunit;
 
 namespace PelvaTec.App.Tests
 {
-    /// <summary>J1 the views the shell shows, J2 second launch, J3 crash reports, J4 app links.</summary>
+    /// <summary>The views the shell shows, second launch, crash reports, app links.</summary>
     public class StartTests
     {
         public StartTests()
