@@ -4,6 +4,6 @@ namespace PelvaTec.App.Interface
 {
     public interface IAddonPurchaseEngine
     {
-        void Purchase(AddonType p0);
+        void Purchase(AddonType addonType);
     }
 }

@@ -2,6 +2,6 @@ namespace PelvaTec.App.Interface
 {
     public interface IPureLinkEngine
     {
-        void Process(string p0);
+        void Process(string url);
     }
 }

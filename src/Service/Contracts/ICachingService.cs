@@ -2,7 +2,7 @@ namespace PelvaTec.Service.Contracts
 {
     public interface ICachingService
     {
-        string GetContent(string p0);
+        string GetContent(string name);
         void Initialize();
     }
 }
