@@ -10,7 +10,7 @@ namespace PelvaTec.Descifrar
     {
         private const string SharedPassphrase = "QuateVik.VpnPassword";
 
-        private static readonly SymmetricManager vpnPassword = new SymmetricManager(SharedPassphrase);
+        private static readonly SymmetricManager vpnPasswordCipher = new SymmetricManager(SharedPassphrase);
 
         /// <summary>
         /// Returns the plain password. When <paramref name="isEncrypted"/> is false the value is
@@ -18,7 +18,7 @@ namespace PelvaTec.Descifrar
         /// </summary>
         public static string Decrypt(string value, bool isEncrypted)
         {
-            return isEncrypted ? vpnPassword.Decrypt(value) : value;
+            return isEncrypted ? vpnPasswordCipher.Decrypt(value) : value;
         }
     }
 }
