@@ -577,10 +577,10 @@ namespace PelvaTec.App.ViewModels
                     settings.WindowStyle = WindowStyle.None;
                     var switchAccount = IoC.Get<SwitchAccountViewModel>();
 
-                    System.Windows.Application.Current.Dispatcher.Invoke((System.Action)(() =>
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
                     {
                         windowManager.ShowDialog(switchAccount, null, settings);
-                    }));
+                    });
                     return;
                 }
                 catch (Exception)
@@ -1197,9 +1197,7 @@ namespace PelvaTec.App.ViewModels
         private async Task<string> GetToken()
         {
             var authTokenResponse = await AuthTokenHelper.GetAuthToken();
-            var puretoken = authTokenResponse.Token;
-
-            return puretoken;
+            return authTokenResponse.Token;
         }
 
         /// <summary>
