@@ -366,7 +366,7 @@ namespace PelvaTec.App.ViewModels
         /// Runs only when both a stored username and password exist. The username is lowercased.
         /// Returns null when nothing is stored or the response has no body.
         /// </summary>
-        private async Task<Authentication> OneTimeExecuteion()
+        private async Task<Authentication> GetAuthenticationAfterMigration()
         {
             if (Settings.Username.IsStringNotNullorEmptyorWhitespace() && Settings.Password.IsStringNotNullorEmptyorWhitespace())
             {
@@ -761,10 +761,10 @@ namespace PelvaTec.App.ViewModels
                 await this._events.PublishOnUIThreadAsync(new OnLoginAttemptMessage { UserName = Username, IsLoginSuccessful = true });
 
                 TryClose();
-                var properties1 = new MixpanelProperties().MixPanelPropertiesDictionary;
-                properties1.Add("method", null);
-                properties1.Add("login_via", Username);
-                this._mixpanelService.FireEvent(MixpanelEvents.app_logged_in, AtomModel.HostingID, properties1);
+                var loggedInProperties = new MixpanelProperties().MixPanelPropertiesDictionary;
+                loggedInProperties.Add("method", null);
+                loggedInProperties.Add("login_via", Username);
+                this._mixpanelService.FireEvent(MixpanelEvents.app_logged_in, AtomModel.HostingID, loggedInProperties);
 
                 if (Common.UserSettings != null)
                 {
