@@ -81,7 +81,7 @@ namespace PelvaTec.App.ViewModels
                 // this happens once.
                 if (Common.IsFromSignUp)
                 {
-                    var result = MessageBoxExtended.Show("You will now be redirected to the payment website. Please login again after completing the payment process.", "Attention",
+                    MessageBoxExtended.Show("You will now be redirected to the payment website. Please login again after completing the payment process.", "Attention",
                     MessageBoxButton.OK, "", false, "", "", true, false, false, false, false, false, false);
 
                     BrowserHelper.OpenBrowser("", "https://www.vendor.example/buyvpn/?useremail=_user_email_".Replace("_user_email_", Uri.EscapeDataString(Common.UserEmail ?? string.Empty)));
