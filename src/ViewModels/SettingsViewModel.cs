@@ -950,7 +950,7 @@ namespace PelvaTec.App.ViewModels
 
                 // This is the protocol saved before this change. Every Cancel path restores
                 // Common.UserSettings.SelectedProtocol to it.
-                var QuickConnectXPT = Common.UserSettings.SelectedProtocol;
+                var previousProtocol = Common.UserSettings.SelectedProtocol;
 
                 // Picking any protocol other than WireGuard clears the consent flag, so the next
                 // switch to WireGuard asks for consent again.
@@ -974,7 +974,7 @@ namespace PelvaTec.App.ViewModels
                         if (result == MessageBoxResult.OK)
                         {
                             AtomModel.WireguardConsentFlag = false;
-                            Common.UserSettings.SelectedProtocol = QuickConnectXPT;
+                            Common.UserSettings.SelectedProtocol = previousProtocol;
                             return;
                         }
                     }
@@ -997,7 +997,7 @@ namespace PelvaTec.App.ViewModels
                     if (result == MessageBoxResult.Cancel)
                     {
                         AtomModel.WireguardConsentFlag = false;
-                        Common.UserSettings.SelectedProtocol = QuickConnectXPT;
+                        Common.UserSettings.SelectedProtocol = previousProtocol;
                         return;
                     }
                 }
@@ -1052,7 +1052,7 @@ namespace PelvaTec.App.ViewModels
 
                                         if (result == MessageBoxResult.Cancel)
                                         {
-                                            Common.UserSettings.SelectedProtocol = QuickConnectXPT;
+                                            Common.UserSettings.SelectedProtocol = previousProtocol;
                                             return;
                                         }
                                         else
@@ -1104,14 +1104,14 @@ namespace PelvaTec.App.ViewModels
                     // This compares Name with "Automatic" case-sensitively and compares the
                     // previous protocol by reference. The reconnect offer appears only after the
                     // save, so Cancel restores the previous protocol object without saving again.
-                    if (!IsLoadingSettings && value.Name != "Automatic" && value != QuickConnectXPT && AtomModel.IsConnected && !_commonProperties.IsHidePopupsForDeepLinkActions)
+                    if (!IsLoadingSettings && value.Name != "Automatic" && value != previousProtocol && AtomModel.IsConnected && !_commonProperties.IsHidePopupsForDeepLinkActions)
                     {
                         var result = MessageBoxExtended.Show(App.Properties.Resources.ManualProtocolSwitchWarning,
                                         App.Properties.Resources.Warning, MessageBoxButton.YesNo, App.Properties.Resources.PelvaTecAlert, true, App.Properties.Resources.Reconnect, App.Properties.Resources.Cancel, true,false,false,false,false, false,false);
 
                         if (result == MessageBoxResult.Cancel)
                         {
-                            Common.UserSettings.SelectedProtocol = QuickConnectXPT;
+                            Common.UserSettings.SelectedProtocol = previousProtocol;
                             return;
                         }
 
