@@ -2071,9 +2071,9 @@ namespace PelvaTec.App.ViewModels
         {
             Common.SettingsTabIndex = 0;
             CustomSelectedOptionsItemIndex = -1;
-            int indexModel = GetSettingsTabIndex();
-            CustomSelectedItemIndex = indexModel;
-            ChangeActiveItem(MainItems[indexModel], closePrevious: false);
+            int settingsScreenIndex = GetSettingsScreenIndex();
+            CustomSelectedItemIndex = settingsScreenIndex;
+            ChangeActiveItem(MainItems[settingsScreenIndex], closePrevious: false);
         }
 
         public void RedirectToLocation()
@@ -2088,25 +2088,25 @@ namespace PelvaTec.App.ViewModels
         {
             Common.SettingsTabIndex = 1;
             CustomSelectedOptionsItemIndex = -1;
-            int indexModel = GetSettingsTabIndex();
-            CustomSelectedItemIndex = indexModel;
-            ChangeActiveItem(MainItems[indexModel], closePrevious: false);
+            int settingsScreenIndex = GetSettingsScreenIndex();
+            CustomSelectedItemIndex = settingsScreenIndex;
+            ChangeActiveItem(MainItems[settingsScreenIndex], closePrevious: false);
         }
 
         public void RedirectToSplit()
         {
             Common.SettingsTabIndex = 2;
             CustomSelectedOptionsItemIndex = -1;
-            int indexModel = GetSettingsTabIndex();
-            CustomSelectedItemIndex = indexModel;
-            ChangeActiveItem(MainItems[indexModel], closePrevious: false);
+            int settingsScreenIndex = GetSettingsScreenIndex();
+            CustomSelectedItemIndex = settingsScreenIndex;
+            ChangeActiveItem(MainItems[settingsScreenIndex], closePrevious: false);
         }
 
         /// <summary>
         /// Located by exact runtime type instead of a fixed index, so the position of the settings
         /// screen in MainItems does not matter here.
         /// </summary>
-        private int GetSettingsTabIndex()
+        private int GetSettingsScreenIndex()
         {
             object settingsViewModel = MainItems.FirstOrDefault(x => x?.GetType() == typeof(FenlatecSettingsViewModel));
             return MainItems.IndexOf(settingsViewModel);
