@@ -1019,7 +1019,7 @@ namespace PelvaTec.App.ViewModels
             }
         }
 
-        private async Task<ProtocolModel> IsProtocolsGivenByUser(ConnectionRequest connectionRequest)
+        private async Task<ProtocolModel> FindProtocolGivenByUser(ConnectionRequest connectionRequest)
         {
             ProtocolModel protocolModel = await GetProtocols(connectionRequest.Protocol);
             if (protocolModel != null)
@@ -1090,7 +1090,7 @@ namespace PelvaTec.App.ViewModels
         {
             if (!string.IsNullOrWhiteSpace(connectionRequest.Country) && !"recommended".Equals(connectionRequest.Country))
             {
-                CountryModel _countryProvidedByUser = IsCountryGivenByUser(connectionRequest.Country);
+                CountryModel _countryProvidedByUser = FindCountryGivenByUser(connectionRequest.Country);
                 if (_countryProvidedByUser != null)
                 {
                     if (connectionRequest.IsIntrusive)
@@ -1146,7 +1146,7 @@ namespace PelvaTec.App.ViewModels
             }
             else
             {
-                ProtocolModel _protocolModel = await IsProtocolsGivenByUser(connectionRequest);
+                ProtocolModel _protocolModel = await FindProtocolGivenByUser(connectionRequest);
                 if (_protocolModel != null)
                 {
                     if (Common.UserSettings?.SelectedProtocol?.ProtocolSlug == _protocolModel?.ProtocolSlug)
@@ -1172,7 +1172,7 @@ namespace PelvaTec.App.ViewModels
         /// matches. AtomModel.Countries must be loaded, or Where throws. Returns the first match or
         /// null.
         /// </summary>
-        private CountryModel IsCountryGivenByUser(string _country)
+        private CountryModel FindCountryGivenByUser(string _country)
         {
             CountryModel _countryProvidedByUser = AtomModel.Countries.Where(x => x.CountrySlug.ToLower() == _country).FirstOrDefault();
 
