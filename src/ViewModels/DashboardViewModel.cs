@@ -2240,7 +2240,7 @@ namespace PelvaTec.App.ViewModels
         {
             DependenciesInstaller dependenciesInstaller = new DependenciesInstaller();
             int thirdPartyDependenciesResult = await dependenciesInstaller.InstallDependencies();
-            if (thirdPartyDependenciesResult == 0)
+            if (thirdPartyDependenciesResult == DependenciesInstaller.Success)
             {
                 return true;
             }
