@@ -39,12 +39,12 @@ namespace PelvaTec.App.Models
         protected const int _MAX_PF_ATTEMPTS_COUNT = 3;
 
         /// <summary>
-        /// Gets or sets the graph timer: each second while connected it adds a second to the
+        /// Gets or sets the duration timer: each second while connected it adds a second to the
         /// connected time and shows it in Duration.
         /// </summary>
-        public static Timer Graph_Timer { get; set; } = CreateGraphTimer();
+        public static Timer DurationTimer { get; set; } = CreateDurationTimer();
 
-        private static Timer CreateGraphTimer()
+        private static Timer CreateDurationTimer()
         {
             var timer = new Timer(1000);
             timer.Elapsed += (sender, e) =>
@@ -1406,7 +1406,7 @@ namespace PelvaTec.App.Models
         {
             // This resets the server panel to empty values, sets the traffic units back to "KB"
             // and sets the port-forwarding failure count to 0. It does not touch CurrentStatus,
-            // IsConnected or ConnectedTo. The graph timer is only stopped; a null timer is
+            // IsConnected or ConnectedTo. The duration timer is only stopped; a null timer is
             // skipped.
             Country = string.Empty;
             DisplayCity = string.Empty;
@@ -1437,9 +1437,9 @@ namespace PelvaTec.App.Models
             IsDisplayStatusLoader = false;
             Common.UtcError = null;
             PFFailedAttemtps = 0;
-            if (Graph_Timer != null)
+            if (DurationTimer != null)
             {
-                Graph_Timer.Stop();
+                DurationTimer.Stop();
             }
         }
 

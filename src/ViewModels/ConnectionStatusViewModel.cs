@@ -245,9 +245,9 @@ namespace PelvaTec.App.ViewModels
                     ConnectionStatus.BytesSent = 0;
                     AtomModel.LastByteRecieved = 0;
                     AtomModel.LastByteSent = 0;
-                    if (ConnectionStatus.Graph_Timer != null)
+                    if (ConnectionStatus.DurationTimer != null)
                     {
-                        ConnectionStatus.Graph_Timer.Stop();
+                        ConnectionStatus.DurationTimer.Stop();
                     }
                     // Removing both tray handlers before adding the connect one leaves exactly one
                     // subscription whatever the previous state was. Removing a handler that is not
@@ -869,8 +869,8 @@ namespace PelvaTec.App.ViewModels
             ConnectionStatus.ConnectedDays = (int)(TimeNow.Subtract(ConnectedTime).TotalDays);
 
             // Stop then Start restarts the timer from the recomputed values.
-            ConnectionStatus.Graph_Timer.Stop();
-            ConnectionStatus.Graph_Timer.Start();
+            ConnectionStatus.DurationTimer.Stop();
+            ConnectionStatus.DurationTimer.Start();
         }
         /// <summary>
         /// Starts the duration count from zero for a fresh connection.
@@ -880,8 +880,8 @@ namespace PelvaTec.App.ViewModels
             try
             {
                 ResetConnectedTime();
-                ConnectionStatus.Graph_Timer.Stop();
-                ConnectionStatus.Graph_Timer.Start();
+                ConnectionStatus.DurationTimer.Stop();
+                ConnectionStatus.DurationTimer.Start();
             }
             catch (Exception ex)
             {

@@ -148,14 +148,14 @@ namespace PelvaTec.App.Tests
         public async Task ConnectedTimeTicksIntoDuration()
         {
             ConnectionStatus.ConnectedSeconds = 0;
-            ConnectionStatus.Graph_Timer.Start();
+            ConnectionStatus.DurationTimer.Start();
             try
             {
                 Assert.True(await TestApp.Eventually(() => ConnectionStatus.Duration == "00:00:01"));
             }
             finally
             {
-                ConnectionStatus.Graph_Timer.Stop();
+                ConnectionStatus.DurationTimer.Stop();
             }
         }
 
