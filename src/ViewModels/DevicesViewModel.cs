@@ -202,11 +202,11 @@ namespace PelvaTec.App.ViewModels
         /// <summary>
         /// A failure to launch the browser is reported, and the click has no visible effect.
         /// </summary>
-        void RedirectToBrowser(string authUrl)
+        void RedirectToBrowser(string url)
         {
             try
             {
-                Process.Start(authUrl);
+                Process.Start(url);
             }
             catch (Exception ex)
             {
