@@ -985,10 +985,9 @@ namespace PelvaTec.App.ViewModels
                 response = await _atomService.GetProtocols();
             }
 
-            var result = response
+            return response
                 ?.Where(x => x.Name.ToLower() == "ikev2" || x.Name.ToLower() == "tcp" || x.Name.ToLower() == "udp" || x.Name.ToLower() == "wireguard")
                 .Where(x => x.Name.ToLower() == pureLinksProtocol).FirstOrDefault();
-            return result;
         }
 
         /// <summary>

@@ -159,8 +159,7 @@ namespace PelvaTec.App.ViewModels
         /// </summary>
         private void SendToMixpanel(bool submit)
         {
-            var mixpanelProperties = new MixpanelProperties();
-            var dictionary = mixpanelProperties.MixPanelPropertiesDictionary;
+            var dictionary = new MixpanelProperties().MixPanelPropertiesDictionary;
 
             if (DoAchieved == 1)
             {

@@ -241,8 +241,7 @@ namespace PelvaTec.App.ViewModels
                 Common.UserSettings.SelectedApps = new List<ApplicationListModel>();
             }
 
-            BindableCollection<ApplicationListModel> selApps = new BindableCollection<ApplicationListModel>(Common.UserSettings.SelectedApps);
-            Applications = selApps;
+            Applications = new BindableCollection<ApplicationListModel>(Common.UserSettings.SelectedApps);
             // The split setter saves and fires its analytics event even during load. At that point
             // previous_state and current_state are equal.
             IsSplitEnable = Common.UserSettings.IsSplitEnable;
