@@ -317,7 +317,7 @@ namespace PelvaTec.App.ViewModels
         {
             var passwordManagerAddOnViewModel = IoC.Get<PasswordManagerAddOnViewModel>();
             _events.PublishOnUIThreadAsync(new OnShowOverlay { ShowOverlayScreen = true });
-            var viewModel = new WindowManager();
+            var windowManager = new WindowManager();
             dynamic settings = new ExpandoObject();
             settings.ShowInTaskbar = false;           
             settings.WindowStyle = WindowStyle.None;
@@ -327,7 +327,7 @@ namespace PelvaTec.App.ViewModels
             settings.MaxHeight = 565;
             settings.MinWidth = 550;
             settings.MinHeight = 565;
-            viewModel.ShowDialog(passwordManagerAddOnViewModel, settings: settings);
+            windowManager.ShowDialog(passwordManagerAddOnViewModel, settings: settings);
             Task.Run(async () =>
             {
                 RedirectToLastActiveTab();
