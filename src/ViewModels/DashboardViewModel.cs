@@ -317,7 +317,7 @@ namespace PelvaTec.App.ViewModels
         {
             var passwordManagerAddOnViewModel = IoC.Get<PasswordManagerAddOnViewModel>();
             _events.PublishOnUIThreadAsync(new OnShowOverlay { ShowOverlayScreen = true });
-            var viewModel = new WindowManager();
+            var windowManager = new WindowManager();
             dynamic settings = new ExpandoObject();
             settings.ShowInTaskbar = false;           
             settings.WindowStyle = WindowStyle.None;
@@ -327,7 +327,7 @@ namespace PelvaTec.App.ViewModels
             settings.MaxHeight = 565;
             settings.MinWidth = 550;
             settings.MinHeight = 565;
-            viewModel.ShowDialog(passwordManagerAddOnViewModel, settings: settings);
+            windowManager.ShowDialog(passwordManagerAddOnViewModel, settings: settings);
             Task.Run(async () =>
             {
                 RedirectToLastActiveTab();
@@ -985,10 +985,9 @@ namespace PelvaTec.App.ViewModels
                 response = await _atomService.GetProtocols();
             }
 
-            var result = response
+            return response
                 ?.Where(x => x.Name.ToLower() == "ikev2" || x.Name.ToLower() == "tcp" || x.Name.ToLower() == "udp" || x.Name.ToLower() == "wireguard")
                 .Where(x => x.Name.ToLower() == pureLinksProtocol).FirstOrDefault();
-            return result;
         }
 
         /// <summary>
@@ -1019,7 +1018,7 @@ namespace PelvaTec.App.ViewModels
             }
         }
 
-        private async Task<ProtocolModel> IsProtocolsGivenByUser(ConnectionRequest connectionRequest)
+        private async Task<ProtocolModel> FindProtocolGivenByUser(ConnectionRequest connectionRequest)
         {
             ProtocolModel protocolModel = await GetProtocols(connectionRequest.Protocol);
             if (protocolModel != null)
@@ -1090,7 +1089,7 @@ namespace PelvaTec.App.ViewModels
         {
             if (!string.IsNullOrWhiteSpace(connectionRequest.Country) && !"recommended".Equals(connectionRequest.Country))
             {
-                CountryModel _countryProvidedByUser = IsCountryGivenByUser(connectionRequest.Country);
+                CountryModel _countryProvidedByUser = FindCountryGivenByUser(connectionRequest.Country);
                 if (_countryProvidedByUser != null)
                 {
                     if (connectionRequest.IsIntrusive)
@@ -1146,7 +1145,7 @@ namespace PelvaTec.App.ViewModels
             }
             else
             {
-                ProtocolModel _protocolModel = await IsProtocolsGivenByUser(connectionRequest);
+                ProtocolModel _protocolModel = await FindProtocolGivenByUser(connectionRequest);
                 if (_protocolModel != null)
                 {
                     if (Common.UserSettings?.SelectedProtocol?.ProtocolSlug == _protocolModel?.ProtocolSlug)
@@ -1172,7 +1171,7 @@ namespace PelvaTec.App.ViewModels
         /// matches. AtomModel.Countries must be loaded, or Where throws. Returns the first match or
         /// null.
         /// </summary>
-        private CountryModel IsCountryGivenByUser(string _country)
+        private CountryModel FindCountryGivenByUser(string _country)
         {
             CountryModel _countryProvidedByUser = AtomModel.Countries.Where(x => x.CountrySlug.ToLower() == _country).FirstOrDefault();
 
@@ -2071,9 +2070,9 @@ namespace PelvaTec.App.ViewModels
         {
             Common.SettingsTabIndex = 0;
             CustomSelectedOptionsItemIndex = -1;
-            int indexModel = GetSettingsTabIndex();
-            CustomSelectedItemIndex = indexModel;
-            ChangeActiveItem(MainItems[indexModel], closePrevious: false);
+            int settingsScreenIndex = GetSettingsScreenIndex();
+            CustomSelectedItemIndex = settingsScreenIndex;
+            ChangeActiveItem(MainItems[settingsScreenIndex], closePrevious: false);
         }
 
         public void RedirectToLocation()
@@ -2088,25 +2087,25 @@ namespace PelvaTec.App.ViewModels
         {
             Common.SettingsTabIndex = 1;
             CustomSelectedOptionsItemIndex = -1;
-            int indexModel = GetSettingsTabIndex();
-            CustomSelectedItemIndex = indexModel;
-            ChangeActiveItem(MainItems[indexModel], closePrevious: false);
+            int settingsScreenIndex = GetSettingsScreenIndex();
+            CustomSelectedItemIndex = settingsScreenIndex;
+            ChangeActiveItem(MainItems[settingsScreenIndex], closePrevious: false);
         }
 
         public void RedirectToSplit()
         {
             Common.SettingsTabIndex = 2;
             CustomSelectedOptionsItemIndex = -1;
-            int indexModel = GetSettingsTabIndex();
-            CustomSelectedItemIndex = indexModel;
-            ChangeActiveItem(MainItems[indexModel], closePrevious: false);
+            int settingsScreenIndex = GetSettingsScreenIndex();
+            CustomSelectedItemIndex = settingsScreenIndex;
+            ChangeActiveItem(MainItems[settingsScreenIndex], closePrevious: false);
         }
 
         /// <summary>
         /// Located by exact runtime type instead of a fixed index, so the position of the settings
         /// screen in MainItems does not matter here.
         /// </summary>
-        private int GetSettingsTabIndex()
+        private int GetSettingsScreenIndex()
         {
             object settingsViewModel = MainItems.FirstOrDefault(x => x?.GetType() == typeof(FenlatecSettingsViewModel));
             return MainItems.IndexOf(settingsViewModel);
@@ -2240,7 +2239,7 @@ namespace PelvaTec.App.ViewModels
         {
             DependenciesInstaller dependenciesInstaller = new DependenciesInstaller();
             int thirdPartyDependenciesResult = await dependenciesInstaller.InstallDependencies();
-            if (thirdPartyDependenciesResult == 0)
+            if (thirdPartyDependenciesResult == DependenciesInstaller.Success)
             {
                 return true;
             }
