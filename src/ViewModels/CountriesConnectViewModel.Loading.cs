@@ -112,7 +112,7 @@ namespace PelvaTec.App.ViewModels
 
 
 
-                        var _tempFavoriteLocation = new LocationModel();
+                        var _tempRecentLocation = new LocationModel();
                         var lstTempCountries = new List<CountryModel>();
                         var lstTempCities = new List<CityModel>();
                         if (_tempCountries != null)
@@ -120,76 +120,76 @@ namespace PelvaTec.App.ViewModels
                             // This pass covers recent entries that are countries or channels.
                             // Countries are matched by slug against the list for the current
                             // protocol.
-                            foreach (LocationModel country in AtomModel.LocationsRecent)
+                            foreach (LocationModel recentLocation in AtomModel.LocationsRecent)
                             {
-                                if (country.IsCity == false && country.IsChannel == false)
+                                if (recentLocation.IsCity == false && recentLocation.IsChannel == false)
                                 {
-                                    _tempFavoriteLocation = new LocationModel();
-                                    var favcountry = _tempCountries.FirstOrDefault(x => x.CountrySlug == country.CountrySlug);
-                                    var fav = Common.lstFavoriteLocation.Where(x => x.Name == favcountry?.Name).FirstOrDefault();
+                                    _tempRecentLocation = new LocationModel();
+                                    var fetchedCountry = _tempCountries.FirstOrDefault(x => x.CountrySlug == recentLocation.CountrySlug);
+                                    var fav = Common.lstFavoriteLocation.Where(x => x.Name == fetchedCountry?.Name).FirstOrDefault();
                                     // A country that still exists gets its favourite icon
                                     // refreshed and its filter flags carried over from the recent
                                     // entry.
-                                    if (favcountry != null)
+                                    if (fetchedCountry != null)
                                     {
                                         if (fav != null)
                                         {
-                                            favcountry.FavImgSource = Resources.FavoriteIconSelected;
-                                            favcountry.IsFavorite = true;
+                                            fetchedCountry.FavImgSource = Resources.FavoriteIconSelected;
+                                            fetchedCountry.IsFavorite = true;
                                         }
                                         else
                                         {
-                                            favcountry.FavImgSource = Resources.FavoriteIconUnSelected;
-                                            favcountry.IsFavorite = false;
+                                            fetchedCountry.FavImgSource = Resources.FavoriteIconUnSelected;
+                                            fetchedCountry.IsFavorite = false;
                                         }
-                                        favcountry.AddedWithVirtualFilter = country.AddedWithVirtualFilter;
-                                        favcountry.AddedWithTorFilter = country.AddedWithTorFilter;
-                                        favcountry.AddedWithQRFilter = country.AddedWithQRFilter;
-                                        favcountry.AddedWithP2pFilter = country.AddedWithP2pFilter;
-                                        favcountry.AddedWithObfFilter = country.AddedWithObfFilter;
-                                        favcountry.CopyProperties(_tempFavoriteLocation);
+                                        fetchedCountry.AddedWithVirtualFilter = recentLocation.AddedWithVirtualFilter;
+                                        fetchedCountry.AddedWithTorFilter = recentLocation.AddedWithTorFilter;
+                                        fetchedCountry.AddedWithQRFilter = recentLocation.AddedWithQRFilter;
+                                        fetchedCountry.AddedWithP2pFilter = recentLocation.AddedWithP2pFilter;
+                                        fetchedCountry.AddedWithObfFilter = recentLocation.AddedWithObfFilter;
+                                        fetchedCountry.CopyProperties(_tempRecentLocation);
                                         // Date, rank, votes, NAS identifier and filter flags come
                                         // from the recent entry, not from the fetched country.
                                         // DateCreated decides which entries survive the top-three
                                         // cut below.
-                                        _tempFavoriteLocation.DateCreated = country.DateCreated;
-                                        _tempFavoriteLocation.IsCity = false;
-                                        _tempFavoriteLocation.Rank = country.Rank;
-                                        _tempFavoriteLocation.IsP2P = country.IsP2P;
-                                        _tempFavoriteLocation.NasIdentifier = country.NasIdentifier;
-                                        _tempFavoriteLocation.GotThumbsDown = country.GotThumbsDown;
-                                        _tempFavoriteLocation.GotThumbsUp = country.GotThumbsUp;
-                                        _tempFavoriteLocation.AddedWithObfFilter = country.AddedWithObfFilter;
-                                        _tempFavoriteLocation.AddedWithP2pFilter = country.AddedWithP2pFilter;
-                                        _tempFavoriteLocation.AddedWithQRFilter = country.AddedWithQRFilter;
-                                        _tempFavoriteLocation.AddedWithTorFilter = country.AddedWithTorFilter;
-                                        _tempFavoriteLocation.AddedWithVirtualFilter = country.AddedWithVirtualFilter;
-                                        lstTempCountries.Add(favcountry);
+                                        _tempRecentLocation.DateCreated = recentLocation.DateCreated;
+                                        _tempRecentLocation.IsCity = false;
+                                        _tempRecentLocation.Rank = recentLocation.Rank;
+                                        _tempRecentLocation.IsP2P = recentLocation.IsP2P;
+                                        _tempRecentLocation.NasIdentifier = recentLocation.NasIdentifier;
+                                        _tempRecentLocation.GotThumbsDown = recentLocation.GotThumbsDown;
+                                        _tempRecentLocation.GotThumbsUp = recentLocation.GotThumbsUp;
+                                        _tempRecentLocation.AddedWithObfFilter = recentLocation.AddedWithObfFilter;
+                                        _tempRecentLocation.AddedWithP2pFilter = recentLocation.AddedWithP2pFilter;
+                                        _tempRecentLocation.AddedWithQRFilter = recentLocation.AddedWithQRFilter;
+                                        _tempRecentLocation.AddedWithTorFilter = recentLocation.AddedWithTorFilter;
+                                        _tempRecentLocation.AddedWithVirtualFilter = recentLocation.AddedWithVirtualFilter;
+                                        lstTempCountries.Add(fetchedCountry);
                                     }
-                                    else if (favcountry == null && AtomModel.LocationsRecentCache != null && AtomModel.LocationsRecentCache.Count > 0 && AtomModel.LocationsRecentCache.Any(x => x.CountrySlug.ToLower() == country.CountrySlug.ToLower()))
+                                    else if (fetchedCountry == null && AtomModel.LocationsRecentCache != null && AtomModel.LocationsRecentCache.Count > 0 && AtomModel.LocationsRecentCache.Any(x => x.CountrySlug.ToLower() == recentLocation.CountrySlug.ToLower()))
                                     {
-                                        _tempFavoriteLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.CountrySlug.ToLower() == country.CountrySlug.ToLower());
+                                        _tempRecentLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.CountrySlug.ToLower() == recentLocation.CountrySlug.ToLower());
                                     }
-                                    else if (favcountry == null && AtomModel.LocationsRecent != null && AtomModel.LocationsRecent.Count > 0 && AtomModel.LocationsRecent.Any(x => x.CountrySlug.ToLower() == country.CountrySlug.ToLower()))
+                                    else if (fetchedCountry == null && AtomModel.LocationsRecent != null && AtomModel.LocationsRecent.Count > 0 && AtomModel.LocationsRecent.Any(x => x.CountrySlug.ToLower() == recentLocation.CountrySlug.ToLower()))
                                     {
-                                        _tempFavoriteLocation = AtomModel.LocationsRecent.FirstOrDefault(x => x.CountrySlug == country.CountrySlug);
+                                        _tempRecentLocation = AtomModel.LocationsRecent.FirstOrDefault(x => x.CountrySlug == recentLocation.CountrySlug);
                                     }
                                     if (_tempLocationsRecent == null)
                                     {
                                         _tempLocationsRecent = new List<LocationModel>();
                                     }
-                                    _tempLocationsRecent.Add(_tempFavoriteLocation);
+                                    _tempLocationsRecent.Add(_tempRecentLocation);
                                 }
-                                else if (country.IsChannel == true)
+                                else if (recentLocation.IsChannel == true)
                                 {
                                     // Channels are copied by name from the current recent list
                                     // without any lookup against fetched data.
-                                    _tempFavoriteLocation = AtomModel.LocationsRecent.FirstOrDefault(x => x.Name == country.Name);
+                                    _tempRecentLocation = AtomModel.LocationsRecent.FirstOrDefault(x => x.Name == recentLocation.Name);
                                     if (_tempLocationsRecent == null)
                                     {
                                         _tempLocationsRecent = new List<LocationModel>();
                                     }
-                                    _tempLocationsRecent.Add(_tempFavoriteLocation);
+                                    _tempLocationsRecent.Add(_tempRecentLocation);
                                 }
                             }
                         }
@@ -200,53 +200,53 @@ namespace PelvaTec.App.ViewModels
                             // DateCreated below restores the order by time.
                             if (AtomModel.LocationsRecent.Any(x => x.IsCity == true))
                             {
-                                foreach (LocationModel cities in AtomModel.LocationsRecent)
+                                foreach (LocationModel recentCity in AtomModel.LocationsRecent)
                                 {
-                                    if (cities.IsCity == true)
+                                    if (recentCity.IsCity == true)
                                     {
-                                        _tempFavoriteLocation = new LocationModel();
+                                        _tempRecentLocation = new LocationModel();
                                         // Cities are matched by exact name, unlike countries,
                                         // which are matched by slug.
-                                        var _favCity = _tempCities.FirstOrDefault(x => x.Name == cities.Name);
-                                        var fav = Common.lstFavoriteLocation.Where(x => x.Name == _favCity?.Name).FirstOrDefault();
-                                        if (_favCity != null)
+                                        var fetchedCity = _tempCities.FirstOrDefault(x => x.Name == recentCity.Name);
+                                        var fav = Common.lstFavoriteLocation.Where(x => x.Name == fetchedCity?.Name).FirstOrDefault();
+                                        if (fetchedCity != null)
                                         {
                                             if (fav != null)
                                             {
-                                                _favCity.FavImgSource = Resources.FavoriteIconSelected;
-                                                _favCity.IsFavorite = true;
+                                                fetchedCity.FavImgSource = Resources.FavoriteIconSelected;
+                                                fetchedCity.IsFavorite = true;
                                             }
                                             else
                                             {
-                                                _favCity.FavImgSource = Resources.FavoriteIconUnSelected;
-                                                _favCity.IsFavorite = false;
+                                                fetchedCity.FavImgSource = Resources.FavoriteIconUnSelected;
+                                                fetchedCity.IsFavorite = false;
                                             }
-                                            _favCity.AddedWithVirtualFilter = cities.AddedWithVirtualFilter;
-                                            _favCity.AddedWithTorFilter = cities.AddedWithTorFilter;
-                                            _favCity.AddedWithQRFilter = cities.AddedWithQRFilter;
-                                            _favCity.AddedWithP2pFilter = cities.AddedWithP2pFilter;
-                                            _favCity.AddedWithObfFilter = cities.AddedWithObfFilter;
-                                            _favCity.CopyProperties(_tempFavoriteLocation);
-                                            _tempFavoriteLocation.DateCreated = cities.DateCreated;
-                                            _tempFavoriteLocation.IsCity = true;
-                                            _tempFavoriteLocation.NasIdentifier = cities.NasIdentifier;
-                                            _tempFavoriteLocation.GotThumbsUp = cities.GotThumbsUp;
-                                            _tempFavoriteLocation.GotThumbsDown = cities.GotThumbsDown;
-                                            lstTempCities.Add(_favCity);
+                                            fetchedCity.AddedWithVirtualFilter = recentCity.AddedWithVirtualFilter;
+                                            fetchedCity.AddedWithTorFilter = recentCity.AddedWithTorFilter;
+                                            fetchedCity.AddedWithQRFilter = recentCity.AddedWithQRFilter;
+                                            fetchedCity.AddedWithP2pFilter = recentCity.AddedWithP2pFilter;
+                                            fetchedCity.AddedWithObfFilter = recentCity.AddedWithObfFilter;
+                                            fetchedCity.CopyProperties(_tempRecentLocation);
+                                            _tempRecentLocation.DateCreated = recentCity.DateCreated;
+                                            _tempRecentLocation.IsCity = true;
+                                            _tempRecentLocation.NasIdentifier = recentCity.NasIdentifier;
+                                            _tempRecentLocation.GotThumbsUp = recentCity.GotThumbsUp;
+                                            _tempRecentLocation.GotThumbsDown = recentCity.GotThumbsDown;
+                                            lstTempCities.Add(fetchedCity);
                                         }
-                                        else if (_favCity == null && AtomModel.LocationsRecentCache != null && AtomModel.LocationsRecentCache.Count > 0 && AtomModel.LocationsRecentCache.Any(x => x.Name.ToLower() == cities.Name.ToLower()))
+                                        else if (fetchedCity == null && AtomModel.LocationsRecentCache != null && AtomModel.LocationsRecentCache.Count > 0 && AtomModel.LocationsRecentCache.Any(x => x.Name.ToLower() == recentCity.Name.ToLower()))
                                         {
-                                            _tempFavoriteLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.Name.ToLower() == cities.Name.ToLower());
+                                            _tempRecentLocation = AtomModel.LocationsRecentCache.FirstOrDefault(x => x.Name.ToLower() == recentCity.Name.ToLower());
                                         }
-                                        else if (_favCity == null && AtomModel.LocationsRecent != null && AtomModel.LocationsRecent.Count > 0 && AtomModel.LocationsRecent.Any(x => x.Name.ToLower() == cities.Name.ToLower()))
+                                        else if (fetchedCity == null && AtomModel.LocationsRecent != null && AtomModel.LocationsRecent.Count > 0 && AtomModel.LocationsRecent.Any(x => x.Name.ToLower() == recentCity.Name.ToLower()))
                                         {
-                                            _tempFavoriteLocation = AtomModel.LocationsRecent.FirstOrDefault(x => x.Name == cities.Name);
+                                            _tempRecentLocation = AtomModel.LocationsRecent.FirstOrDefault(x => x.Name == recentCity.Name);
                                         }
                                         if (_tempLocationsRecent == null)
                                         {
                                             _tempLocationsRecent = new List<LocationModel>();
                                         }
-                                        _tempLocationsRecent.Add(_tempFavoriteLocation);
+                                        _tempLocationsRecent.Add(_tempRecentLocation);
                                     }
                                 }
                             }
@@ -307,8 +307,8 @@ namespace PelvaTec.App.ViewModels
                         // name, so removed favourites lose their star too.
                         for (int i = 0; i <= _tempCountries.Count - 1; i++)
                         {
-                            var country = Common.lstFavoriteLocation.Where(x => x.Name == _tempCountries[i].Name).FirstOrDefault();
-                            if (country != null)
+                            var favorite = Common.lstFavoriteLocation.Where(x => x.Name == _tempCountries[i].Name).FirstOrDefault();
+                            if (favorite != null)
                             {
                                 _tempCountries[i].FavImgSource = Resources.FavoriteIconSelected;
                                 _tempCountries[i].IsFavorite = true;
@@ -328,9 +328,9 @@ namespace PelvaTec.App.ViewModels
 
                                 if (AtomModel.LocationsRecent[i].IsChannel)
                                 {
-                                    var cc = AtomModel.Channels.Where(x => x.Id == AtomModel.LocationsRecent[i].Id)?.ToList()
+                                    var match = AtomModel.Channels.Where(x => x.Id == AtomModel.LocationsRecent[i].Id)?.ToList()
                                         ?.FirstOrDefault();
-                                    if (cc == null)
+                                    if (match == null)
                                     {
                                         AtomModel.LocationsRecent[i].ProtocolSupported = false;
                                     }
@@ -342,10 +342,10 @@ namespace PelvaTec.App.ViewModels
                                 }
                                 if (!AtomModel.LocationsRecent[i].IsCity)
                                 {
-                                    var cc = AtomModel.Countries
+                                    var match = AtomModel.Countries
                                         .Where(x => x.Name.ToLower() == AtomModel.LocationsRecent[i]?.Name?.ToLower())?.ToList()
                                         ?.FirstOrDefault();
-                                    if (cc == null)
+                                    if (match == null)
                                     {
                                         AtomModel.LocationsRecent[i].ProtocolSupported = false;
                                     }
@@ -356,9 +356,9 @@ namespace PelvaTec.App.ViewModels
                                 }
                                 else
                                 {
-                                    var cc = AtomModel.Cities.Where(x => x.Name.ToLower() == AtomModel.LocationsRecent[i].Name.ToLower())?.ToList()
+                                    var match = AtomModel.Cities.Where(x => x.Name.ToLower() == AtomModel.LocationsRecent[i].Name.ToLower())?.ToList()
                                         ?.FirstOrDefault();
-                                    if (cc == null)
+                                    if (match == null)
                                     {
                                         AtomModel.LocationsRecent[i].ProtocolSupported = false;
                                     }
