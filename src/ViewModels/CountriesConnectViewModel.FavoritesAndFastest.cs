@@ -58,8 +58,8 @@ namespace PelvaTec.App.ViewModels
                     // Favorites are matched by name only, so a location already favorited under
                     // one filter set is unmarked, not added again, when marked under another set
                     // of filters.
-                    var ListLocationModel = Common.lstFavoriteLocation.Where(x => x.Name == location.Name).FirstOrDefault();
-                    if (ListLocationModel != null)
+                    var existingFavorite = Common.lstFavoriteLocation.Where(x => x.Name == location.Name).FirstOrDefault();
+                    if (existingFavorite != null)
                     {
                         location.FavImgSource = Properties.Resources.FavoriteIconUnSelected;
                         location.IsFavorite = false;
@@ -71,8 +71,8 @@ namespace PelvaTec.App.ViewModels
                         // An unmarked favorite is parked in PendingRemoveFavoriteList as well as
                         // being dropped from the favorites list; CheckFilterForFavIcon uses the
                         // pending state to keep its icon unselected.
-                        Common.PendingRemoveFavoriteList.Add(ListLocationModel);
-                        Common.lstFavoriteLocation.Remove(ListLocationModel);
+                        Common.PendingRemoveFavoriteList.Add(existingFavorite);
+                        Common.lstFavoriteLocation.Remove(existingFavorite);
                     }
                     else
                     {
@@ -428,13 +428,13 @@ namespace PelvaTec.App.ViewModels
             }
 
             this._fastestmodel = new BindableCollection<CityModel>();
-            List<CityModel> obj = new List<CityModel>();
+            List<CityModel> fastestCities = new List<CityModel>();
             if (this.FastestLocation != null)
             {
-                obj.Add(this.FastestLocation.City);
+                fastestCities.Add(this.FastestLocation.City);
             }
 
-            this.FastestModel = new BindableCollection<CityModel>(obj);
+            this.FastestModel = new BindableCollection<CityModel>(fastestCities);
             // ToList forces the Select to run; without it the lambda would never execute and
             // ShowPing would not be set on the entry.
             this.FastestModel.Select(c =>
@@ -505,13 +505,13 @@ namespace PelvaTec.App.ViewModels
             }
 
             this._fastestmodel = new BindableCollection<CityModel>();
-            List<CityModel> obj = new List<CityModel>();
+            List<CityModel> fastestCities = new List<CityModel>();
             if (this.FastestLocation != null)
             {
-                obj.Add(this.FastestLocation.City);
+                fastestCities.Add(this.FastestLocation.City);
             }
 
-            this.FastestModel = new BindableCollection<CityModel>(obj);
+            this.FastestModel = new BindableCollection<CityModel>(fastestCities);
             // ToList forces the Select to run; without it the lambda would never execute and
             // ShowPing would not be set on the entry.
             this.FastestModel.Select(c =>
