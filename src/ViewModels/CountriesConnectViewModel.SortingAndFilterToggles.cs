@@ -405,13 +405,13 @@ namespace PelvaTec.App.ViewModels
             // The filter list is rebuilt with a single entry: P2P if that flag is on, otherwise
             // _None. All other type filters are dropped.
             AtomModel.locationFilters = new List<LocationFilter>();
-            var temp = LocationFilter._None;
+            var singleFilter = LocationFilter._None;
             if (IsP2PServers)
-                temp = LocationFilter._P2PServer;
+                singleFilter = LocationFilter._P2PServer;
 
-            AtomModel.locationFilters.Add(temp);
+            AtomModel.locationFilters.Add(singleFilter);
 
-            SetUIProperties(temp, true);
+            SetUIProperties(singleFilter, true);
             ResetFilters(true);
         }
         private void SetUIProperties(LocationFilter filter, bool value)
