@@ -44,8 +44,8 @@ namespace PelvaTec.App.ViewModels
             // service call throws.
             AtomModel.IsConnected = false;
             AtomModel.IsConnecting = false;
-            AtomModel.ConnectedTo = 0;
-            ConnectedTo = 0;
+            AtomModel.ConnectedTo = ConnectedTo.None;
+            ConnectedTo = ConnectedTo.None;
             // The chained assignment leaves OnFav false, which makes the search bar visible again.
             OnFav = new ProgressRing().IsActive = false;
             txtLocationSearchBar = !OnFav;
@@ -66,8 +66,8 @@ namespace PelvaTec.App.ViewModels
                     // LastConnectedTo must be captured before ConnectedTo is zeroed, because the
                     // analytics event below reports the interface the connect was started from.
                     AtomModel.LastConnectedTo = AtomModel.ConnectedTo;
-                    AtomModel.ConnectedTo = 0;
-                    ConnectedTo = 0;
+                    AtomModel.ConnectedTo = ConnectedTo.None;
+                    ConnectedTo = ConnectedTo.None;
                     AtomModel.IsCancelled = true;
 
                     _atomService.Cancel();

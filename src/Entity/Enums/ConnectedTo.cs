@@ -8,7 +8,7 @@ namespace PelvaTec.Entity.Enums
     /// </summary>
     public enum ConnectedTo
     {
-        // Nothing: not set, disconnected or cancelled (the cancels write 0 or SplashActivity).
+        // Nothing: not set, disconnected or cancelled (the cancels write None or SplashActivity).
         [Description("none")] None,
         [Description("none")] Null = None,
         [Description("none")] _None = None,
