@@ -371,10 +371,9 @@ namespace PelvaTec.App.ViewModels
                         }
                         // Only the three newest entries by DateCreated are kept. For example, five
                         // entries become the newest three, and two entries stay two.
-                        var lstTop3LocationsRecent = AtomModel.LocationsRecent?.OrderByDescending(x => x.DateCreated)
+                        AtomModel.LocationsRecent = AtomModel.LocationsRecent?.OrderByDescending(x => x.DateCreated)
                                                                                                                 .Take(3)
                                                                                                                 .ToList();
-                        AtomModel.LocationsRecent = lstTop3LocationsRecent;
 
                         LocationsRecent = new BindableCollection<LocationModel>(AtomModel.LocationsRecent);
 

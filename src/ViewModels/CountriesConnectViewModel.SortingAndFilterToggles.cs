@@ -283,11 +283,10 @@ namespace PelvaTec.App.ViewModels
             {
                 if (Countries is null) return;
                 string sortingValue = Resources.SortByPopularity;
-                var countrySelected = Countries;
 
                 // This sorts by Rank ascending without the freemium reorder, and any failure is
                 // silently ignored.
-                Countries = new BindableCollection<CountryModel>(countrySelected.OrderBy(y => y.Rank));
+                Countries = new BindableCollection<CountryModel>(Countries.OrderBy(y => y.Rank));
 
                 SelectedSortingOption = sortingValue;
                 Common.UserSettings.LastSortedOption = sortingValue;
