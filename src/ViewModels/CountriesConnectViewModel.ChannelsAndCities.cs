@@ -215,7 +215,7 @@ namespace PelvaTec.App.ViewModels
                                 var city = AtomModel.Cities.Where(x => x.Name == AtomModel.LastConnectedCityName)?.FirstOrDefault();
                                 city.CopyProperties(loc);
                                 loc.IsCity = true;
-                                ActiveStateLocationMethod(city, IsFromAutoCaonnectOnLaunch: IsFromAutoConnectOnLaunch, IsProtcolChange: IsProtcolChange, ShouldIgnoreQRFilter: true);
+                                ConnectCity(city, IsFromAutoCaonnectOnLaunch: IsFromAutoConnectOnLaunch, IsProtcolChange: IsProtcolChange, ShouldIgnoreQRFilter: true);
                             }
                             else if (!string.IsNullOrEmpty(AtomModel.LastConnectedCountryName))
                             {
@@ -249,7 +249,7 @@ namespace PelvaTec.App.ViewModels
                             {
                                 city = location.City;
                             }
-                            ActiveStateLocationMethod(city, IsFromAutoCaonnectOnLaunch: IsFromAutoConnectOnLaunch, IsProtcolChange: IsProtcolChange, ShouldIgnoreQRFilter: true);
+                            ConnectCity(city, IsFromAutoCaonnectOnLaunch: IsFromAutoConnectOnLaunch, IsProtcolChange: IsProtcolChange, ShouldIgnoreQRFilter: true);
                         }
                         else if (location.IsChannel)
                         {

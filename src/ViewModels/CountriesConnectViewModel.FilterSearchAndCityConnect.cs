@@ -277,7 +277,7 @@ namespace PelvaTec.App.ViewModels
             }
         }
 
-        public async void ActiveStateLocationMethod(CityModel city, ConnectionInitiatedBy connectionInitiatedBy = ConnectionInitiatedBy.None, bool IsFromAutoCaonnectOnLaunch = false, bool IsProtcolChange = false, bool ShouldIgnoreQRFilter = false)
+        public async void ConnectCity(CityModel city, ConnectionInitiatedBy connectionInitiatedBy = ConnectionInitiatedBy.None, bool IsFromAutoCaonnectOnLaunch = false, bool IsProtcolChange = false, bool ShouldIgnoreQRFilter = false)
         {
             try
             {

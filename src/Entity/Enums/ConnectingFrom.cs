@@ -9,7 +9,7 @@ namespace PelvaTec.Entity.Enums
         // ConnectCountry sets SelectedLocation; recents read Country.
         Country,
         SelectedLocation = Country,
-        // ActiveStateLocationMethod sets CountriesConnect; recents read City, favourites Location.
+        // ConnectCity sets CountriesConnect; recents read City, favourites Location.
         City,
         CountriesConnect = City,
         Location = City,
