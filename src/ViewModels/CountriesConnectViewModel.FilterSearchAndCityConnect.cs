@@ -442,14 +442,14 @@ namespace PelvaTec.App.ViewModels
         /// <summary>
         /// Handles an OnClearPreference message
         /// </summary>
-        /// <param name="obj">The OnClearPreference obj.</param>
-        public void Handle(OnClearPreference obj)
+        /// <param name="message">The OnClearPreference message.</param>
+        public void Handle(OnClearPreference message)
         {
             try
             {
                 // Only the flag-carrying message resets the server-type toggles, and they go back
                 // to the all-servers state.
-                if (obj.ClearCountryViewModelProps)
+                if (message.ClearCountryViewModelProps)
                 {
                     IsObfuscatedServers = false;
                     IsTorServers = false;
