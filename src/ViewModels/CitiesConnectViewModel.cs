@@ -281,12 +281,12 @@ namespace PelvaTec.App.ViewModels
                 {
                     _atomService.Disconnect(true);
 
-                    var xStatusModel = new StatusModel();
-                    xStatusModel.StatusString = Resources.ConnectionStatusDisconnected;
-                    xStatusModel.CurrentStatus = Entity.Enums.CurrentStatus.ConnectionDrop;
-                    xStatusModel.Country = string.Empty;
-                    xStatusModel.Ip = string.Empty;
-                    StatusChanged?.Invoke(xStatusModel);
+                    var statusModel = new StatusModel();
+                    statusModel.StatusString = Resources.ConnectionStatusDisconnected;
+                    statusModel.CurrentStatus = Entity.Enums.CurrentStatus.ConnectionDrop;
+                    statusModel.Country = string.Empty;
+                    statusModel.Ip = string.Empty;
+                    StatusChanged?.Invoke(statusModel);
                 }
 
                 Dictionary<String, Object> props = new Dictionary<String, Object>();
