@@ -44,8 +44,8 @@ namespace PelvaTec.App.ViewModels
             // service call throws.
             AtomModel.IsConnected = false;
             AtomModel.IsConnecting = false;
-            AtomModel.ConnectedTo = 0;
-            ConnectedTo = 0;
+            AtomModel.ConnectedTo = ConnectedTo.None;
+            ConnectedTo = ConnectedTo.None;
             // The chained assignment leaves OnFav false, which makes the search bar visible again.
             OnFav = new ProgressRing().IsActive = false;
             txtLocationSearchBar = !OnFav;
@@ -66,8 +66,8 @@ namespace PelvaTec.App.ViewModels
                     // LastConnectedTo must be captured before ConnectedTo is zeroed, because the
                     // analytics event below reports the interface the connect was started from.
                     AtomModel.LastConnectedTo = AtomModel.ConnectedTo;
-                    AtomModel.ConnectedTo = 0;
-                    ConnectedTo = 0;
+                    AtomModel.ConnectedTo = ConnectedTo.None;
+                    ConnectedTo = ConnectedTo.None;
                     AtomModel.IsCancelled = true;
 
                     _atomService.Cancel();
@@ -283,11 +283,10 @@ namespace PelvaTec.App.ViewModels
             {
                 if (Countries is null) return;
                 string sortingValue = Resources.SortByPopularity;
-                var countrySelected = Countries;
 
                 // This sorts by Rank ascending without the freemium reorder, and any failure is
                 // silently ignored.
-                Countries = new BindableCollection<CountryModel>(countrySelected.OrderBy(y => y.Rank));
+                Countries = new BindableCollection<CountryModel>(Countries.OrderBy(y => y.Rank));
 
                 SelectedSortingOption = sortingValue;
                 Common.UserSettings.LastSortedOption = sortingValue;
@@ -405,13 +404,13 @@ namespace PelvaTec.App.ViewModels
             // The filter list is rebuilt with a single entry: P2P if that flag is on, otherwise
             // _None. All other type filters are dropped.
             AtomModel.locationFilters = new List<LocationFilter>();
-            var temp = LocationFilter._None;
+            var singleFilter = LocationFilter._None;
             if (IsP2PServers)
-                temp = LocationFilter._P2PServer;
+                singleFilter = LocationFilter._P2PServer;
 
-            AtomModel.locationFilters.Add(temp);
+            AtomModel.locationFilters.Add(singleFilter);
 
-            SetUIProperties(temp, true);
+            SetUIProperties(singleFilter, true);
             ResetFilters(true);
         }
         private void SetUIProperties(LocationFilter filter, bool value)
