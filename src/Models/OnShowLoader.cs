@@ -2,6 +2,6 @@ namespace PelvaTec.App.Models
 {
     public class OnShowLoader
     {
-        public bool OnFav { get; set; }
+        public bool ShowLoader { get; set; }
     }
 }

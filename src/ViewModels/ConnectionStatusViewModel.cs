@@ -624,7 +624,7 @@ namespace PelvaTec.App.ViewModels
         {
             Task.Run(async () =>
             {
-                await _events.PublishOnUIThreadAsync(new OnShowLoader { OnFav = show });
+                await _events.PublishOnUIThreadAsync(new OnShowLoader { ShowLoader = show });
             });
         }
         private void ShowSurveyMessage()

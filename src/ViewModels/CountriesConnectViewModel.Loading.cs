@@ -41,10 +41,10 @@ namespace PelvaTec.App.ViewModels
                 // With no login reply, the screen is treated as freemium.
                 IsFreemium = Common.loginReply?.body?.IsFreemium ?? true;
                 logger.Info("CountriesConnect ViewLoaded - Start Time: " + System.DateTime.Now);
-                // OnFav is true for the whole load. The search bar at the next line is only
-                // enabled while OnFav is false.
-                OnFav = new ProgressRing().IsActive = true;
-                txtLocationSearchBar = !OnFav;
+                // ShowLoader is true for the whole load. The search bar at the next line is only
+                // enabled while ShowLoader is false.
+                ShowLoader = new ProgressRing().IsActive = true;
+                IsLocationSearchBarEnabled = !ShowLoader;
                 var _tempCities = new List<CityModel>();
                 var _tempCountries = new List<CountryModel>();
 
@@ -410,8 +410,8 @@ namespace PelvaTec.App.ViewModels
                 BindDedicatedIp();
                 ProcessFastestLocation();
 
-                OnFav = new ProgressRing().IsActive = false;
-                txtLocationSearchBar = !OnFav;
+                ShowLoader = new ProgressRing().IsActive = false;
+                IsLocationSearchBarEnabled = !ShowLoader;
                 SelectLocationWithPingValues();
                 BackToCountry();
                 RebindLocation();
@@ -432,8 +432,8 @@ namespace PelvaTec.App.ViewModels
             }
             // This also runs after a reported exception, so neither the progress state nor the
             // disabled search bar stays on after a failed load.
-            OnFav = new ProgressRing().IsActive = false;
-            txtLocationSearchBar = !OnFav;
+            ShowLoader = new ProgressRing().IsActive = false;
+            IsLocationSearchBarEnabled = !ShowLoader;
         }
     }
 }

@@ -46,9 +46,9 @@ namespace PelvaTec.App.ViewModels
             AtomModel.IsConnecting = false;
             AtomModel.ConnectedTo = ConnectedTo.None;
             ConnectedTo = ConnectedTo.None;
-            // The chained assignment leaves OnFav false, which makes the search bar visible again.
-            OnFav = new ProgressRing().IsActive = false;
-            txtLocationSearchBar = !OnFav;
+            // The chained assignment leaves ShowLoader false, which makes the search bar visible again.
+            ShowLoader = new ProgressRing().IsActive = false;
+            IsLocationSearchBarEnabled = !ShowLoader;
         }
         public async void Cancel()
         {
@@ -99,8 +99,8 @@ namespace PelvaTec.App.ViewModels
             // model always ends up neither connected nor connecting.
             AtomModel.IsConnected = false;
             AtomModel.IsConnecting = false;
-            OnFav = new ProgressRing().IsActive = false;
-            txtLocationSearchBar = !OnFav;
+            ShowLoader = new ProgressRing().IsActive = false;
+            IsLocationSearchBarEnabled = !ShowLoader;
         }
         public void MarkRemoveFavoritesFromPendingList()
         {
@@ -390,7 +390,7 @@ namespace PelvaTec.App.ViewModels
         {
             // Switching to favourites clears the search text and hides the search bar.
             Filter = string.Empty;
-            txtLocationSearchBar = false;
+            IsLocationSearchBarEnabled = false;
             ShowCities = false;
             ShowCountries = false;
             ShowFavorites = true;
@@ -398,7 +398,7 @@ namespace PelvaTec.App.ViewModels
         }
         public void AllServers()
         {
-            txtLocationSearchBar = true;
+            IsLocationSearchBarEnabled = true;
             ShowFavorites = false;
             ShowCountries = true;
             // The filter list is rebuilt with a single entry: P2P if that flag is on, otherwise

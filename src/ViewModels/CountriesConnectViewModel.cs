@@ -55,8 +55,8 @@ namespace PelvaTec.App.ViewModels
         private bool _isShowFilters;
         private bool _isSortOptionOpen;
         bool _showCountries = true;
-        bool _OnFav;
-        bool _txtLocationSearchBar;
+        bool _showLoader;
+        bool _isLocationSearchBarEnabled;
         bool _showCities;
         bool _showBackToCity;
         bool _showFavorites;
@@ -240,9 +240,9 @@ namespace PelvaTec.App.ViewModels
         {
             get
             {
-                // The fastest server is hidden while the favourites view is on. The OnFav setter
+                // The fastest server is hidden while the loader is shown. The ShowLoader setter
                 // notifies both this and HideFastestServer.
-                if (FastestLocation != null && !OnFav)
+                if (FastestLocation != null && !ShowLoader)
                     return true;
                 else
                     return false;
@@ -268,7 +268,7 @@ namespace PelvaTec.App.ViewModels
         {
             get
             {
-                if (FastestModel.Count == 0 || OnFav == true)
+                if (FastestModel.Count == 0 || ShowLoader == true)
                     return true;
                 else
                     return false;
@@ -327,24 +327,24 @@ namespace PelvaTec.App.ViewModels
                 NotifyOfPropertyChange(() => SelectedCountry);
             }
         }
-        public bool OnFav
+        public bool ShowLoader
         {
-            get { return _OnFav; }
+            get { return _showLoader; }
             set
             {
-                _OnFav = value;
-                NotifyOfPropertyChange(() => OnFav);
+                _showLoader = value;
+                NotifyOfPropertyChange(() => ShowLoader);
                 NotifyOfPropertyChange(() => HideFastestServer);
                 NotifyOfPropertyChange(() => ShowFastestServer);
             }
         }
-        public bool txtLocationSearchBar
+        public bool IsLocationSearchBarEnabled
         {
-            get { return _txtLocationSearchBar; }
+            get { return _isLocationSearchBarEnabled; }
             set
             {
-                _txtLocationSearchBar = value;
-                NotifyOfPropertyChange(() => txtLocationSearchBar);
+                _isLocationSearchBarEnabled = value;
+                NotifyOfPropertyChange(() => IsLocationSearchBarEnabled);
             }
         }
         public string Filter

@@ -413,14 +413,14 @@ namespace PelvaTec.App.ViewModels
             }
         }
 
-        private bool _OnFav;
-        public bool OnFav
+        private bool _showLoader;
+        public bool ShowLoader
         {
-            get { return _OnFav; }
+            get { return _showLoader; }
             set
             {
-                _OnFav = value;
-                NotifyOfPropertyChange(() => OnFav);
+                _showLoader = value;
+                NotifyOfPropertyChange(() => ShowLoader);
             }
         }
 
@@ -879,7 +879,7 @@ namespace PelvaTec.App.ViewModels
         {
             try
             {
-                OnFav = message.OnFav;
+                ShowLoader = message.ShowLoader;
             }
             catch (Exception ex)
             {

@@ -565,7 +565,7 @@ namespace PelvaTec.App.ViewModels
         {
             Task.Run(async () =>
             {
-                await _eventAggregator.PublishOnUIThreadAsync(new OnShowLoader() { OnFav = show });
+                await _eventAggregator.PublishOnUIThreadAsync(new OnShowLoader() { ShowLoader = show });
             });
         }
 
