@@ -61,7 +61,7 @@ namespace PelvaTec.App.Models
         #region Static Variables
 
         /// <summary>
-        /// The m_ current status
+        /// The current status
         /// </summary>
         private static string _currentStatus = Resources.ConnectionStatusDisconnected;
 
@@ -1883,7 +1883,7 @@ namespace PelvaTec.App.Models
             _ = Caliburn.Micro.IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new OnBack());
         }
         
-        #region VpnState2
+        #region ConnectionState
 
         /// <summary>
         /// Connection state inside control

@@ -330,7 +330,7 @@ namespace PelvaTec.App.ViewModels
                         ShowSurveyMessage();
                     }
 
-                    ConnectionStatus.Heading = ConnectionStatus.Heading = string.Empty;
+                    ConnectionStatus.Heading = string.Empty;
                     if (currentStatus.IsIksEnable)
                     {
                         // The dialog must run on the UI thread. Both branches stop the dialog
